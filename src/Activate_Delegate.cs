@@ -1,0 +1,7 @@
+namespace ASM970.control.GUI.MainWindow 
+{
+    /// <summary>
+    /// アプリケーションアクティベートデリゲート
+    /// </summary>
+    internal delegate void Activate_Delegate();
+}
