@@ -6,9 +6,9 @@ namespace ASM970.Lib.RemoteTransObject
     public enum EndReason
     {
         /// <summary>ログアウト</summary>
-        NORMAL_LOGOUT,
+        NORMAL_LOGOUT = 1,
         /// <summary>終了</summary>
-        NORMAL_END,
+        NORMAL_END = 2,
     }
 
     /// <summary>
@@ -17,7 +17,7 @@ namespace ASM970.Lib.RemoteTransObject
     public enum ErrorType
     {
         /// <summary>PSAPI（ネットワークAPI）のエラー</summary>
-        PSAPI,
+        PSAPI = 1,
     }
 
     /// <summary>
@@ -26,7 +26,7 @@ namespace ASM970.Lib.RemoteTransObject
     public enum ErrorDetail
     {
         /// <summary>モニタウィンドウの作成に失敗</summary>
-        MONITOR_INIT_ERROR,
+        MONITOR_INIT_ERROR = 1,
     }
 
     /// <summary>
