@@ -9,7 +9,6 @@ using ASM970.Lib.EvAPI;
 using ASM970.control.GUI.WriteLog;
 using System.Diagnostics;
 using System.Xml.Linq;
-using ClsPostgreSQLAcc;
 using SX850Lib;
 using ASM970.control.GUI.LPanel;
 using System.Windows.Media.Animation;

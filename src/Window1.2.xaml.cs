@@ -28,7 +28,6 @@ using ASM970.control.GUI.FMPanel.Genetec;
 using ASM970.Lib.Registry;
 using ASM970.Lib.Common;
 using ASM970.Lib.XML;
-using ASM970.Lib.PostgreSQLAcc;
 using ASM970.Lib.Alarm;
 using ASM970.Lib.OpeLogSearch;
 using ASM970.Lib.RemoteTransObject;
