@@ -46,7 +46,7 @@ using ASM970.control.GUI.WriteLog;
 using System.Xml.Linq;
 using System.IO;
 
-using Cu950;
+using ASM970.Lib.Cu950;
 
 
 namespace ASM970.control.GUI.MainWindow

@@ -41,7 +41,7 @@ using ASM970.Lib.ResolveHost;
 using ASM970.Lib.XML;
 using ASM970.Lib.OpeLogSearch;
 
-using Cu950;
+using ASM970.Lib.Cu950;
 using Lib_ipropsapi;
 
 using SX850Lib;
