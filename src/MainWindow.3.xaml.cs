@@ -24,7 +24,6 @@ using ASM970.control.GUI.FMPanel.FaceMatching.Pages;                // [Z100742]
 using ASM970.Lib.FireAlarmPaser;                                    // for TASK_ASC450_分割検知
 using ASM970.Lib.OperationLog;                                      // [Z100742]シャンペン対応
 using System.Windows.Data;                                          // [Z100742]シャンペン対応
-using ASM970.Lib.SharedControlData;                                 // [Z100742]シャンペン対応
 using System.Diagnostics;                                           // [R100804]_ASM970.NW.Chk
 using ASM970.control.GUI.PBPanel;                                   // [Z200206]空港向け
 

@@ -18,7 +18,6 @@ using ASM970.control.GUI.MapCtrl;
 using ASM970.Lib.Common;
 using ASM970.Lib.WriteLog;
 using ASM970.Lib.OperationLog;
-using ASM970.Lib.OperationLog.clsCtrlOpeLog;
 using ASM970.control.GUI.IPanel;
 using ASM970.control.GUI.SRPanel;
 using System.Windows.Interop;

@@ -13,7 +13,7 @@ using System.Windows.Threading;
 using ASM970.Lib.XML;
 using ASM970.Lib.OperationLog;
 using ASM970.control.GUI.ARPanel;
-using ASM970.Lib.OperationLog.clsCtrlOpeLog.Srh;
+using static ASM970.Lib.OperationLog.clsCtrlOpeLog.Srh;
 using System.Xml.Linq;
 
 namespace ASM970.control.GUI.MainWindow

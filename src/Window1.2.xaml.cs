@@ -25,7 +25,6 @@ using ASM970.control.GUI.FRPanel;
 using ASM970.control.GUI.FMPanel.FaceMatching;
 using ASM970.control.GUI.FMPanel.Genetec;
 
-using ASM970.Lib.Registry;
 using ASM970.Lib.Common;
 using ASM970.Lib.XML;
 using ASM970.Lib.PostgreSQLAcc;

@@ -29,8 +29,6 @@ using ASM970.control.GUI.CPanel;
 using ASM970.control.GUI.CPanel.comm;
 using ASM970.control.IMAPI2;
 using ASM970.Lib.ResolveHost;
-using ASC970.ServerInfo;
-using ASM970.Lib.Setup;
 using System.Data;
 using ASM970.Lib.OperationLog;
 using ASM970.control.GUI.WriteLog;

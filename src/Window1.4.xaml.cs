@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Threading;
 using SX850Lib;
-using Lib_ResolveHost;
+using ASM970.Lib.ResolveHost;
 using System.Data;
 using ASM970.control.GUI.LPanel;
 using System.Windows.Controls.Primitives;

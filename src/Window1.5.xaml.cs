@@ -6,12 +6,6 @@ using System.Windows.Forms.Integration;
 using ASM970.Lib.OperationLog;
 using ASM970.Lib.Alarm;
 using ASM970.Lib.Common;
-using ASM970.Lib.DataCollection.Alarm;
-using ASM970.Lib.DataCollection.Camera;
-using ASM970.Lib.DataCollection.Tour;
-using ASM970.Lib.DataCollection.Group;
-using ASM970.Lib.DataCollection.EventLog;
-using ASM970.Lib.Map;
 
 using ASM970.Lib.RegistryAccess;
 using WF = System.Windows.Forms;

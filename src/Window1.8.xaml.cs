@@ -31,7 +31,6 @@ using ASM970.control.GUI.WriteLog;
 //Log & ManualLog
 using ASM970.Lib.Alarm;
 using ASM970.Lib.Common;
-using ASM970.Lib.LogSearch;
 using ASM970.Lib.OperationLog;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.WriteLog;

@@ -18,7 +18,6 @@ using ASM970.control.GUI.Dialog;
 using ASM970.Lib.Common;
 using ASM970.Lib.XML;
 using ASM970.Lib.Cu950;
-using ASM970.Lib.Archive;
 using ASM970.Lib.WriteLog;
 
 using ASM970.control.GUI.Event;
