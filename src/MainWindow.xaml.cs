@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ASM970.Lib.XML;
 using System.Windows.Threading;
-using ASM970.Lib.EvAPI;
+using ASM970.Lib.EvApi;
 using ASM970.control.GUI.WriteLog;
 using System.Diagnostics;
 using System.Xml.Linq;

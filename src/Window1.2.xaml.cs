@@ -23,7 +23,6 @@ using ASM970.control.GUI.RPanel;
 using ASM970.control.GUI.SPanel.SetupPanel;
 using ASM970.control.GUI.FRPanel;
 using ASM970.control.GUI.FMPanel.FaceMatching;
-using ASM970.control.GUI.FMPanel.Genetec;
 
 using ASM970.Lib.Registry;
 using ASM970.Lib.Common;
@@ -35,11 +34,11 @@ using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.RemoteTransObject.Message;
 using ASM970.Lib.WriteLog;
 using ASM970.Lib.ResolveHost;
-using ASM970.Lib.EvAPI;
+using ASM970.Lib.EvApi;
 using ASM970.Lib.ipropsapi;
 using ASM970.Lib.OperationLog;
-using ASM970.Lib.VIAPI;
-using ASM970.Lib.IMAPI2;
+using ASM970.Lib.VIApi;
+using ASM970.Lib.libimapi2;
 
 using ASM970.control.GUI.WriteLog;
 

@@ -21,7 +21,6 @@ using ASM970.control.GUI.LPanel;
 
 using ASM970.control.GUI.ARPanel;
 
-using ASM970.Lib.VcAPI;
 
 using WL = ASM970.control.GUI.WriteLog;
 using System.Diagnostics;

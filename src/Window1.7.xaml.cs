@@ -10,7 +10,6 @@ using System.Xml.Linq;
 using SX850Lib;
 using ASM970.Lib.WriteLog;
 using ASM970.control.GUI.FMPanel;
-using ASM970.control.GUI.FMPanel.Genetec;
 using System.Collections;
 using System.Globalization;
 using ASM970.control.GUI.LPanel;

@@ -42,11 +42,10 @@ using ASM970.Lib.XML;
 using ASM970.Lib.OpeLogSearch;
 
 using Cu950;
-using Lib_ipropsapi;
+using ASM970.Lib.ipropsapi;
 
 using SX850Lib;
 using ASM970.control.GUI.FaceRecogGUI;
-using Genetec;
 using ASM970.control.GUI.FaceRecogGUI.ex;
 using ASM970.control.GUI.FaceRecogGUI.ex.out_put;
 
