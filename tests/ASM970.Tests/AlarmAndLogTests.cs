@@ -94,7 +94,7 @@ namespace ASM970.Tests
                 ftp.Put("AlarmLog/AlarmLog_20240501.log",
                         "2024/05/01 09:59:59,5,1,0\n2024/05/01 10:00:00,5,1,0\n2024/05/01 10:30:00,6,1,0\n2024/05/01 11:00:00,5,2,0\n2024/05/01 11:00:01,5,1,0\n");
                 ClsAlarmlog search = new ClsAlarmlog();
-                search.SetAlarmInfoXml(new ResultDat { XmlData = "<Root><Alarm LogicalID=\"5\" Display=\" Gate \"/></Root>" });
+                search.SetAlarmInfoXml(new ResultDat { ErrorCode = 0, XmlData = "<Root><Alarm LogicalID=\"5\" Display=\" Gate \"/></Root>" });
 
                 ClsAlarmlog.SearchEndArg end = Run<ClsAlarmlog.SearchEndArg>(done =>
                 {

@@ -1,16 +1,18 @@
-// Placeholder until issue 4 (ASM970.Lib.XML) lands: the alarm-log search takes the XML result type
-// its callers pass. Drop this file in favour of issue 4's ResultDat when the branches are merged.
 namespace ASM970.Lib.XML
 {
     /// <summary>
-    /// XML取得結果
+    /// XMLサーバ問い合わせ結果（ストラクチャリスト）
     /// </summary>
     public class ResultDat
     {
-        /// <summary>エラーコード（-1:取得失敗）</summary>
-        public int ErrorCode { get; set; }
+        /// <summary>
+        /// 結果コード（0:正常、-1:取得できない）。生成直後は-1
+        /// </summary>
+        public int ErrorCode { get; set; } = -1;
 
-        /// <summary>取得したXML</summary>
-        public string XmlData { get; set; }
+        /// <summary>
+        /// 取得したXML文字列（取得できない場合は空文字）
+        /// </summary>
+        public string XmlData { get; set; } = string.Empty;
     }
 }
