@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.XML;
 using Xunit;
 
@@ -96,6 +97,12 @@ namespace ASM970.Tests
             // The analog camera 4 is recorded on recorder 1, channel 2.
             Assert.Equal(1, m_xs.getRecorderID(1, 4));
             Assert.Equal(-1, m_xs.getRecorderID(1, 99));
+            Assert.Equal((int)DeviceType.Analog, m_xs.getRecorderInfo(1, 4).DeviceType);
+            Assert.Null(m_xs.getRecorderInfo(1, 99));
+
+            // The network camera 2 on recorder 2, channel 1: the recorder's connection and type.
+            clsRecorder rec = m_xs.getRecorderInfo(1, 2);
+            Assert.Equal(new object[] { 1, 4, "127.0.0.1", 8102 }, new object[] { rec.ChNo, rec.DeviceType, rec.IPAddr, rec.PortNo });
 
             // A unit the server does not know.
             Assert.Equal(-1, m_xs.getStructureList(4, 0, 2).ErrorCode);

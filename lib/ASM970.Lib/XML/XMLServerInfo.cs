@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
+using ASM970.Lib.RemoteTransObject;
 
 namespace ASM970.Lib.XML
 {
@@ -238,6 +239,31 @@ namespace ASM970.Lib.XML
             XElement chnl = findDevice(5, unitID, "VideoChnl", "CameraLID", cameraID);
             int id;
             return (chnl != null && int.TryParse((string)chnl.Parent.Attribute("LogicalID"), out id)) ? id : -1;
+        }
+
+        /// <summary>
+        /// カメラを録画する録画装置チャネルの接続情報（見つからない場合はnull）。
+        /// DeviceType はアナログカメラ（IPA無し）なら Analog、それ以外は録画装置の SWType
+        /// </summary>
+        public clsRecorder getRecorderInfo(int unitID, int cameraID)
+        {
+            XElement chnl = findDevice(5, unitID, "VideoChnl", "CameraLID", cameraID);
+            if (chnl == null)
+            {
+                return null;
+            }
+            XElement rec = chnl.Parent;
+            int swType;
+            bool analog = string.IsNullOrEmpty((string)findDevice(4, unitID, "Camera", "LogicalID", cameraID)?.Attribute("IPA"));
+            return new clsRecorder
+            {
+                ChNo = (int)chnl.Attribute("Chnl"),
+                DeviceType = analog ? (int)DeviceType.Analog : (int.TryParse((string)rec.Attribute("SWType"), out swType) ? swType : (int)DeviceType.UNKNOWN),
+                IPAddr = (string)rec.Attribute("IPA"),
+                PortNo = (int?)rec.Attribute("Port") ?? 0,
+                UserName = (string)rec.Attribute("Username"),
+                PassWD = (string)rec.Attribute("Password"),
+            };
         }
 
         /// <summary>
