@@ -1,4 +1,4 @@
-// Stand-in: the face-recognition server SDK's entities (Genetec SDK). The program uses only the
+// Stand-in: the face-recognition server SDK's entities (Genetec SDK). The program uses the
 // camera entity, to say which camera a face-matching alarm came from.
 namespace ASM970.control.GUI.FMPanel.Genetec.Sdk.Entities
 {
