@@ -521,7 +521,7 @@ namespace ASM970.control.GUI.MainWindow
 
             // The sender has to be the sequence panel itself, and its type has to be TOUR.
             // Otherwise nothing is sent.
-            TourSeqPanel tourSeqPanel = sender as TourSeqPanel;
+            TourSeqPanel.TourSeqPanel tourSeqPanel = sender as TourSeqPanel.TourSeqPanel;
 
             if (tourSeqPanel != null)
             {
@@ -578,7 +578,7 @@ namespace ASM970.control.GUI.MainWindow
 
             // The sender has to be the group sequence panel itself, and its type has to be GROUP.
             // Otherwise nothing is sent.
-            GroupSeqPanel grouqSeqPanel = sender as GroupSeqPanel;
+            GroupSeqPanel.GroupSeqPanel grouqSeqPanel = sender as GroupSeqPanel.GroupSeqPanel;
 
             if (grouqSeqPanel != null)
             {

@@ -1,0 +1,309 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using ASM970.Lib.EvApi;
+using ASM970.Lib.ipropsapi;
+using ASM970.Lib.RemoteTransObject;
+using ASM970.Lib.VIApi;
+using ASM970.Lib.XML;
+
+namespace ASM970.control.GUI.SRPanel
+{
+    /// <summary>
+    /// 検索結果の録画を録画装置からダウンロードする（DivTime 分ごとのファイルに分けて1つずつ）。
+    /// 録画装置の種別 4:ASR500 は EvApi、5:VI-SVR は VIApi、他は ipropsapi の FTP を使う
+    /// </summary>
+    public class ResultDownload
+    {
+        #region 定数
+        /// <summary>録画装置種別: ASR500</summary>
+        private const int DEVICE_ASR500 = 4;
+        /// <summary>録画装置種別: VI-SVR</summary>
+        private const int DEVICE_VISVR = 5;
+        /// <summary>録画装置のFTPポート</summary>
+        private const int FTP_PORT = 21;
+        /// <summary>状態: 転送終了</summary>
+        private const int STATUS_END = 0;
+        /// <summary>データ種別: 映像のみ</summary>
+        private const int DATA_VIDEO = 0;
+        #endregion
+
+        #region 型
+        /// <summary>ファイル1つ分のダウンロード</summary>
+        private class Job
+        {
+            public clsRecorder Recorder;
+            public DateTime Start;
+            public DateTime End;
+            public string Path;
+        }
+        #endregion
+
+        #region メンバ
+        /// <summary>録画検索に使った録画装置（カメラID → 録画装置）。検索パネルが検索条件を作るとき書く</summary>
+        public static readonly Dictionary<string, clsRecorder> Recorders = new Dictionary<string, clsRecorder>();
+
+        private readonly UserPsapi m_Ps = new UserPsapi();
+        private readonly UserEvAPI m_Ev = new UserEvAPI();
+        private readonly LibVIAPILight m_Vi = new LibVIAPILight();
+        private readonly Queue<Job> m_Jobs = new Queue<Job>();
+        private Job m_Current;
+        private volatile bool m_Cancel;
+        private bool m_Failed;
+        private int m_OK;
+        private int m_NG;
+        #endregion
+
+        #region プロパティ・イベント
+        /// <summary>ダウンロード状態が変わった（sender は bool: true=ダウンロード中）</summary>
+        public event EventHandler onChangeDownloadStatus;
+
+        /// <summary>ダウンロードの知らせ（sender はメッセージ文字列）</summary>
+        public event EventHandler onFtpMassegeNotify;
+
+        /// <summary>ファイル1つの長さ（分）</summary>
+        public int DivTime { get; set; } = 30;
+
+        /// <summary>冗長化録画装置の切替履歴（RecType, StartTime, EndTime（UTC yyyyMMddHHmmss）, Main/Backup の IPA, Port, Username, Password）</summary>
+        public DataTable RecorderHistory { get; set; }
+
+        /// <summary>ASR500 のカメラID表（Chnl, IPA, ASR500CamID）</summary>
+        public DataTable ASR500CamID { get; set; }
+
+        /// <summary>VI-SVR のカメラID表（Chnl, IPA, VISVRCamID）</summary>
+        public DataTable VISVRCamID { get; set; }
+
+        /// <summary>ダウンロード中か</summary>
+        public bool IsDownloading { get; private set; }
+        #endregion
+
+        /// <summary>
+        /// コンストラクタ（各ドライバの終了・エラー通知を受ける）
+        /// </summary>
+        public ResultDownload()
+        {
+            // ipropsapi はエラーの後にも転送終了を知らせる
+            m_Ps.OnError += delegate { m_Failed = true; };
+            m_Ps.OnFtpStatusCB += delegate(object sender, OnStatus3Args e) { if (e.status == STATUS_END) JobEnd(!m_Failed); };
+            m_Ev.evDownloadStatus += delegate(object sender, Lib.EvApi.DownloadStatus e) { if (e.Status == STATUS_END) JobEnd(true); };
+            m_Ev.evError += delegate { JobEnd(false); };
+            m_Vi.evDownloadStatus += delegate(object sender, Lib.VIApi.DownloadStatus e) { if (e.Status == STATUS_END) JobEnd(true); };
+            m_Vi.evError += delegate { JobEnd(false); };
+            m_Ps.OnErrorEnable = m_Ps.OnFtpStatusCBEnable = 1;
+            m_Ev.DownloadStatusEnable = m_Ev.ErrorEnable = 1;
+            m_Vi.DownloadStatusEnable = m_Vi.ErrorEnable = 1;
+        }
+
+        #region メソッド
+        /// <summary>
+        /// ダウンロードを始める
+        /// </summary>
+        /// <param name="rows">録画検索結果の行（カメラID, 開始日時, 終了日時）</param>
+        /// <param name="folder">保存先フォルダ</param>
+        public void Start(IEnumerable<string[]> rows, string folder)
+        {
+            if (IsDownloading)
+            {
+                return;
+            }
+            m_Jobs.Clear();
+            m_OK = m_NG = 0;
+            m_Cancel = false;
+            foreach (string[] row in rows)
+            {
+                clsRecorder rec;
+                DateTime start = DateTime.ParseExact(row[1], ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
+                DateTime end = DateTime.ParseExact(row[2], ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
+                if (!Recorders.TryGetValue(row[0], out rec))
+                {
+                    m_NG++;
+                    continue;
+                }
+                // DivTime 分ごとに分け、最後のファイルが余りを持つ（10:00-10:12、5分 → 10:00, 10:05, 10:10）
+                for (DateTime from = start; from < end; from = from.AddMinutes(DivTime))
+                {
+                    DateTime to = from.AddMinutes(DivTime) < end ? from.AddMinutes(DivTime) : end;
+                    m_Jobs.Enqueue(new Job
+                    {
+                        Recorder = RecorderAt(rec, from),
+                        Start = from,
+                        End = to,
+                        Path = Path.Combine(folder, row[0] + "_" + from.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)),
+                    });
+                }
+            }
+            IsDownloading = true;
+            onChangeDownloadStatus?.Invoke(true, EventArgs.Empty);
+            onFtpMassegeNotify?.Invoke("Download started.", EventArgs.Empty);
+            Next();
+        }
+
+        /// <summary>
+        /// ダウンロードをやめる（実行中のファイルの終了を待って終わる）
+        /// </summary>
+        public void Cancel()
+        {
+            if (m_Current == null)
+            {
+                return;
+            }
+            m_Cancel = true;
+            switch (m_Current.Recorder.DeviceType)
+            {
+                case DEVICE_ASR500:
+                    m_Ev.CancelDownload();
+                    break;
+                case DEVICE_VISVR:
+                    m_Vi.CancelDownload();
+                    break;
+                default:
+                    m_Ps.FtpCancel();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// ドライバを手放す（実行中のダウンロードはやめ、以後の通知を受けない）
+        /// </summary>
+        public void Unload()
+        {
+            Cancel();
+            m_Ps.OnErrorEnable = m_Ps.OnFtpStatusCBEnable = 0;
+            m_Ev.DownloadStatusEnable = m_Ev.ErrorEnable = 0;
+            m_Vi.DownloadStatusEnable = m_Vi.ErrorEnable = 0;
+            m_Ps.Close();
+            m_Ev.Close();
+            m_Vi.Close();
+        }
+
+        /// <summary>
+        /// 次のファイルを始める（始められないファイルは失敗に数える）。無ければ終わる
+        /// </summary>
+        private void Next()
+        {
+            while (!m_Cancel && m_Jobs.Count > 0)
+            {
+                m_Current = m_Jobs.Dequeue();
+                m_Failed = false;
+                if (Begin(m_Current) == 0)
+                {
+                    return;
+                }
+                m_NG++;
+            }
+            m_Current = null;
+            m_Jobs.Clear();
+            IsDownloading = false;
+            onChangeDownloadStatus?.Invoke(false, EventArgs.Empty);
+            onFtpMassegeNotify?.Invoke(m_Cancel ? "Download canceled." : "Download finished (OK: " + m_OK + ", NG: " + m_NG + ").", EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// ファイルが終わった（成功・失敗を数えて次へ）
+        /// </summary>
+        private void JobEnd(bool ok)
+        {
+            if (m_Current == null)
+            {
+                return;
+            }
+            m_Ps.Close();
+            m_Ev.Close();
+            m_Vi.Close();
+            if (ok)
+            {
+                m_OK++;
+            }
+            else
+            {
+                m_NG++;
+            }
+            Next();
+        }
+
+        /// <summary>
+        /// 1ファイルのダウンロードを録画装置の種別のドライバで始める
+        /// </summary>
+        /// <returns>0=開始、他=始められない</returns>
+        private int Begin(Job job)
+        {
+            clsRecorder rec = job.Recorder;
+            string start = job.Start.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
+            string end = job.End.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
+            string camID;
+            switch (rec.DeviceType)
+            {
+                case DEVICE_ASR500:
+                    m_Ev.IPAddr = rec.IPAddr;
+                    m_Ev.Port = (ushort)rec.PortNo;
+                    m_Ev.UserName = rec.UserName;
+                    m_Ev.Password = rec.PassWD;
+                    camID = XMLServerInfo.getASR500CameraID((short)rec.ChNo, rec.IPAddr, ASR500CamID);
+                    if (camID.Length == 0 || m_Ev.Open() != 0)
+                    {
+                        return -1;
+                    }
+                    return m_Ev.Download((uint)m_Ev.CameraID2Index(uint.Parse(camID)), start, end, DEVICE_ASR500, job.Path, DATA_VIDEO);
+                case DEVICE_VISVR:
+                    m_Vi.IPAddr = rec.IPAddr;
+                    m_Vi.Port = (ushort)rec.PortNo;
+                    m_Vi.UserName = rec.UserName;
+                    m_Vi.Password = rec.PassWD;
+                    camID = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, rec.IPAddr, VISVRCamID);
+                    if (camID.Length == 0 || m_Vi.Open() != 0)
+                    {
+                        return -1;
+                    }
+                    return m_Vi.Download(uint.Parse(camID), start, end, DEVICE_VISVR, job.Path, DATA_VIDEO);
+                default:
+                    m_Ps.IPAddr = rec.IPAddr;
+                    m_Ps.HttpPort = rec.PortNo;
+                    m_Ps.FtpPort = FTP_PORT;
+                    // 録画装置種別からドライバの機種コードへ（1,2:HD7/HD6→4 3:HD3→0 6:NX4→6 他→1）
+                    m_Ps.DeviceType = (rec.DeviceType == 1 || rec.DeviceType == 2) ? 4 : rec.DeviceType == 3 ? 0 : rec.DeviceType == 6 ? 6 : 1;
+                    m_Ps.UserName = rec.UserName;
+                    m_Ps.Password = rec.PassWD;
+                    if (m_Ps.Open() != 0)
+                    {
+                        return -1;
+                    }
+                    return m_Ps.FtpGet(rec.ChNo, start, end, DATA_VIDEO, int.MaxValue, job.Path, 1);
+            }
+        }
+
+        /// <summary>
+        /// その時刻に録画していた録画装置。切替履歴で主か予備のアドレスとポートが合い、期間がその時刻を
+        /// 含む最初の行が決める（RecType 0=主、他=予備）。無ければ検索に使った録画装置
+        /// </summary>
+        private clsRecorder RecorderAt(clsRecorder rec, DateTime time)
+        {
+            if (RecorderHistory == null)
+            {
+                return rec;
+            }
+            long utc = long.Parse(time.ToUniversalTime().ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
+            foreach (DataRow row in RecorderHistory.Rows)
+            {
+                bool isMain = (string)row["MainIPA"] == rec.IPAddr && Convert.ToInt32(row["MainPort"]) == rec.PortNo;
+                bool isBackup = (string)row["BackupIPA"] == rec.IPAddr && Convert.ToInt32(row["BackupPort"]) == rec.PortNo;
+                if ((isMain || isBackup) && Convert.ToInt64(row["StartTime"]) <= utc && utc <= Convert.ToInt64(row["EndTime"]))
+                {
+                    string side = Convert.ToInt32(row["RecType"]) == 0 ? "Main" : "Backup";
+                    return new clsRecorder
+                    {
+                        ChNo = rec.ChNo,
+                        DeviceType = rec.DeviceType,
+                        IPAddr = (string)row[side + "IPA"],
+                        PortNo = Convert.ToInt32(row[side + "Port"]),
+                        UserName = (string)row[side + "Username"],
+                        PassWD = (string)row[side + "Password"],
+                    };
+                }
+            }
+            return rec;
+        }
+        #endregion
+    }
+}

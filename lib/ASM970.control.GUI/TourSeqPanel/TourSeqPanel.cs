@@ -1,0 +1,53 @@
+using System;
+using System.Windows.Controls;
+
+namespace ASM970.control.GUI.TourSeqPanel
+{
+    /// <summary>
+    /// ツアーシーケンスの操作パネル：選んだツアーを示し、操作ボタンを知らせる
+    /// </summary>
+    public class TourSeqPanel : UserControl
+    {
+        #region メンバ
+        private readonly TextBlock m_Title = new TextBlock();
+        private int m_SeqID;
+        #endregion
+
+        #region プロパティ・イベント
+        /// <summary>シーケンス種別（ASM970.Lib.Common.SeqType、既定は TOUR）</summary>
+        public int SeqType { get; set; } = (int)Lib.Common.SeqType.TOUR;
+
+        /// <summary>操作するツアーのID</summary>
+        public int SeqID
+        {
+            get { return m_SeqID; }
+            set
+            {
+                m_SeqID = value;
+                m_Title.Text = "Tour " + value;
+            }
+        }
+
+        /// <summary>操作ボタンが押された（0:再生 1:一時停止 2:前 3:次 4:停止）</summary>
+        public event EventHandler<int> onSeqCtlClick;
+        #endregion
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public TourSeqPanel()
+        {
+            StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal };
+            panel.Children.Add(m_Title);
+            string[] captions = { "Play", "Pause", "Up", "Down", "Stop" };
+            for (int i = 0; i < captions.Length; i++)
+            {
+                int code = i;
+                Button button = new Button { Content = captions[i] };
+                button.Click += delegate { onSeqCtlClick?.Invoke(this, code); };
+                panel.Children.Add(button);
+            }
+            Content = panel;
+        }
+    }
+}
