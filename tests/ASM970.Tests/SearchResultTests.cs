@@ -25,8 +25,9 @@ namespace ASM970.Tests
         public SearchResultTests()
         {
             Directory.CreateDirectory(m_folder);
-            m_download.onChangeDownloadStatus += (s, e) => { m_status.Add(s); if (!(bool)s) m_done.Set(); };
-            m_download.onFtpMassegeNotify += (s, e) => m_messages.Add((string)s);
+            m_download.onChangeDownloadStatus += (s, e) => m_status.Add(s);
+            // The closing message follows the status change to false.
+            m_download.onFtpMassegeNotify += (s, e) => { m_messages.Add((string)s); if (!(bool)m_status.Last()) m_done.Set(); };
         }
 
         public void Dispose()
