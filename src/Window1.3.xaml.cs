@@ -24,7 +24,6 @@ using System.Xml.Linq;
 using ASM970.Lib.XML;
 using ASM970.control.GUI.PBPanel;
 using ASM970.control.GUI.MainWindow;
-using ASM970.control.GUI.MessagePanel;
 using ASM970.control.GUI.CPanel;
 using ASM970.control.GUI.CPanel.comm;
 using ASM970.Lib.libimapi2;
