@@ -3826,7 +3826,12 @@ namespace ASM970.control.GUI.MainWindow
         #region FireAlarmWindow ボタン
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-
+            Window owner = Window.GetWindow(this);
+            if (owner != null)
+            {
+                owner.Closing += Window_Closing;
+                owner.Closed += Window_Closed;
+            }
         }
 
         /// <summary>
@@ -4287,7 +4292,7 @@ namespace ASM970.control.GUI.MainWindow
                         {
                             da.IPA = (String)row[MAIN_IPA_STR];
                             da.HttpPort = (Int16)row[MAIN_PORT_STR];
-                            da.Username = (String)row[MAIN_USER_STR];
+                            da.UserName = (String)row[MAIN_USER_STR];
                             da.Password = (String)row[MAIN_PASSWD_STR];
                         }
                         else
@@ -4295,7 +4300,7 @@ namespace ASM970.control.GUI.MainWindow
                             // ビデオレコーダー予備判断
                             da.IPA = (String)row[BACKUP_IPA_STR];
                             da.HttpPort = (Int16)row[BACKUP_PORT_STR];
-                            da.Username = (String)row[BACKUP_USER_STR];
+                            da.UserName = (String)row[BACKUP_USER_STR];
                             da.Password = (String)row[BACKUP_PASSWD_STR];
                         }
                         break;

@@ -70,6 +70,11 @@ namespace ASM970.Lib.libimapi2
     /// <summary>ファイルシステムイメージのフォルダ</summary>
     public interface IFsiDirectoryItem
     {
+        /// <summary>ファイルを加える</summary>
+        void AddFile(string path, IStream fileData);
+
+        /// <summary>フォルダを中身ごと加える</summary>
+        void AddTree(string sourceDirectory, bool includeBaseDirectory);
     }
 
     /// <summary>

@@ -164,7 +164,7 @@ namespace ASM970.Tests
             return Path.Combine(clsCtrlOpeLog.GetOpeLogFolderPath(), "OpeLog_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -174,7 +174,7 @@ namespace ASM970.Tests
         }
 
         /// <summary>Starts a search and waits (at most 30 s) for its end event.</summary>
-        private static T Run<T>(Action<Action<T>> start) where T : class
+        internal static T Run<T>(Action<Action<T>> start) where T : class
         {
             T result = null;
             using (ManualResetEventSlim ended = new ManualResetEventSlim())
@@ -188,7 +188,7 @@ namespace ASM970.Tests
         /// <summary>
         /// A small passive-mode FTP server on a free loopback port, serving a temporary folder.
         /// </summary>
-        private sealed class FakeFtpServer : IDisposable
+        internal sealed class FakeFtpServer : IDisposable
         {
             private readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly string m_root = Path.Combine(Path.GetTempPath(), "ftp" + Guid.NewGuid().ToString("N"));

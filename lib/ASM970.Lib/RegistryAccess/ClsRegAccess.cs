@@ -31,6 +31,18 @@ namespace ASM970.Lib.RegistryAccess
         }
 
         /// <summary>
+        /// 数値を取得する（範囲の制限なし）。値が無い場合は既定値を書き込んで返す
+        /// </summary>
+        /// <param name="key">キー</param>
+        /// <param name="name">値の名前</param>
+        /// <param name="defaultValue">既定値</param>
+        /// <returns>設定値</returns>
+        public int getRegData(string key, string name, int defaultValue)
+        {
+            return getRegData(key, name, defaultValue, int.MinValue, int.MaxValue);
+        }
+
+        /// <summary>
         /// 文字列を取得する。値が無い場合は既定値を書き込んで返す
         /// </summary>
         /// <param name="key">キー</param>
