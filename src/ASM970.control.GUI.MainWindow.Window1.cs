@@ -13,7 +13,6 @@ using ASM970.control.GUI.LPanel;
 using ASM970.control.GUI.RPanel;
 using ASM970.control.GUI.MapCtrl;
 using ASM970.control.GUI.PBPanel;
-using ASM970.control.GUI.MPanel;
 using ASM970.control.GUI.SRPanel;
 using ASM970.Lib.Common;
 using ASM970.control.GUI.MainWindow.Properties;

@@ -3,7 +3,7 @@ namespace ASM970.control.GUI.MainWindow
     /// <summary>
     /// システム設定（レジストリ System から読む値）
     /// </summary>
-    internal class ASM970SystemData
+    public class ASM970SystemData
     {
         /// <summary>言語（0:英語 1:中国語 3:英語(GB)）</summary>
         public int Language { get; set; }

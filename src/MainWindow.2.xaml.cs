@@ -15,6 +15,7 @@ using ASM970.control.GUI.FMPanel.FaceMatching;
 using ASM970.control.GUI.FRPanel;
 using ASM970.control.GUI.RPanel;
 using ASM970.Lib.Alarm;
+using ASM970.Lib.FireAlarmPaser;
 using ASM970.Lib.RegistryAccess;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.XML;
@@ -721,7 +722,7 @@ namespace ASM970.control.GUI.MainWindow
                         paraStatus.mpuPort = 1818;
                         paraStatus.mpuMainIPA = mpuMainIPA;
                         paraStatus.mpuBackIPA = mpuBackIPA;
-                        EnqueuePanaAlm(ref paraStatus);
+                        EnqueueMelbetecAlm(ref paraStatus);
                     }
                 }
             }

@@ -841,6 +841,7 @@ namespace ASM970.control.GUI.MainWindow
           this._syncEventsMelbetecAlm  = new SyncEvents();
           this._sendMelbetecAlm        = new MelbetecAlmSender(_queueFireMelbetecAlarm, _syncEventsMelbetecAlm);
           this._sendMelbetecAlmTread   = new Thread(new ThreadStart(_sendMelbetecAlm.ThreadRun));
+          _sendMelbetecAlmTread.IsBackground = true;
           _sendMelbetecAlmTread.Start();
         }
 

@@ -111,14 +111,14 @@ namespace ASM970.control.GUI.MainWindow
             if (this.Dispatcher.CheckAccess())
             {
                 // アクセス権が良ければ直接呼び出す
-                GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), out monPos, out monWinNum);
+                GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), ref monPos, ref monWinNum);
             }
             else
             {
                 // 他スレッドのオブジェクトにアクセスする場合、UI Threadで行わなければならない
                 Action action = delegate()
                 {
-                    GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), out monPos, out monWinNum);
+                    GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), ref monPos, ref monWinNum);
                 };
                 Dispatcher.Invoke(action);
             }
@@ -320,13 +320,13 @@ namespace ASM970.control.GUI.MainWindow
             // are ready before cc is indexed.
             if (this.Dispatcher.CheckAccess())
             {
-                GetHomeMonitorPosition(MonitorID, out monPos, out monWinNum);
+                GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
             }
             else
             {
                 Action action = delegate()
                 {
-                    GetHomeMonitorPosition(MonitorID, out monPos, out monWinNum);
+                    GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
                 };
                 Dispatcher.Invoke(action);
             }
@@ -398,13 +398,13 @@ namespace ASM970.control.GUI.MainWindow
             bool ret = false;
             if (this.Dispatcher.CheckAccess())
             {
-                ret = GetHomeMonitorPosition(MonitorID, out monPos, out monWinNum);
+                ret = GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
             }
             else
             {
                 Action action = delegate()
                 {
-                    ret = GetHomeMonitorPosition(MonitorID, out monPos, out monWinNum);
+                    ret = GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
                 };
                 Dispatcher.Invoke(action);
             }

@@ -6,7 +6,6 @@ using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.WriteLog;
 using ASM970.Lib.RegistryAccess;
 using System.Windows.Interop;
-using ASM970.control.GUI.ImageAdjust;
 using ASM970.Lib.Common;
 using ASM970.control.GUI.SPanel;
 using System.Windows.Threading;

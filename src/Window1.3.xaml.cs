@@ -25,7 +25,6 @@ using ASM970.Lib.XML;
 using ASM970.control.GUI.PBPanel;
 using ASM970.control.GUI.MainWindow;
 using ASM970.control.GUI.CPanel;
-using ASM970.control.GUI.CPanel.comm;
 using ASM970.Lib.libimapi2;
 using ASM970.Lib.ResolveHost;
 using System.Data;
@@ -35,11 +34,7 @@ using System.ComponentModel.Design;
 using System.Collections.Concurrent;
 using ASM970.Lib.Alarm;
 using ASM970.control.GUI.FMPanel.FaceMatching;
-using ASM970.control.GUI.UserInfo;
-using ASM970.control.GUI.ReceiverPanel;
-using ASM970.control.WinRegistry;
 using System.Windows.Forms.Integration;
-using ASM970.control.GUI.UserInfo.UserInfoViewer;
 using ASM970.Lib.ClsPostgreSQL;
 #endregion
 

@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using ASM970.control.GUI.ORPanel;
 using ASM970.control.GUI.MapCtrl;
-using ASM970.control.GUI.Resource;
 using ASM970.control.GUI.CPanel;
 
 

@@ -8,23 +8,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Resources;
 
-using ASM970.control.GUI.AccessControl;
-using ASM970.control.GUI.ACUnlockPanel;
-using ASM970.control.GUI.ASM970ARPanel;
-using ASM970.control.GUI.AuthorityListPanel;
-using ASM970.control.GUI.CamPanel;
-using ASM970.control.GUI.CommonCtrlCls;
-using ASM970.control.GUI.GroupPreSettingPanel;
 using ASM970.control.GUI.GroupSeqPanel;
-using ASM970.control.GUI.GroupSoloPanel;
 using ASM970.control.GUI.IPanel;
 using ASM970.control.GUI.LPanel;
-using ASM970.control.GUI.MonPanel;
-using ASM970.control.GUI.OPanel;
-using ASM970.control.GUI.PasswordPanel;
 using ASM970.control.GUI.PBPanel;
 using ASM970.control.GUI.RPanel;
-using ASM970.control.GUI.RecStatusDisplay;
 using ASM970.control.GUI.SPanel;
 using ASM970.control.GUI.TourSeqPanel;
 using ASM970.control.GUI.WriteLog;
@@ -44,9 +32,6 @@ using ASM970.Lib.Cu950;
 using ASM970.Lib.ipropsapi;
 
 using SX850Lib;
-using ASM970.control.GUI.FaceRecogGUI;
-using ASM970.control.GUI.FaceRecogGUI.ex;
-using ASM970.control.GUI.FaceRecogGUI.ex.out_put;
 
 //注意注意注意注意！！！！Lib_Common　は直接的に参照してはいけません！
 //必ず、Lib_xxxxx(独自のクラスライブラリ)経由で使ってください

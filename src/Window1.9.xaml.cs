@@ -8,23 +8,18 @@ using System.Windows.Threading;
 using SX850Lib;
 
 
-using ASM970Controller;
 
 using System.Xml.XPath;
 
 
 using ASM970.Lib.Alarm;
-using ASM970.control.GUI.Dialog;
 using ASM970.Lib.Common;
 using ASM970.Lib.XML;
 using ASM970.Lib.Cu950;
 using ASM970.Lib.WriteLog;
 
-using ASM970.control.GUI.Event;
 using ASM970.control.GUI.WriteLog;
-using ASM970.control.GUI.Language;
 
-using ASM970.control.GUI.LogWindow;
 using ASM970.control.GUI.CPanel;
 using ASM970.control.GUI.RPanel;
 

@@ -342,7 +342,7 @@ namespace ASM970.control.GUI.MainWindow
                 m_mpu.Close();
 
                 //PSAPIライブラリーの解放
-                Rpanel.unloasPSAPI();
+                Rpanel.unloadPSAPI();
                 //画像一致結果一覧のPSAPIライブラリーの解放
                 SRpanel.unloadPSAPI();
                 //映像大画面画面が開いているならば

@@ -80,6 +80,9 @@ namespace ASM970.Lib.Cu950
         /// <summary>最後に選ばれたモニター・カメラ・録画機の ID</summary>
         public int CurrentSelID { get; private set; }
 
+        /// <summary>最後に押されたキーとともに入力された番号（モニター・カメラ番号など）</summary>
+        public int KeyNumber { get; private set; }
+
         /// <summary>録画機が再生中</summary>
         public bool IsDvrPlay
         {
@@ -166,6 +169,7 @@ namespace ASM970.Lib.Cu950
             {
                 return;
             }
+            KeyNumber = e.Number;
             Raise(KeyDownEX, e);
             Raise(KeyPressEX, e);
             Raise(KeyUpEX, e);

@@ -132,14 +132,11 @@ namespace SX850Lib
 
         #region 接続
         /// <summary>
-        /// ログオン。接続できれば接続通知（0x0A）、できなければエラー通知（29）を返す。
+        /// ログオン（閉じた後も新しい接続を始める）。接続できれば接続通知（0x0A）、できなければエラー通知（29）を返す。
         /// </summary>
         public short LogOn(int UserID, double Password)
         {
-            if (m_Closed)
-            {
-                return RC_NOT_CONNECTED;
-            }
+            m_Closed = false;
             int requestID = ++m_RequestID;
             IPAddress remote;
             string local = null;
@@ -185,7 +182,7 @@ namespace SX850Lib
         }
 
         /// <summary>
-        /// 接続を閉じる。以後のコマンドは受け付けず、イベントも出さない。
+        /// 接続を閉じる。次のログオンまでコマンドは受け付けず、イベントも出さない。
         /// </summary>
         public void Close()
         {

@@ -145,6 +145,23 @@ namespace ASM970.Tests
         }
 
         [Fact]
+        public void MonitorLayout_SavedPerMonitorWindow_IsReadBackAtLogin()
+        {
+            MonitorState saved = new MonitorState();
+            saved.ViewDiv[1] = 4;
+            saved.DispPatern[1] = 2;
+            m_xs.CCNumber = 2;
+            m_xs.MonitorWindowNumber = 2;
+            m_xs.makeFile(saved);
+
+            MonitorState read = m_xs.getMonitorState();
+
+            // Window 2 keeps its split; window 1 was never saved and starts undivided.
+            Assert.Equal(new short[] { 1, 4, 1, 1 }, read.ViewDiv);
+            Assert.Equal(new short[] { 0, 2, 0, 0 }, read.DispPatern);
+        }
+
+        [Fact]
         public void ServerDown_CachedCopiesAreUsed_OtherReadsFail()
         {
             string recorders = m_xs.getStructureList(5, 0, 1).XmlData;

@@ -570,6 +570,22 @@ namespace ASM970.Lib.XML
         }
 
         /// <summary>
+        /// 保存した各モニタの画面分割状態（保存の無いモニタは1分割・1面目）
+        /// </summary>
+        public MonitorState getMonitorState()
+        {
+            MonitorState state = new MonitorState();
+            XElement root = parse(readCache(MonitorFile));
+            for (int i = 0; i < MonitorState.MaxMonitorWindow; i++)
+            {
+                XElement mon = root?.Elements("Monitor").FirstOrDefault(e => (int)e.Attribute("No") == i + 1);
+                state.ViewDiv[i] = (short?)(int?)mon?.Attribute("ViewDiv") ?? 1;
+                state.DispPatern[i] = (short?)(int?)mon?.Attribute("DispPatern") ?? 0;
+            }
+            return state;
+        }
+
+        /// <summary>
         /// MonitorWindowNumber のモニタの画面分割状態を保存する
         /// </summary>
         public void makeFile(MonitorState state)

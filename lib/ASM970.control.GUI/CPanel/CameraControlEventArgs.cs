@@ -83,7 +83,7 @@ namespace ASM970.control.GUI.CPanel
     }
 
     /// <summary>
-    /// 補助機器（1:AUX1 2:AUX2 3:デフロスタ 4:ワイパ、コード 1:入 0:切）
+    /// 補助機器（1:AUX1 2:AUX2 3:デフロスタ 4:ワイパ、コード 1:入 0:切。10～17 は CU950 の補助キー）
     /// </summary>
     public class CameraRcvrCtlElemEventArg : EventArgs
     {

@@ -8,6 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
+using ASM970.Lib.Cu950;
 using ASM970.control.GUI.IPanel;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.XML;
@@ -444,6 +445,79 @@ namespace ASM970.control.GUI.CPanel
                 }
             }
             m_Title.Text = text;
+        }
+        #endregion
+
+        #region CU950の補助キー（補助機器制御 AuxButtonEvent として送る）
+        /// <summary>補助機器制御の種別（1～4 は AUX1～ワイパ）：警報情報キー</summary>
+        private const int RCVR_ALARM_INFO = 10;
+        /// <summary>補助機器制御の種別：アーカイブ（コード 1:開始 0:停止）</summary>
+        private const int RCVR_ARCHIVE = 11;
+        /// <summary>補助機器制御の種別：ミュート解除</summary>
+        private const int RCVR_MUTE_CLEAR = 12;
+        /// <summary>補助機器制御の種別：CDR選択などのキー</summary>
+        private const int RCVR_KEY = 13;
+        /// <summary>補助機器制御の種別：LDMキー</summary>
+        private const int RCVR_LDM = 14;
+        /// <summary>補助機器制御の種別：LDM表示キー</summary>
+        private const int RCVR_LDM_DISPLAY = 15;
+        /// <summary>補助機器制御の種別：本局ユニット選択（正方向）</summary>
+        private const int RCVR_REMOTE_OUT_FORWARD = 16;
+        /// <summary>補助機器制御の種別：本局ユニット選択（逆方向）</summary>
+        private const int RCVR_REMOTE_OUT_NEGATIVE = 17;
+
+        /// <summary>警報情報のキー</summary>
+        public void AlarmInfoControl(Cu950Function key)
+        {
+            sendRcvr(RCVR_ALARM_INFO, (int)key);
+        }
+
+        /// <summary>アーカイブの開始(1)・停止(0)</summary>
+        public void ArchiveControl(int code)
+        {
+            sendRcvr(RCVR_ARCHIVE, code);
+        }
+
+        /// <summary>ミュート解除</summary>
+        public void ClearMute()
+        {
+            sendRcvr(RCVR_MUTE_CLEAR, 0);
+        }
+
+        /// <summary>CDR選択・プリセットカメラ録画のキー</summary>
+        public new void KeyDown(Cu950Function key)
+        {
+            sendRcvr(RCVR_KEY, (int)key);
+        }
+
+        /// <summary>LDMのキー</summary>
+        public void LDMControl(Cu950Function key)
+        {
+            sendRcvr(RCVR_LDM, (int)key);
+        }
+
+        /// <summary>LDM表示のキー</summary>
+        public void LDMDisplayControl(Cu950Function key)
+        {
+            sendRcvr(RCVR_LDM_DISPLAY, (int)key);
+        }
+
+        /// <summary>本局ユニット選択（正方向）</summary>
+        public void RemoteOutUnitForward(int forward)
+        {
+            sendRcvr(RCVR_REMOTE_OUT_FORWARD, forward);
+        }
+
+        /// <summary>本局ユニット選択（逆方向）</summary>
+        public void RemoteOutUnitNgative(int forward)
+        {
+            sendRcvr(RCVR_REMOTE_OUT_NEGATIVE, forward);
+        }
+
+        /// <summary>補助機器制御として知らせる</summary>
+        private void sendRcvr(int type, int code)
+        {
+            AuxButtonEvent?.Invoke(this, new CameraRcvrCtlElemEventArg(type, code));
         }
         #endregion
     }

@@ -83,6 +83,9 @@ namespace ASM970.control.GUI.IPanel
         /// <summary>外部アプリケーションボタン</summary>
         public event RoutedEventHandler onExternalAppButtonClick;
 
+        /// <summary>設定ボタン</summary>
+        public event RoutedEventHandler onSetupClick;
+
         /// <summary>ズーム最大の要求（カメラ操作パネルが受ける）</summary>
         internal event EventHandler onZoomMax;
 
@@ -108,6 +111,7 @@ namespace ASM970.control.GUI.IPanel
             panel.Children.Add(button("火災報知", (s, e) => onFireAlarmButtonClick?.Invoke(this, e)));
             panel.Children.Add(button("顔認証", (s, e) => onFaceMatchingButtonClick?.Invoke(this, e)));
             panel.Children.Add(button("高速画像移出", (s, e) => onNdImageConverterClick?.Invoke(this, e)));
+            panel.Children.Add(button("設定", (s, e) => onSetupClick?.Invoke(this, e)));
             panel.Children.Add(m_ExtApp);
             panel.Children.Add(operatorLock);
             panel.Children.Add(m_WindowIcon);
