@@ -135,6 +135,11 @@ namespace ASM970.control.GUI.MainWindow
             // 接続後の準備（XML設定が先、パネルはその後）
             XMLServerSetup();
             opeSetIPAReg();
+            // 主系IPAが取れず強制ログアウトした場合はここで止める
+            if (!string.IsNullOrEmpty(ls.eventType))
+            {
+                return;
+            }
             m_XMLs.DBChecker = true;
             m_XMLs.DBCheckerLocal = true;
             lMon = m_XMLs.getMonitorState();
@@ -152,6 +157,9 @@ namespace ASM970.control.GUI.MainWindow
             FM_InitialSetup();
 
             Show();
+            // 起動時のモニタ確定（0x0C・ErrorState で1段ずつ進む）を始める
+            flgStartMonSelect = true;
+            SelectMonFirst = 0;
             opeHomeMonitorSelect();
             if (!HealthCheckThread.IsBusy)
             {

@@ -789,6 +789,7 @@ namespace ASM970.control.GUI.MainWindow
         private void Spanel_onNotifyVisibility(object sender, VisibleChangeArgs vca)
         {
             OutputLog.OutputLog("[EVENT]Spanel_onNotifyVisibility", ASM970.Lib.WriteLog.LogLevel.DBG);
+            IsOpenSPanel = vca.IsResultVisible;
             // The visibility toggle goes to the alarm log results, the operation log results, or
             // otherwise the recording results.
             if (vca.IsAlarmlog)
@@ -857,6 +858,7 @@ namespace ASM970.control.GUI.MainWindow
         {
             // Exactly one of the three result windows is shown, matching the chosen search type.
             // Recording search is the fallback type.
+            IsOpenSPanel = true;
             if (arg.isAlarmLog)
             {
                 SRpanel.VisibleChangeResultWindow(false);

@@ -417,9 +417,6 @@ namespace ASM970.control.GUI.MainWindow
             // -1 marks that no recorder is selected yet.
             this.m_DVRSelectFor = -1;
 
-            // This handler is attached twice here, so a single stop click runs
-            // Ppanel_onManualRecStopClick twice.
-            this.Ppanel.onManualRecStopClick += new EventHandler<PlayCtlElemEventArg>(Ppanel_onManualRecStopClick);
             this.Ppanel.onPlayCtlElemEvent += new EventHandler<PlayCtlElemEventArg>(Ppanel_onPlayCtlElemEvent);
             this.Ppanel.onGoToDateClick += new EventHandler<PlayCtlElemEventArg>(Ppanel_onGoToDateClick);
             this.Ppanel.onManualRecStartClick += new EventHandler<PlayCtlElemEventArg>(Ppanel_onManualRecStartClick);
