@@ -69,7 +69,7 @@ namespace ASM970.Lib.RegistryAccess
         /// <returns>設定値</returns>
         public int getRegDataPos(string key, string name, int defaultValue)
         {
-            return getRegData(key, name, defaultValue, int.MinValue, int.MaxValue);
+            return getRegData(key, name, defaultValue);
         }
 
         /// <summary>
