@@ -869,6 +869,8 @@ namespace ASM970.control.GUI.MainWindow
             OutputLog.OutputLog("[CALL]MapPanelXMLSetup", LogLevel.Debug5);
 
             Mpanel.MapXMLSetup(m_XMLs);
+            m_Local_Default_MapID = Mpanel.DefaultMapID;
+            Mpanel.MapViewChgFromMapID(m_Local_Default_MapID);
         }
         #endregion
 

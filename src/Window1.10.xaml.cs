@@ -14,6 +14,7 @@ namespace ASM970.control.GUI.MainWindow
     using ASM970.Lib.Cu950;
     using ASM970.Lib.RegistryAccess;
     using ASM970.Lib.RemoteTransObject;
+    using ASM970.Lib.XML;
     using ASM970.control.GUI.CPanel;
     using SX850Lib;
     using ASM970.Lib.WriteLog;
@@ -75,6 +76,16 @@ namespace ASM970.control.GUI.MainWindow
             m_Ipanel.onFaceMatchingButtonClick += new RoutedEventHandler(m_Ipanel_onFaceMatchingButtonClick);
             m_Ipanel.onExternalAppButtonClick += new RoutedEventHandler(m_Ipanel_onExternalAppButtonClick);
             m_Ipanel.onSetupClick += new RoutedEventHandler(m_Ipanel_onSetupClick);
+            m_Ipanel.onSearchClick += new RoutedEventHandler(m_Ipanel_onSearchClick);
+        }
+
+        /// <summary>
+        /// 情報パネルの検索ボタン：検索パネルを開く
+        /// </summary>
+        private void m_Ipanel_onSearchClick(object sender, RoutedEventArgs e)
+        {
+            OutputLog.OutputLog("[EVENT]m_Ipanel_onSearchClick", LogLevel.INFO);
+            ShowCTMode((int)PANEL_SETUP.S_OPEN);
         }
 
         /// <summary>
@@ -155,6 +166,25 @@ namespace ASM970.control.GUI.MainWindow
             FR_InitialSetup();
             FR_StartClient();
             FM_InitialSetup();
+            setupExternalApplication();
+
+            // 前回終了時（Endproc）の下側パネル（getUnderPanelOpenMode の値）とウィンドウの状態に戻す
+            switch (m_XMLs.getOpenMode((int)XMLServerInfo.PANEL_DISP_TYPE.UNDER))
+            {
+                case 1:
+                    ShowCTMode((int)PANEL_SETUP.CHANGE_TYPE);
+                    break;
+                case 2:
+                    ShowCTMode((int)PANEL_SETUP.SEARCH);
+                    break;
+                case 3:
+                    ShowCTMode((int)PANEL_SETUP.CAMERA_LIST);
+                    break;
+                default:
+                    ShowCTMode((int)PANEL_SETUP.SEARCH_SMALL);
+                    break;
+            }
+            WindowState = (WindowState)m_XMLs.getOpenMode((int)XMLServerInfo.PANEL_DISP_TYPE.STATE);
 
             Show();
             // 起動時のモニタ確定（0x0C・ErrorState で1段ずつ進む）を始める

@@ -52,42 +52,83 @@ namespace ASM970.control.GUI.MainWindow
             this.KeyUp += new System.Windows.Input.KeyEventHandler(Window_KeyUp);
             this.StateChanged += new EventHandler(Window_StateChanged);
 
+            // 初回（レジストリに位置・サイズが無い）はこの位置と最小サイズで開く
+            this.Top = 0;
+            this.Left = 0;
+            this.MinWidth = 1024;
+            this.MinHeight = 700;
+
+            // 行：情報バー・各パネル
             Grid_Main = new Grid();
+            Grid_Main.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid_Main.RowDefinitions.Add(new RowDefinition());
 
             windowsFormsHost1 = new WindowsFormsHost();
             wflabel = new System.Windows.Forms.Label();
             windowsFormsHost1.Child = wflabel;
+            // WinForms の子ウインドウは WPF の表示の上に描かれるので見せない
+            windowsFormsHost1.Visibility = Visibility.Collapsed;
             Grid_Main.Children.Add(windowsFormsHost1);
 
             m_Ipanel = new UserCtrlInfoPart();
             Grid_Main.Children.Add(m_Ipanel);
 
+            // 列：左パネル・中央・右パネル　中央の行：地図（結果一覧も）・メッセージ・カメラ制御・再生・検索
             Grid_Parts = new Grid();
+            Grid.SetRow(Grid_Parts, 1);
+            Grid_Parts.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(260) });
+            Grid_Parts.ColumnDefinitions.Add(new ColumnDefinition());
+            Grid_Parts.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(320) });
+            Grid_Parts.RowDefinitions.Add(new RowDefinition());
+            Grid_Parts.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid_Parts.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid_Parts.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid_Parts.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             Lpanel = new MainLeftPanel();
+            Grid.SetRowSpan(Lpanel, 5);
             Grid_Parts.Children.Add(Lpanel);
             this.MsgPanel = new MessagePanel();
+            Grid.SetColumn(this.MsgPanel, 1);
+            Grid.SetRow(this.MsgPanel, 1);
             Grid_Parts.Children.Add(this.MsgPanel);
             Mpanel = new MainMap();
+            Grid.SetColumn(Mpanel, 1);
             Grid_Parts.Children.Add(Mpanel);
             SRpanel = new SearchResultMain();
+            Grid.SetColumn(SRpanel, 1);
             Grid_Parts.Children.Add(SRpanel);
             ARpanel = new AlarmlogResultMain();
+            Grid.SetColumn(ARpanel, 1);
             Grid_Parts.Children.Add(ARpanel);
             ORpanel = new OperationlogResultMain();
+            Grid.SetColumn(ORpanel, 1);
             Grid_Parts.Children.Add(ORpanel);
             Spanel = new SearchPanel();
+            Grid.SetColumn(Spanel, 1);
+            Grid.SetRow(Spanel, 4);
             Grid_Parts.Children.Add(Spanel);
             Ppanel = new PlayBackPanel();
+            Grid.SetColumn(Ppanel, 1);
+            Grid.SetRow(Ppanel, 3);
             Grid_Parts.Children.Add(Ppanel);
             Cpanel = new CameraControlPanel();
+            Grid.SetColumn(Cpanel, 1);
+            Grid.SetRow(Cpanel, 2);
             Grid_Parts.Children.Add(Cpanel);
             Rpanel = new UsrCtrlRightPanelMain();
+            Grid.SetColumn(Rpanel, 2);
+            Grid.SetRowSpan(Rpanel, 5);
             Grid_Parts.Children.Add(Rpanel);
+            // 組み込み表示の顔照合は右パネルの位置（RESULT で右パネルを隠す）
             uc_Face = new UCFaceMatchingBase();
+            Grid.SetColumn(uc_Face, 2);
+            Grid.SetRowSpan(uc_Face, 5);
             Grid_Parts.Children.Add(uc_Face);
             Grid_Main.Children.Add(Grid_Parts);
 
+            // 火災報知パネルは各パネルの上に重ねる
             falm = new FireAlarmWindow();
+            Grid.SetRow(falm, 1);
             Grid_Main.Children.Add(falm);
 
             this.Content = Grid_Main;

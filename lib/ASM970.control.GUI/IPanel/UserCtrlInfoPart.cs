@@ -86,6 +86,9 @@ namespace ASM970.control.GUI.IPanel
         /// <summary>設定ボタン</summary>
         public event RoutedEventHandler onSetupClick;
 
+        /// <summary>検索ボタン</summary>
+        public event RoutedEventHandler onSearchClick;
+
         /// <summary>ズーム最大の要求（カメラ操作パネルが受ける）</summary>
         internal event EventHandler onZoomMax;
 
@@ -111,6 +114,7 @@ namespace ASM970.control.GUI.IPanel
             panel.Children.Add(button("火災報知", (s, e) => onFireAlarmButtonClick?.Invoke(this, e)));
             panel.Children.Add(button("顔認証", (s, e) => onFaceMatchingButtonClick?.Invoke(this, e)));
             panel.Children.Add(button("高速画像移出", (s, e) => onNdImageConverterClick?.Invoke(this, e)));
+            panel.Children.Add(button("検索", (s, e) => onSearchClick?.Invoke(this, e)));
             panel.Children.Add(button("設定", (s, e) => onSetupClick?.Invoke(this, e)));
             panel.Children.Add(m_ExtApp);
             panel.Children.Add(operatorLock);

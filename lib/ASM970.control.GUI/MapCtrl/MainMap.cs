@@ -209,6 +209,12 @@ namespace ASM970.control.GUI.MapCtrl
 
         /// <summary>モニタ操作設定（ドラッグ中の画像の合わせ方）</summary>
         public ClsMonitorControlCustomInfo MonitorControlCustomizeSetting { get; set; }
+
+        /// <summary>既定の地図（地図構成の先頭の地図。無い場合 -1）</summary>
+        public int DefaultMapID
+        {
+            get { return maps().Select(m => (int)m.Attribute("MapID")).DefaultIfEmpty(-1).First(); }
+        }
         #endregion
 
         #region メソッド
