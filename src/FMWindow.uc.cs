@@ -373,11 +373,16 @@ namespace ASM970.control.GUI.MainWindow
         }
 
         /// <summary>
-        /// The panel is detached before disposal so the grid no longer holds it.
+        /// The panel is detached before disposal so the grid no longer holds it, and its events
+        /// are released so that the next window over the same panel is the only one to forward them.
         /// </summary>
         public void Dispose()
         {
             this.grd_Main.Children.Clear();
+            uc_Face.VideoControl -= new VideoControlEventHandler(PageView_VideoControl);
+            uc_Face.FaceMatchingAlarmEvent -= new EventHandler<UCFaceMatchingBase.AlarmNoticeEventArgs>(uc_Face_FaceMatchingAlarmEvent);
+            uc_Face.onMsgDisplay -= new EventHandler(uc_Face_onMsgDisplay);
+            uc_Face.onOpeLogWrite -= new EventHandler(uc_Face_onOpeLogWrite);
             uc_Face.Dispose();
         }
 
