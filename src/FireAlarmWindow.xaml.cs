@@ -2102,6 +2102,7 @@ namespace ASM970.control.GUI.MainWindow
             LogOutPut("[FIRE:CALL]DownloadCancel in FireAlarmWindow");
 
             ShowAllDownloadResult(1);
+            CheckDownloadFile();
             AfterDownloadSetting();
         }
 
@@ -2703,7 +2704,6 @@ namespace ASM970.control.GUI.MainWindow
             if (this.isCancelClick)
             {
                 DownloadCancel();
-                CheckDownloadFile();
                 errorCode = 0;
                 return;
             }
@@ -2764,7 +2764,6 @@ namespace ASM970.control.GUI.MainWindow
             if (this.isCancelClick)
             {
                 DownloadCancel();
-                CheckDownloadFile();
                 errorCode = 0;
                 return;
             }
@@ -2807,7 +2806,6 @@ namespace ASM970.control.GUI.MainWindow
             if (this.isCancelClick)
             {
                 DownloadCancel();
-                CheckDownloadFile();
                 errorCode = 0;
                 return;
             }
@@ -2835,7 +2833,6 @@ namespace ASM970.control.GUI.MainWindow
             if (this.isCancelClick)
             {
                 this.DownloadCancel();
-                this.CheckDownloadFile();
                 errorCode = 0;
                 return;
             }
@@ -2920,7 +2917,6 @@ namespace ASM970.control.GUI.MainWindow
             if (this.isCancelClick)
             {
                 this.DownloadCancel();
-                this.CheckDownloadFile();
                 errorCode = 0;
                 return;
             }
@@ -2964,7 +2960,6 @@ namespace ASM970.control.GUI.MainWindow
             if (this.isCancelClick)
             {
                 this.DownloadCancel();
-                this.CheckDownloadFile();
                 errorCode = 0;
                 return;
             }
@@ -3847,6 +3842,7 @@ namespace ASM970.control.GUI.MainWindow
         /// </summary>
         private void opeClose()
         {
+            Close();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -616,21 +616,17 @@ namespace ASM970.control.GUI.MainWindow
             }
         }
         /// <summary>
-        /// Only Alt+F4 is caught here. It is cancelled and sent through opeClose, so the window is
-        /// hidden with the save prompt instead of being destroyed. A close from any other source is
-        /// not cancelled.
+        /// Every close by the user (the title-bar X, Alt+F4, the system menu) is cancelled and sent
+        /// through opeClose, so the window is hidden with the save prompt instead of being
+        /// destroyed, and Window1 can show it again. Only the program's own close, at exit after
+        /// the main window has hidden itself, goes ahead.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (Keyboard.IsKeyDown(Key.F4))
+            if (this.Owner != null && this.Owner.IsVisible)
             {
-                // Equals needs Alt and nothing else, so Ctrl+Alt+F4 and similar combinations are
-                // not caught.
-                if (Keyboard.Modifiers.Equals(ModifierKeys.Alt))
-                {
-                    e.Cancel = true;
-                    opeClose();
-                }
+                e.Cancel = true;
+                opeClose();
             }
         }
         /// <summary>

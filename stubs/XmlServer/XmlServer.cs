@@ -1,10 +1,13 @@
 // Stand-in for the ASM970 XML settings server (port 9090 on the controller server), which
 // XMLServerInfo reads over HTTP. It serves the XML files of a folder, so a request for
-// /1/structure4.xml returns <folder>/1/structure4.xml; a missing file answers 404.
+// /1/structure4.xml returns <folder>/1/structure4.xml; a missing file answers 404. It grants no
+// licence: every flag of a License element is served "0", whatever the file says.
 // Start: mono XmlServer.exe <folder> <port>   (sample folder: stubs/XmlServer/sample)
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace ASM970.Stubs.XmlServer
 {
@@ -35,7 +38,9 @@ namespace ASM970.Stubs.XmlServer
                 HttpListenerResponse res = ctx.Response;
                 if (File.Exists(file))
                 {
-                    byte[] body = File.ReadAllBytes(file);
+                    string text = Regex.Replace(File.ReadAllText(file), "<License\\b[^>]*>",
+                        delegate(Match license) { return Regex.Replace(license.Value, "=\"[^\"]*\"", "=\"0\""); });
+                    byte[] body = Encoding.UTF8.GetBytes(text);
                     res.ContentType = "text/xml; charset=utf-8";
                     res.ContentLength64 = body.Length;
                     res.OutputStream.Write(body, 0, body.Length);

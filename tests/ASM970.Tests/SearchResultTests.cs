@@ -95,19 +95,47 @@ namespace ASM970.Tests
         public void Download_CountsUnknownCamerasAndUnreachableRecordersAsFailed()
         {
             ResultDownload.Recorders["1000002"] = new clsRecorder { IPAddr = "192.0.2.1", PortNo = 8101, ChNo = 2, DeviceType = 1 };
-            ResultDownload.Recorders["1000003"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8102, ChNo = 1, DeviceType = 4 };
 
             m_download.Start(new[]
             {
                 new[] { "1000002", "2024/03/05 14:00:00", "2024/03/05 14:00:10" },
                 new[] { "1009999", "2024/03/05 14:00:00", "2024/03/05 14:00:10" },
-                // ASR500 with no camera ID for its channel
-                new[] { "1000003", "2024/03/05 14:00:00", "2024/03/05 14:00:10" },
             }, m_folder);
 
             Assert.True(m_done.WaitOne(10000));
-            Assert.Equal("Download finished (OK: 0, NG: 3).", m_messages.Last());
+            Assert.Equal("Download finished (OK: 0, NG: 2).", m_messages.Last());
             Assert.Empty(Directory.GetFiles(m_folder));
+        }
+
+        [Fact]
+        public void Download_TakesEachCameraThroughTheDriverOfItsCameraTable()
+        {
+            // As in the sample structure, every recorder has the same type: only the camera tables
+            // tell the ASR500 and VI-SVR cameras from the others.
+            ResultDownload.Recorders["1000011"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 1, DeviceType = 4 };
+            ResultDownload.Recorders["1000012"] = new clsRecorder { IPAddr = "127.0.0.2", PortNo = 8102, ChNo = 1, DeviceType = 4 };
+            ResultDownload.Recorders["1000013"] = new clsRecorder { IPAddr = "127.0.0.3", PortNo = 8103, ChNo = 1, DeviceType = 4 };
+            m_download.ASR500CamID = CameraTable("ASR500CamID", "127.0.0.2", "1001");
+            m_download.VISVRCamID = CameraTable("VISVRCamID", "127.0.0.3", "2001");
+
+            m_download.Start(new[] { "1000011", "1000012", "1000013" }.Select(id => new[] { id, "2024/03/05 14:00:00", "2024/03/05 14:00:10" }), m_folder);
+
+            Assert.True(m_done.WaitOne(10000));
+            Assert.Equal("Download finished (OK: 3, NG: 0).", m_messages.Last());
+            // The stand-in recorder writes the camera as each driver names it: the FTP channel,
+            // the ASR500 index (camera ID - 1), the VI-SVR camera ID.
+            Assert.Equal(new[] { "1000011_20240305140000.n3r CH1", "1000012_20240305140000.avi CH1000", "1000013_20240305140000.avi CAM2001" },
+                Directory.GetFiles(m_folder).OrderBy(f => f).Select(f => Path.GetFileName(f) + " " + File.ReadLines(f).First().Substring(20).TrimEnd()));
+        }
+
+        private static DataTable CameraTable(string column, string ipa, string camID)
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("Chnl", typeof(int));
+            table.Columns.Add("IPA", typeof(string));
+            table.Columns.Add(column, typeof(string));
+            table.Rows.Add(1, ipa, camID);
+            return table;
         }
 
         [Fact]

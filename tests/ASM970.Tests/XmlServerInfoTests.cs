@@ -102,7 +102,7 @@ namespace ASM970.Tests
 
             // The network camera 2 on recorder 2, channel 1: the recorder's connection and type.
             clsRecorder rec = m_xs.getRecorderInfo(1, 2);
-            Assert.Equal(new object[] { 1, 4, "127.0.0.1", 8102 }, new object[] { rec.ChNo, rec.DeviceType, rec.IPAddr, rec.PortNo });
+            Assert.Equal(new object[] { 1, 4, "127.0.0.2", 8102 }, new object[] { rec.ChNo, rec.DeviceType, rec.IPAddr, rec.PortNo });
 
             // A unit the server does not know.
             Assert.Equal(-1, m_xs.getStructureList(4, 0, 2).ErrorCode);
@@ -111,7 +111,8 @@ namespace ASM970.Tests
         [Fact]
         public void FeatureFlagsAndUserRights_AreReadFromServerInfo()
         {
-            Assert.True(m_xs.IsFireAlarmControl);
+            // The stand-in grants no licence.
+            Assert.False(m_xs.IsFireAlarmControl);
             Assert.False(m_xs.IsFaceMatchingControl);
             Assert.False(m_xs.IsVisibilityEnhancementLicense);
             Assert.True(m_xs.isGlobal);
@@ -165,7 +166,7 @@ namespace ASM970.Tests
         public void ServerDown_CachedCopiesAreUsed_OtherReadsFail()
         {
             string recorders = m_xs.getStructureList(5, 0, 1).XmlData;
-            Assert.True(m_xs.IsFireAlarmControl);
+            Assert.True(m_xs.IsASM970Setup);
 
             m_server.Kill();
             m_server.WaitForExit(5000);
@@ -179,8 +180,16 @@ namespace ASM970.Tests
             Assert.Equal(string.Empty, m_xs.getHealthCheckStatus(1));
             Assert.Equal(string.Empty, m_xs.getControllerDate);
 
-            // A new session on the same server reads the cached server info.
-            Assert.True(NewInfo(0).IsFireAlarmControl);
+            // A new session on the same server reads the cached server info, but no licence from
+            // it, even when the cache is edited by hand.
+            string cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                "Lorvolin", "ASM970", "XML", "127.0.0.1_" + m_port, "serverinfo.xml");
+            XElement info = XElement.Load(cache);
+            info.Element("License").SetAttributeValue("FireAlarmControl", "1");
+            info.Save(cache);
+            XMLServerInfo offline = NewInfo(0);
+            Assert.True(offline.IsASM970Setup);
+            Assert.False(offline.IsFireAlarmControl);
 
             m_xs.DeleteStructureList(5, 0, 1);
             Assert.Equal(-1, m_xs.getStructureList(5, 0, 1).ErrorCode);

@@ -601,7 +601,7 @@ namespace ASM970.Lib.XML
 
         #region 内部処理
         /// <summary>
-        /// サーバ情報（初回参照時にサーバから取得、取得できなければキャッシュ）。
+        /// サーバ情報（初回参照時にサーバから取得、取得できなければ License 要素を除いたキャッシュ）。
         /// DBVersion がキャッシュと違う場合はユニット毎のキャッシュを捨てる
         /// </summary>
         private XElement ServerInfo
@@ -619,6 +619,11 @@ namespace ASM970.Lib.XML
                             dropUnitCaches();
                         }
                         writeCache(ServerInfoFile, info.ToString());
+                    }
+                    else if (cached != null)
+                    {
+                        // ライセンスはサーバの応答からだけ読む（応答が無ければどの機能も無効）
+                        cached.Elements("License").Remove();
                     }
                     m_ServerInfo = info ?? cached ?? new XElement("ServerInfo");
                 }

@@ -13,15 +13,11 @@ namespace ASM970.control.GUI.SRPanel
 {
     /// <summary>
     /// 検索結果の録画を録画装置からダウンロードする（DivTime 分ごとのファイルに分けて1つずつ）。
-    /// 録画装置の種別 4:ASR500 は EvApi、5:VI-SVR は VIApi、他は ipropsapi の FTP を使う
+    /// ASR500 のカメラID表にあるカメラは EvApi、VI-SVR の表にあるカメラは VIApi、他は ipropsapi の FTP を使う
     /// </summary>
     public class ResultDownload
     {
         #region 定数
-        /// <summary>録画装置種別: ASR500</summary>
-        private const int DEVICE_ASR500 = 4;
-        /// <summary>録画装置種別: VI-SVR</summary>
-        private const int DEVICE_VISVR = 5;
         /// <summary>録画装置のFTPポート</summary>
         private const int FTP_PORT = 21;
         /// <summary>状態: 転送終了</summary>
@@ -34,6 +30,7 @@ namespace ASM970.control.GUI.SRPanel
         /// <summary>ファイル1つ分のダウンロード</summary>
         private class Job
         {
+            /// <summary>録画検索に使った録画装置</summary>
             public clsRecorder Recorder;
             public DateTime Start;
             public DateTime End;
@@ -127,7 +124,7 @@ namespace ASM970.control.GUI.SRPanel
                     DateTime to = from.AddMinutes(DivTime) < end ? from.AddMinutes(DivTime) : end;
                     m_Jobs.Enqueue(new Job
                     {
-                        Recorder = RecorderAt(rec, from),
+                        Recorder = rec,
                         Start = from,
                         End = to,
                         Path = Path.Combine(folder, row[0] + "_" + from.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)),
@@ -150,18 +147,9 @@ namespace ASM970.control.GUI.SRPanel
                 return;
             }
             m_Cancel = true;
-            switch (m_Current.Recorder.DeviceType)
-            {
-                case DEVICE_ASR500:
-                    m_Ev.CancelDownload();
-                    break;
-                case DEVICE_VISVR:
-                    m_Vi.CancelDownload();
-                    break;
-                default:
-                    m_Ps.FtpCancel();
-                    break;
-            }
+            m_Ps.FtpCancel();
+            m_Ev.CancelDownload();
+            m_Vi.CancelDownload();
         }
 
         /// <summary>
@@ -224,53 +212,53 @@ namespace ASM970.control.GUI.SRPanel
         }
 
         /// <summary>
-        /// 1ファイルのダウンロードを録画装置の種別のドライバで始める
+        /// 1ファイルのダウンロードを始める。録画していた録画装置（RecorderAt）から、検索に使った録画装置の
+        /// アドレスとチャネルが ASR500 / VI-SVR のカメラID表にあればそれぞれのドライバ、無ければ FTP で
         /// </summary>
         /// <returns>0=開始、他=始められない</returns>
         private int Begin(Job job)
         {
-            clsRecorder rec = job.Recorder;
+            clsRecorder rec = RecorderAt(job.Recorder, job.Start);
             string start = job.Start.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
             string end = job.End.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
-            string camID;
-            switch (rec.DeviceType)
+            string asr500 = XMLServerInfo.getASR500CameraID((short)rec.ChNo, job.Recorder.IPAddr, ASR500CamID);
+            string visvr = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, job.Recorder.IPAddr, VISVRCamID);
+            if (asr500.Length > 0)
             {
-                case DEVICE_ASR500:
-                    m_Ev.IPAddr = rec.IPAddr;
-                    m_Ev.Port = (ushort)rec.PortNo;
-                    m_Ev.UserName = rec.UserName;
-                    m_Ev.Password = rec.PassWD;
-                    camID = XMLServerInfo.getASR500CameraID((short)rec.ChNo, rec.IPAddr, ASR500CamID);
-                    if (camID.Length == 0 || m_Ev.Open() != 0)
-                    {
-                        return -1;
-                    }
-                    return m_Ev.Download((uint)m_Ev.CameraID2Index(uint.Parse(camID)), start, end, DEVICE_ASR500, job.Path, DATA_VIDEO);
-                case DEVICE_VISVR:
-                    m_Vi.IPAddr = rec.IPAddr;
-                    m_Vi.Port = (ushort)rec.PortNo;
-                    m_Vi.UserName = rec.UserName;
-                    m_Vi.Password = rec.PassWD;
-                    camID = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, rec.IPAddr, VISVRCamID);
-                    if (camID.Length == 0 || m_Vi.Open() != 0)
-                    {
-                        return -1;
-                    }
-                    return m_Vi.Download(uint.Parse(camID), start, end, DEVICE_VISVR, job.Path, DATA_VIDEO);
-                default:
-                    m_Ps.IPAddr = rec.IPAddr;
-                    m_Ps.HttpPort = rec.PortNo;
-                    m_Ps.FtpPort = FTP_PORT;
-                    // 録画装置種別からドライバの機種コードへ（1,2:HD7/HD6→4 3:HD3→0 6:NX4→6 他→1）
-                    m_Ps.DeviceType = (rec.DeviceType == 1 || rec.DeviceType == 2) ? 4 : rec.DeviceType == 3 ? 0 : rec.DeviceType == 6 ? 6 : 1;
-                    m_Ps.UserName = rec.UserName;
-                    m_Ps.Password = rec.PassWD;
-                    if (m_Ps.Open() != 0)
-                    {
-                        return -1;
-                    }
-                    return m_Ps.FtpGet(rec.ChNo, start, end, DATA_VIDEO, int.MaxValue, job.Path, 1);
+                m_Ev.IPAddr = rec.IPAddr;
+                m_Ev.Port = (ushort)rec.PortNo;
+                m_Ev.UserName = rec.UserName;
+                m_Ev.Password = rec.PassWD;
+                if (m_Ev.Open() != 0)
+                {
+                    return -1;
+                }
+                return m_Ev.Download((uint)m_Ev.CameraID2Index(uint.Parse(asr500)), start, end, (uint)rec.DeviceType, job.Path, DATA_VIDEO);
             }
+            if (visvr.Length > 0)
+            {
+                m_Vi.IPAddr = rec.IPAddr;
+                m_Vi.Port = (ushort)rec.PortNo;
+                m_Vi.UserName = rec.UserName;
+                m_Vi.Password = rec.PassWD;
+                if (m_Vi.Open() != 0)
+                {
+                    return -1;
+                }
+                return m_Vi.Download(uint.Parse(visvr), start, end, (uint)rec.DeviceType, job.Path, DATA_VIDEO);
+            }
+            m_Ps.IPAddr = rec.IPAddr;
+            m_Ps.HttpPort = rec.PortNo;
+            m_Ps.FtpPort = FTP_PORT;
+            // 録画装置種別からドライバの機種コードへ（1,2:HD7/HD6→4 3:HD3→0 6:NX4→6 他→1）
+            m_Ps.DeviceType = (rec.DeviceType == 1 || rec.DeviceType == 2) ? 4 : rec.DeviceType == 3 ? 0 : rec.DeviceType == 6 ? 6 : 1;
+            m_Ps.UserName = rec.UserName;
+            m_Ps.Password = rec.PassWD;
+            if (m_Ps.Open() != 0)
+            {
+                return -1;
+            }
+            return m_Ps.FtpGet(rec.ChNo, start, end, DATA_VIDEO, int.MaxValue, job.Path, 1);
         }
 
         /// <summary>
