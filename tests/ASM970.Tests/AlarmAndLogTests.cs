@@ -30,19 +30,21 @@ namespace ASM970.Tests
             alm.setAlarmState(new[] { 11, 12, 13 }, new short[] { (short)AlarmStatus.Executed, 0, 1 }, new short[] { 3, 6, 1 });
 
             Assert.Equal(new[] { 10, 11, 13 }, alm.AlarmList.Select(a => a.nAlarmID));
-            Assert.Equal(new short[] { 1, 2, 1 }, alm.AlarmList.Select(a => a.nAlarmState));
+            Assert.Equal(new short[] { 1, 3, 1 }, alm.AlarmList.Select(a => a.nAlarmState));
             Assert.Equal(new short[] { 0, 3, 1 }, alm.AlarmList.Select(a => a.nSourceType));
         }
 
         [Fact]
         public void AlarmControlCodes_MatchWhatTheStatusHandlerAndAckOptionsExpect()
         {
-            // The 0x01 status handler follows the alarm queue only after codes 2 and 3 (release, ack);
-            // the literal AlarmControl(4) elsewhere is the display cancel.
-            Assert.Equal(2, (short)AlarmControl.RELEASE);
-            Assert.Equal(3, (short)AlarmControl.ACK);
+            // The 0x01 status handler follows the setup window's arm/disarm queue only after codes 2 and 3
+            // (suspend, armed); the literal AlarmControl(4) elsewhere is the display cancel; the literal
+            // alarm state 3 that routes camera moves to AlarmCameraControl is the executed alarm.
+            Assert.Equal(2, (short)AlarmControl.SUSPEND);
+            Assert.Equal(3, (short)AlarmControl.ARMED);
             Assert.Equal(4, (short)CmdEvent.AlarmDisplayCancel);
-            Assert.Equal(new short[] { 2, 3, 5, 6 }, ClsAlarm.AlarmAckControl);
+            Assert.Equal(3, (short)AlarmStatus.Executed);
+            Assert.Equal(new short[] { 5, 6, 2, 3 }, ClsAlarm.AlarmAckControl);
         }
 
         [Fact]
