@@ -58,6 +58,7 @@ namespace ASM970.control.GUI.MainWindow
             m_mpu.SystemStatus += new SystemStatusEventHandler(m_mpu_SystemStatus);
             m_mpu.AlarmStatus += new AlarmStatusEventHandler(m_mpu_AlarmStatus);
             m_mpu.ErrorState += new ErrorStateEventHandler(m_mpu_ErrorState);
+            m_mpu.ErrorState += new ErrorStateEventHandler(CU950ReceiveMpuError);
             m_mpu.DBChanged += new DBChangedEventHandler(m_mpu_DBChanged);
             m_mpu.Termination += new TerminationEventHandler(m_mpu_Termination);
         }

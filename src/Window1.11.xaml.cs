@@ -589,9 +589,11 @@ namespace ASM970.control.GUI.MainWindow
         /// エラーの情報を通知する
         /// </summary>
         /// <param name="ErrorCode">エラー情報</param>
+        /// <param name="ErrorDescription">エラーの説明（渡さない）</param>
         /// <param name="RequestID">リクエストID</param>
         /// <param name="RequestType">リクエストタイプ</param>
-        private void CU950ReceiveMpuError(int ErrorCode, int RequestID, int RequestType)
+        /// <param name="RequestDescr">リクエストの説明（渡さない）</param>
+        private void CU950ReceiveMpuError(int ErrorCode, string ErrorDescription, int RequestID, int RequestType, string RequestDescr)
         {
             try
             {
