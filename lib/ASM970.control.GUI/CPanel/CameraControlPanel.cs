@@ -127,31 +127,13 @@ namespace ASM970.control.GUI.CPanel
         /// </summary>
         public CameraControlPanel()
         {
-            Button style = button("大 / 小", (s, e) =>
-            {
-                ChangeLongMode(!m_Long);
-                (m_Long ? onChangeStyle_L : onChangeStyle_S)?.Invoke(this, EventArgs.Empty);
-            });
-            StackPanel bar = new StackPanel { Orientation = Orientation.Horizontal, Children = { m_Title, style, button("再生", (s, e) => onPBMenu?.Invoke(this, e)) } };
+            Button style = button("大 / 小", new RoutedEventHandler(btnStyle_Click));
+            StackPanel bar = new StackPanel { Orientation = Orientation.Horizontal, Children = { m_Title, style, button("再生", new RoutedEventHandler(btnPlayBack_Click)) } };
             DockPanel.SetDock(bar, Dock.Top);
 
-            m_Pad.MouseLeftButtonDown += (s, e) =>
-            {
-                m_Pad.CaptureMouse();
-                movePad(e);
-            };
-            m_Pad.MouseMove += (s, e) =>
-            {
-                if (m_Pad.IsMouseCaptured)
-                {
-                    movePad(e);
-                }
-            };
-            m_Pad.MouseLeftButtonUp += (s, e) =>
-            {
-                m_Pad.ReleaseMouseCapture();
-                sendPosition(0, 0);
-            };
+            m_Pad.MouseLeftButtonDown += new MouseButtonEventHandler(m_Pad_MouseLeftButtonDown);
+            m_Pad.MouseMove += new MouseEventHandler(m_Pad_MouseMove);
+            m_Pad.MouseLeftButtonUp += new MouseButtonEventHandler(m_Pad_MouseLeftButtonUp);
 
             StackPanel lens = new StackPanel
             {
@@ -163,37 +145,31 @@ namespace ASM970.control.GUI.CPanel
                 },
             };
 
-            m_PresetSet.Click += (s, e) => preset(true);
-            StackPanel presets = new StackPanel { Children = { m_Presets, row(null, button("呼出", (s, e) => preset(false)), m_PresetSet) } };
+            m_PresetSet.Click += new RoutedEventHandler(m_PresetSet_Click);
+            StackPanel presets = new StackPanel { Children = { m_Presets, row(null, button("呼出", new RoutedEventHandler(btnPresetCall_Click)), m_PresetSet) } };
 
             // 大表示：メニュー、補助機器、バックフォーカス・画質、霧補正
             string[] menuNames = { "MENU", "閉", "▲", "▼", "◀", "▶", "SET", "RESET" };
             int[] menuCodes = { 0, 1, 2, 3, 4, 5, 6, 10 };
             for (int i = 0; i < menuNames.Length; i++)
             {
-                int code = menuCodes[i];
-                m_LongControls.Children.Add(button(menuNames[i], (s, e) => onCameraMenuEvent?.Invoke(this, new CameraMenuCtlElemEventArg(code))));
+                Button menu = button(menuNames[i], new RoutedEventHandler(btnMenu_Click));
+                menu.Tag = menuCodes[i];
+                m_LongControls.Children.Add(menu);
             }
             string[] auxNames = { "AUX1", "AUX2", "デフロスタ", "ワイパ" };
             for (int i = 0; i < auxNames.Length; i++)
             {
-                int type = i + 1;
-                ToggleButton aux = new ToggleButton { Content = auxNames[i], Margin = new Thickness(2) };
-                aux.Click += (s, e) => AuxButtonEvent?.Invoke(this, new CameraRcvrCtlElemEventArg(type, aux.IsChecked == true ? 1 : 0));
+                ToggleButton aux = new ToggleButton { Content = auxNames[i], Margin = new Thickness(2), Tag = i + 1 };
+                aux.Click += new RoutedEventHandler(aux_Click);
                 m_LongControls.Children.Add(aux);
             }
-            m_LongControls.Children.Add(button("ABF", (s, e) => BackFocusEvent?.Invoke(this, new CameraBackFocusCtlElemEventArg(0, 0))));
-            m_LongControls.Children.Add(button("明るさ−", (s, e) => CameraImageSetupEvent?.Invoke(this, new CameraBackFocusCtlElemEventArg(1, -1))));
-            m_LongControls.Children.Add(button("明るさ＋", (s, e) => CameraImageSetupEvent?.Invoke(this, new CameraBackFocusCtlElemEventArg(1, 1))));
-            m_Fog.Click += (s, e) => fogEvent(m_Fog.IsChecked == true ? 2 : 1);
-            m_FogLevel.ValueChanged += (s, e) =>
-            {
-                if (m_Fog.IsChecked == true)
-                {
-                    fogEvent(0);
-                }
-            };
-            m_LongControls.Children.Add(row(null, m_Fog, m_FogLevel, button("自動", (s, e) => fogEvent(3))));
+            m_LongControls.Children.Add(button("ABF", new RoutedEventHandler(btnABF_Click)));
+            m_LongControls.Children.Add(button("明るさ−", new RoutedEventHandler(btnBrightnessDown_Click)));
+            m_LongControls.Children.Add(button("明るさ＋", new RoutedEventHandler(btnBrightnessUp_Click)));
+            m_Fog.Click += new RoutedEventHandler(m_Fog_Click);
+            m_FogLevel.ValueChanged += new RoutedPropertyChangedEventHandler<double>(m_FogLevel_ValueChanged);
+            m_LongControls.Children.Add(row(null, m_Fog, m_FogLevel, button("自動", new RoutedEventHandler(btnFogAuto_Click))));
 
             WrapPanel controls = new WrapPanel { Children = { m_Pad, lens, presets, m_LongControls } };
             DockPanel dock = new DockPanel();
@@ -212,12 +188,8 @@ namespace ASM970.control.GUI.CPanel
             set
             {
                 m_InfoPanel = value;
-                value.onZoomMax += (s, e) => lensEvent(Keep, 1, 0);
-                value.onStopCameraControl += (s, e) =>
-                {
-                    sendPosition(0, 0);
-                    lensEvent(Keep, 0, 0);
-                };
+                value.onZoomMax += new EventHandler(m_InfoPanel_onZoomMax);
+                value.onStopCameraControl += new EventHandler(m_InfoPanel_onStopCameraControl);
             }
         }
 
@@ -321,9 +293,9 @@ namespace ASM970.control.GUI.CPanel
         /// </summary>
         private static Button hold(string text, Action<bool> press)
         {
-            Button btn = new Button { Content = text, Margin = new Thickness(2), MinWidth = 28 };
-            btn.PreviewMouseLeftButtonDown += (s, e) => press(true);
-            btn.PreviewMouseLeftButtonUp += (s, e) => press(false);
+            Button btn = new Button { Content = text, Margin = new Thickness(2), MinWidth = 28, Tag = press };
+            btn.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(hold_PreviewMouseLeftButtonDown);
+            btn.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(hold_PreviewMouseLeftButtonUp);
             return btn;
         }
 
@@ -349,7 +321,10 @@ namespace ASM970.control.GUI.CPanel
         /// </summary>
         private void lensEvent(short focus, short zoom, short iris)
         {
-            onCameraCtlElemEvent?.Invoke(this, new CameraCtlElemEventArg(focus, zoom, iris));
+            if (onCameraCtlElemEvent != null)
+            {
+                onCameraCtlElemEvent(this, new CameraCtlElemEventArg(focus, zoom, iris));
+            }
         }
 
         /// <summary>
@@ -372,7 +347,10 @@ namespace ASM970.control.GUI.CPanel
             {
                 m_Pan = pan;
                 m_Tilt = tilt;
-                onPositionEvent?.Invoke(this, new MousePointEventArg(pan, tilt));
+                if (onPositionEvent != null)
+                {
+                    onPositionEvent(this, new MousePointEventArg(pan, tilt));
+                }
             }
         }
 
@@ -384,7 +362,10 @@ namespace ASM970.control.GUI.CPanel
             int number;
             if (int.TryParse(m_Presets.Text.Split(' ')[0], out number))
             {
-                onCamPresetEvent?.Invoke(this, new CamPresetElemEventArg(0, number, positionSet));
+                if (onCamPresetEvent != null)
+                {
+                    onCamPresetEvent(this, new CamPresetElemEventArg(0, number, positionSet));
+                }
             }
         }
 
@@ -393,7 +374,10 @@ namespace ASM970.control.GUI.CPanel
         /// </summary>
         private void fogEvent(int control)
         {
-            FogCompEvent?.Invoke(this, new CameraCtlFogCompEventArg(control, (short)m_FogLevel.Value));
+            if (FogCompEvent != null)
+            {
+                FogCompEvent(this, new CameraCtlFogCompEventArg(control, (short)m_FogLevel.Value));
+            }
         }
 
         /// <summary>
@@ -445,6 +429,191 @@ namespace ASM970.control.GUI.CPanel
                 }
             }
             m_Title.Text = text;
+        }
+
+        /// <summary>
+        /// 大 / 小ボタン：表示を切り替えて知らせる
+        /// </summary>
+        private void btnStyle_Click(object sender, RoutedEventArgs e)
+        {
+            ChangeLongMode(!m_Long);
+            EventHandler handler = m_Long ? onChangeStyle_L : onChangeStyle_S;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// 再生ボタン：知らせる
+        /// </summary>
+        private void btnPlayBack_Click(object sender, RoutedEventArgs e)
+        {
+            if (onPBMenu != null)
+            {
+                onPBMenu(this, e);
+            }
+        }
+
+        /// <summary>
+        /// パッドの押下：マウスを捕まえてパン・チルトを始める
+        /// </summary>
+        private void m_Pad_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            m_Pad.CaptureMouse();
+            movePad(e);
+        }
+
+        /// <summary>
+        /// パッドのドラッグ：パン・チルトを変える
+        /// </summary>
+        private void m_Pad_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (m_Pad.IsMouseCaptured)
+            {
+                movePad(e);
+            }
+        }
+
+        /// <summary>
+        /// パッドを離した：マウスを放してパン・チルトを止める
+        /// </summary>
+        private void m_Pad_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            m_Pad.ReleaseMouseCapture();
+            sendPosition(0, 0);
+        }
+
+        /// <summary>
+        /// プリセット登録ボタン
+        /// </summary>
+        private void m_PresetSet_Click(object sender, RoutedEventArgs e)
+        {
+            preset(true);
+        }
+
+        /// <summary>
+        /// プリセット呼出ボタン
+        /// </summary>
+        private void btnPresetCall_Click(object sender, RoutedEventArgs e)
+        {
+            preset(false);
+        }
+
+        /// <summary>
+        /// カメラメニューのボタン：ボタンのコードを知らせる
+        /// </summary>
+        private void btnMenu_Click(object sender, RoutedEventArgs e)
+        {
+            if (onCameraMenuEvent != null)
+            {
+                onCameraMenuEvent(this, new CameraMenuCtlElemEventArg((int)((Button)sender).Tag));
+            }
+        }
+
+        /// <summary>
+        /// 補助機器のボタン：種別と入・切を知らせる
+        /// </summary>
+        private void aux_Click(object sender, RoutedEventArgs e)
+        {
+            ToggleButton aux = (ToggleButton)sender;
+            if (AuxButtonEvent != null)
+            {
+                AuxButtonEvent(this, new CameraRcvrCtlElemEventArg((int)aux.Tag, aux.IsChecked == true ? 1 : 0));
+            }
+        }
+
+        /// <summary>
+        /// ABF ボタン：バックフォーカスを知らせる
+        /// </summary>
+        private void btnABF_Click(object sender, RoutedEventArgs e)
+        {
+            if (BackFocusEvent != null)
+            {
+                BackFocusEvent(this, new CameraBackFocusCtlElemEventArg(0, 0));
+            }
+        }
+
+        /// <summary>
+        /// 明るさ−ボタン：画質調整を知らせる
+        /// </summary>
+        private void btnBrightnessDown_Click(object sender, RoutedEventArgs e)
+        {
+            if (CameraImageSetupEvent != null)
+            {
+                CameraImageSetupEvent(this, new CameraBackFocusCtlElemEventArg(1, -1));
+            }
+        }
+
+        /// <summary>
+        /// 明るさ＋ボタン：画質調整を知らせる
+        /// </summary>
+        private void btnBrightnessUp_Click(object sender, RoutedEventArgs e)
+        {
+            if (CameraImageSetupEvent != null)
+            {
+                CameraImageSetupEvent(this, new CameraBackFocusCtlElemEventArg(1, 1));
+            }
+        }
+
+        /// <summary>
+        /// 霧補正の入・切
+        /// </summary>
+        private void m_Fog_Click(object sender, RoutedEventArgs e)
+        {
+            fogEvent(m_Fog.IsChecked == true ? 2 : 1);
+        }
+
+        /// <summary>
+        /// 霧補正レベルの変更：霧補正が入っていれば知らせる
+        /// </summary>
+        private void m_FogLevel_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (m_Fog.IsChecked == true)
+            {
+                fogEvent(0);
+            }
+        }
+
+        /// <summary>
+        /// 霧補正の自動ボタン
+        /// </summary>
+        private void btnFogAuto_Click(object sender, RoutedEventArgs e)
+        {
+            fogEvent(3);
+        }
+
+        /// <summary>
+        /// 情報バーからのズーム最大
+        /// </summary>
+        private void m_InfoPanel_onZoomMax(object sender, EventArgs e)
+        {
+            lensEvent(Keep, 1, 0);
+        }
+
+        /// <summary>
+        /// 情報バーからの操作停止：パン・チルトとズームを止める
+        /// </summary>
+        private void m_InfoPanel_onStopCameraControl(object sender, EventArgs e)
+        {
+            sendPosition(0, 0);
+            lensEvent(Keep, 0, 0);
+        }
+
+        /// <summary>
+        /// 押している間だけ動かすボタンの押下
+        /// </summary>
+        private static void hold_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ((Action<bool>)((Button)sender).Tag)(true);
+        }
+
+        /// <summary>
+        /// 押している間だけ動かすボタンを離した
+        /// </summary>
+        private static void hold_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ((Action<bool>)((Button)sender).Tag)(false);
         }
         #endregion
 
@@ -517,7 +686,10 @@ namespace ASM970.control.GUI.CPanel
         /// <summary>補助機器制御として知らせる</summary>
         private void sendRcvr(int type, int code)
         {
-            AuxButtonEvent?.Invoke(this, new CameraRcvrCtlElemEventArg(type, code));
+            if (AuxButtonEvent != null)
+            {
+                AuxButtonEvent(this, new CameraRcvrCtlElemEventArg(type, code));
+            }
         }
         #endregion
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace ASM970.control.GUI.GroupSeqPanel
@@ -42,12 +43,24 @@ namespace ASM970.control.GUI.GroupSeqPanel
             string[] captions = { "Play", "Pause", "Up", "Down", "Stop" };
             for (int i = 0; i < captions.Length; i++)
             {
-                int code = i;
-                Button button = new Button { Content = captions[i] };
-                button.Click += delegate { onSeqCtlClick?.Invoke(this, code); };
+                Button button = new Button { Content = captions[i], Tag = i };
+                button.Click += new RoutedEventHandler(button_Click);
                 panel.Children.Add(button);
             }
             Content = panel;
         }
+
+        #region イベントハンドラ
+        /// <summary>
+        /// 操作ボタン：押されたボタンの番号を知らせる
+        /// </summary>
+        private void button_Click(object sender, RoutedEventArgs e)
+        {
+            if (onSeqCtlClick != null)
+            {
+                onSeqCtlClick(this, (int)((Button)sender).Tag);
+            }
+        }
+        #endregion
     }
 }

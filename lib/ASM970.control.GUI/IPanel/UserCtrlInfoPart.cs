@@ -104,18 +104,18 @@ namespace ASM970.control.GUI.IPanel
         {
             MonitorNumber = DEFAULT_MON_NUM;
             CheckBox operatorLock = new CheckBox { Content = "操作禁止", VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(4) };
-            operatorLock.Click += (s, e) => onOperatorEnableChange?.Invoke(this, operatorLock.IsChecked == true);
-            m_ExtApp.Click += (s, e) => onExternalAppButtonClick?.Invoke(this, e);
+            operatorLock.Click += new RoutedEventHandler(operatorLock_Click);
+            m_ExtApp.Click += new RoutedEventHandler(m_ExtApp_Click);
             WrapPanel panel = new WrapPanel();
             panel.Children.Add(m_Status);
             panel.Children.Add(m_Text);
             panel.Children.Add(m_DVRState);
-            panel.Children.Add(button("カメラ", (s, e) => onCameraClick?.Invoke(this, e)));
-            panel.Children.Add(button("火災報知", (s, e) => onFireAlarmButtonClick?.Invoke(this, e)));
-            panel.Children.Add(button("顔認証", (s, e) => onFaceMatchingButtonClick?.Invoke(this, e)));
-            panel.Children.Add(button("高速画像移出", (s, e) => onNdImageConverterClick?.Invoke(this, e)));
-            panel.Children.Add(button("検索", (s, e) => onSearchClick?.Invoke(this, e)));
-            panel.Children.Add(button("設定", (s, e) => onSetupClick?.Invoke(this, e)));
+            panel.Children.Add(button("カメラ", new RoutedEventHandler(btnCamera_Click)));
+            panel.Children.Add(button("火災報知", new RoutedEventHandler(btnFireAlarm_Click)));
+            panel.Children.Add(button("顔認証", new RoutedEventHandler(btnFaceMatching_Click)));
+            panel.Children.Add(button("高速画像移出", new RoutedEventHandler(btnNdImageConverter_Click)));
+            panel.Children.Add(button("検索", new RoutedEventHandler(btnSearch_Click)));
+            panel.Children.Add(button("設定", new RoutedEventHandler(btnSetup_Click)));
             panel.Children.Add(m_ExtApp);
             panel.Children.Add(operatorLock);
             panel.Children.Add(m_WindowIcon);
@@ -305,7 +305,10 @@ namespace ASM970.control.GUI.IPanel
         /// </summary>
         public void ZoomMaxAction()
         {
-            onZoomMax?.Invoke(this, EventArgs.Empty);
+            if (onZoomMax != null)
+            {
+                onZoomMax(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -313,7 +316,10 @@ namespace ASM970.control.GUI.IPanel
         /// </summary>
         public void StopCameraControl()
         {
-            onStopCameraControl?.Invoke(this, EventArgs.Empty);
+            if (onStopCameraControl != null)
+            {
+                onStopCameraControl(this, EventArgs.Empty);
+            }
         }
         #endregion
 
@@ -339,6 +345,94 @@ namespace ASM970.control.GUI.IPanel
                 + "  Rec " + (m_RecID == -1 ? "----" : m_RecID.ToString())
                 + (m_CameraBusy ? "  [Busy]" : string.Empty)
                 + (m_FisheyeCrop ? "  [Crop]" : string.Empty);
+        }
+
+        /// <summary>
+        /// 操作禁止の切替：切替を知らせる
+        /// </summary>
+        private void operatorLock_Click(object sender, RoutedEventArgs e)
+        {
+            if (onOperatorEnableChange != null)
+            {
+                onOperatorEnableChange(this, ((CheckBox)sender).IsChecked == true);
+            }
+        }
+
+        /// <summary>
+        /// 外部アプリケーションボタン：押されたことを知らせる
+        /// </summary>
+        private void m_ExtApp_Click(object sender, RoutedEventArgs e)
+        {
+            if (onExternalAppButtonClick != null)
+            {
+                onExternalAppButtonClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// カメラ操作ボタン：押されたことを知らせる
+        /// </summary>
+        private void btnCamera_Click(object sender, RoutedEventArgs e)
+        {
+            if (onCameraClick != null)
+            {
+                onCameraClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// 火災報知ボタン：押されたことを知らせる
+        /// </summary>
+        private void btnFireAlarm_Click(object sender, RoutedEventArgs e)
+        {
+            if (onFireAlarmButtonClick != null)
+            {
+                onFireAlarmButtonClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// 顔認証ボタン：押されたことを知らせる
+        /// </summary>
+        private void btnFaceMatching_Click(object sender, RoutedEventArgs e)
+        {
+            if (onFaceMatchingButtonClick != null)
+            {
+                onFaceMatchingButtonClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// 高速画像移出ボタン：押されたことを知らせる
+        /// </summary>
+        private void btnNdImageConverter_Click(object sender, RoutedEventArgs e)
+        {
+            if (onNdImageConverterClick != null)
+            {
+                onNdImageConverterClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// 検索ボタン：押されたことを知らせる
+        /// </summary>
+        private void btnSearch_Click(object sender, RoutedEventArgs e)
+        {
+            if (onSearchClick != null)
+            {
+                onSearchClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// 設定ボタン：押されたことを知らせる
+        /// </summary>
+        private void btnSetup_Click(object sender, RoutedEventArgs e)
+        {
+            if (onSetupClick != null)
+            {
+                onSetupClick(this, e);
+            }
         }
         #endregion
     }

@@ -108,11 +108,7 @@ namespace ASM970.control.GUI.LPanel
                 return;
             }
             m_SimpleOpWindow = new Window { Title = "簡易操作", Width = 760, Height = 480, Content = m_SimpleOpTabs };
-            m_SimpleOpWindow.Closed += (s, e) =>
-            {
-                m_SimpleOpWindow.Content = null;
-                m_SimpleOpWindow = null;
-            };
+            m_SimpleOpWindow.Closed += new EventHandler(m_SimpleOpWindow_Closed);
         }
 
         /// <summary>
@@ -145,7 +141,10 @@ namespace ASM970.control.GUI.LPanel
             {
                 RecvArg arg = new RecvArg(EventArgs.Empty, "[LPanel]SetImage Monitor[" + m_SnapMonitor.ToString() + "] " + ex.Message);
                 arg.LogLevel = LogLevel.ERROR;
-                onNotifyLogMessage?.Invoke(this, arg);
+                if (onNotifyLogMessage != null)
+                {
+                    onNotifyLogMessage(this, arg);
+                }
                 return;
             }
             Image tile;
@@ -210,7 +209,10 @@ namespace ASM970.control.GUI.LPanel
         {
             if (m_SelectedTile != -1)
             {
-                onCheckDisplayableCroppingSetting?.Invoke(this, new MonitorIDEventArgs(m_SelectedTile.ToString()));
+                if (onCheckDisplayableCroppingSetting != null)
+                {
+                    onCheckDisplayableCroppingSetting(this, new MonitorIDEventArgs(m_SelectedTile.ToString()));
+                }
             }
         }
         #endregion
@@ -229,8 +231,8 @@ namespace ASM970.control.GUI.LPanel
             m_SimpleOpTabs.Items.Add(new TabItem { Header = "モニタ", Content = monitors });
 
             Button save = new Button { Content = "保存", Margin = new Thickness(4, 0, 0, 0) };
-            save.Click += (s, e) => saveCropping();
-            m_CropKeys.SelectionChanged += (s, e) => showCropping();
+            save.Click += new RoutedEventHandler(save_Click);
+            m_CropKeys.SelectionChanged += new SelectionChangedEventHandler(m_CropKeys_SelectionChanged);
             m_CropTab.Content = new StackPanel
             {
                 Children =
@@ -268,8 +270,8 @@ namespace ASM970.control.GUI.LPanel
             {
                 short unit = (short)row["UnitID"];
                 int id = (int)row["LogicalID"];
-                Button camera = new Button { Content = id.ToString("D4") + " " + (string)row["Title"], Margin = new Thickness(2) };
-                camera.Click += (s, e) => onCameraSelectFromSimpleOperationWindow?.Invoke(this, m_XML.isGlobal ? id : unit * 100000 + id);
+                Button camera = new Button { Content = id.ToString("D4") + " " + (string)row["Title"], Margin = new Thickness(2), Tag = new int[] { unit, id } };
+                camera.Click += new RoutedEventHandler(camera_Click);
                 m_SimpleCameras.Children.Add(camera);
             }
             m_SimpleOpWindow.Owner = Window.GetWindow(this);
@@ -284,20 +286,10 @@ namespace ASM970.control.GUI.LPanel
         {
             Image image = new Image { Width = 160, Height = 90, Stretch = stretch };
             m_TileImages[monitorID] = image;
-            Button tile = new Button { Margin = new Thickness(2), AllowDrop = true };
+            Button tile = new Button { Margin = new Thickness(2), AllowDrop = true, Tag = monitorID };
             tile.Content = new StackPanel { Children = { image, new TextBlock { Text = monitorID.ToString() } } };
-            tile.Click += (s, e) => selectTile(monitorID);
-            tile.Drop += (s, e) =>
-            {
-                string[] camera = ((string)e.Data.GetData(DataFormats.StringFormat) ?? string.Empty).Split(',');
-                short unit;
-                int id;
-                if (camera.Length == 2 && short.TryParse(camera[0], out unit) && int.TryParse(camera[1], out id))
-                {
-                    selectTile(monitorID);
-                    onCameraSelectFromSimpleOperationWindow?.Invoke(this, m_XML.isGlobal ? id : unit * 100000 + id);
-                }
-            };
+            tile.Click += new RoutedEventHandler(tile_Click);
+            tile.Drop += new DragEventHandler(tile_Drop);
             return tile;
         }
 
@@ -309,9 +301,18 @@ namespace ASM970.control.GUI.LPanel
             m_SelectedTile = monitorID;
             m_SnapMonitor = monitorID;
             m_CropImage.Source = m_TileImages.ContainsKey(monitorID) ? m_TileImages[monitorID].Source : null;
-            onMonitorSelectFromSimpleOperationWindow?.Invoke(this, monitorID);
-            onRequireImage?.Invoke(this, new RequireImageEventArgs(monitorID.ToString(), 0));
-            onCheckDisplayableCroppingSetting?.Invoke(this, new MonitorIDEventArgs(monitorID.ToString()));
+            if (onMonitorSelectFromSimpleOperationWindow != null)
+            {
+                onMonitorSelectFromSimpleOperationWindow(this, monitorID);
+            }
+            if (onRequireImage != null)
+            {
+                onRequireImage(this, new RequireImageEventArgs(monitorID.ToString(), 0));
+            }
+            if (onCheckDisplayableCroppingSetting != null)
+            {
+                onCheckDisplayableCroppingSetting(this, new MonitorIDEventArgs(monitorID.ToString()));
+            }
         }
 
         /// <summary>
@@ -347,12 +348,81 @@ namespace ASM970.control.GUI.LPanel
             {
                 RecvArg arg = new RecvArg(EventArgs.Empty, "[LPanel]Cropping " + key + " unsupported resolution " + width.ToString() + "x" + height.ToString());
                 arg.LogLevel = LogLevel.ERROR;
-                onNotifyLogMessage?.Invoke(this, arg);
+                if (onNotifyLogMessage != null)
+                {
+                    onNotifyLogMessage(this, arg);
+                }
                 showCropping();
                 return;
             }
             CroppingInfos[key] = new ClsCroppingInfo { Crop5A_ID1 = new ClsCroppingAreaInfo { BaseWidth = width, BaseHeight = height } };
-            onNotifyCroppingSetting?.Invoke(this, new CroppingSettingEventArgs { IPA = part[0], CH = part[1], Target = ClsCroppingSettings.SaveTargetType.All });
+            if (onNotifyCroppingSetting != null)
+            {
+                onNotifyCroppingSetting(this, new CroppingSettingEventArgs { IPA = part[0], CH = part[1], Target = ClsCroppingSettings.SaveTargetType.All });
+            }
+        }
+
+        /// <summary>
+        /// 簡易操作画面が閉じた：中身を外して次に開くときは作り直す
+        /// </summary>
+        private void m_SimpleOpWindow_Closed(object sender, EventArgs e)
+        {
+            m_SimpleOpWindow.Content = null;
+            m_SimpleOpWindow = null;
+        }
+
+        /// <summary>
+        /// 保存ボタン：入力した基準解像度を保存する
+        /// </summary>
+        private void save_Click(object sender, RoutedEventArgs e)
+        {
+            saveCropping();
+        }
+
+        /// <summary>
+        /// クロッピング設定のキーの選択：その設定を表示する
+        /// </summary>
+        private void m_CropKeys_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            showCropping();
+        }
+
+        /// <summary>
+        /// カメラボタン：カメラが選ばれたことを知らせる
+        /// </summary>
+        private void camera_Click(object sender, RoutedEventArgs e)
+        {
+            int[] camera = (int[])((Button)sender).Tag;
+            if (onCameraSelectFromSimpleOperationWindow != null)
+            {
+                onCameraSelectFromSimpleOperationWindow(this, m_XML.isGlobal ? camera[1] : camera[0] * 100000 + camera[1]);
+            }
+        }
+
+        /// <summary>
+        /// モニタ画面のクリック：そのモニタを選ぶ
+        /// </summary>
+        private void tile_Click(object sender, RoutedEventArgs e)
+        {
+            selectTile((int)((Button)sender).Tag);
+        }
+
+        /// <summary>
+        /// モニタ画面へのカメラのドロップ：そのモニタを選び、カメラが選ばれたことを知らせる
+        /// </summary>
+        private void tile_Drop(object sender, DragEventArgs e)
+        {
+            string[] camera = ((string)e.Data.GetData(DataFormats.StringFormat) ?? string.Empty).Split(',');
+            short unit;
+            int id;
+            if (camera.Length == 2 && short.TryParse(camera[0], out unit) && int.TryParse(camera[1], out id))
+            {
+                selectTile((int)((Button)sender).Tag);
+                if (onCameraSelectFromSimpleOperationWindow != null)
+                {
+                    onCameraSelectFromSimpleOperationWindow(this, m_XML.isGlobal ? id : unit * 100000 + id);
+                }
+            }
         }
         #endregion
     }

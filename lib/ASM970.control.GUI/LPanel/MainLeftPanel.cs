@@ -153,17 +153,11 @@ namespace ASM970.control.GUI.LPanel
         /// </summary>
         public MainLeftPanel()
         {
-            m_SimpleOpButton.Click += (s, e) => showSimpleOperation();
+            m_SimpleOpButton.Click += new RoutedEventHandler(m_SimpleOpButton_Click);
             m_Tabs.Items.Add(new TabItem { Header = "モニタ", Content = m_MonitorTree });
             m_Tabs.Items.Add(new TabItem { Header = "カメラ", Content = m_CameraTree });
             m_Tabs.SelectedIndex = 0;
-            m_Tabs.SelectionChanged += (s, e) =>
-            {
-                if (e.Source == m_Tabs)
-                {
-                    m_OpenMode = (openmode)m_Tabs.SelectedIndex;
-                }
-            };
+            m_Tabs.SelectionChanged += new SelectionChangedEventHandler(m_Tabs_SelectionChanged);
             DockPanel dock = new DockPanel();
             DockPanel.SetDock(m_AreaList, Dock.Top);
             DockPanel.SetDock(m_SimpleOpButton, Dock.Top);
@@ -246,13 +240,9 @@ namespace ASM970.control.GUI.LPanel
                 }
                 AreaItem item = new AreaItem { ID = id.ToString(), MapID = int.TryParse((string)area.Attribute("MapID"), out mapID) ? mapID : -1 };
                 // クリックで選択は変えない（選択はMPUのエリア変更通知で変わる）
-                TextBlock text = clickText(id.ToString() + " " + (string)area.Attribute("Title"), (s, e) =>
-                {
-                    e.Handled = true;
-                    onAreaSelect?.Invoke(item, e);
-                });
-                Button map = new Button { Content = "地図", Margin = new Thickness(4, 0, 0, 0) };
-                map.Click += (s, e) => MapChange?.Invoke(item, new RecvArg(e, item.ID));
+                TextBlock text = clickText(id.ToString() + " " + (string)area.Attribute("Title"), item, new MouseButtonEventHandler(areaText_MouseLeftButtonDown));
+                Button map = new Button { Content = "地図", Margin = new Thickness(4, 0, 0, 0), Tag = item };
+                map.Click += new RoutedEventHandler(map_Click);
                 item.Content = new StackPanel { Orientation = Orientation.Horizontal, Children = { text, map } };
                 m_AreaList.Items.Add(item);
             }
@@ -305,14 +295,7 @@ namespace ASM970.control.GUI.LPanel
             XElement area = m_AreaXml?.Elements("Area").FirstOrDefault(a => (string)a.Attribute("AreaNumber") == areaNumber.ToString());
             // エリア見出しのクリックで現在のエリアの地図を出す
             TreeViewItem root = new TreeViewItem { IsExpanded = true };
-            root.Header = clickText((string)area?.Attribute("Title") ?? areaNumber.ToString(), (s, e) =>
-            {
-                AreaItem item = findAreaItem(currentArea());
-                if (item != null)
-                {
-                    MapChange?.Invoke(item, new RecvArg(e, item.ID));
-                }
-            });
+            root.Header = clickText((string)area?.Attribute("Title") ?? areaNumber.ToString(), null, new MouseButtonEventHandler(root_MouseLeftButtonDown));
             m_MonitorTree.Items.Add(root);
             foreach (XElement home in homeMonitors())
             {
@@ -443,13 +426,7 @@ namespace ASM970.control.GUI.LPanel
             foreach (short unit in m_Units)
             {
                 CameraUnitGroup group = new CameraUnitGroup { UnitID = unit, IsExpanded = unit == m_NowUnitID };
-                group.Header = clickText("Unit " + unit.ToString(), (s, e) =>
-                {
-                    if (e.ClickCount == 2)
-                    {
-                        onUnitTitleClicked?.Invoke(group, e);
-                    }
-                });
+                group.Header = clickText("Unit " + unit.ToString(), group, new MouseButtonEventHandler(group_MouseLeftButtonDown));
                 if (treeMode != 2)
                 {
                     foreach (DataRow row in m_CameraTable.Select("UnitID = " + unit.ToString()))
@@ -572,7 +549,10 @@ namespace ASM970.control.GUI.LPanel
             }
             catch (Exception ex)
             {
-                onXmlAnalzeException?.Invoke(this, new XmlAnalyzeArgs("[LPanel]structure" + type.ToString() + " Unit[" + unitID.ToString() + "] " + ex.Message));
+                if (onXmlAnalzeException != null)
+                {
+                    onXmlAnalzeException(this, new XmlAnalyzeArgs("[LPanel]structure" + type.ToString() + " Unit[" + unitID.ToString() + "] " + ex.Message));
+                }
                 return null;
             }
         }
@@ -588,16 +568,19 @@ namespace ASM970.control.GUI.LPanel
             }
             RecvArg arg = new RecvArg(EventArgs.Empty, "[LPanel]invalid " + element.Name.LocalName + " " + attr + "[" + (string)element.Attribute(attr) + "]");
             arg.LogLevel = LogLevel.ERROR;
-            onNotifyLogMessage?.Invoke(this, arg);
+            if (onNotifyLogMessage != null)
+            {
+                onNotifyLogMessage(this, arg);
+            }
             return false;
         }
 
         /// <summary>
-        /// クリックを受ける見出し
+        /// クリックを受ける見出し（Tag は見出しの項目）
         /// </summary>
-        private static TextBlock clickText(string text, MouseButtonEventHandler onClick)
+        private static TextBlock clickText(string text, object tag, MouseButtonEventHandler onClick)
         {
-            TextBlock block = new TextBlock { Text = text };
+            TextBlock block = new TextBlock { Text = text, Tag = tag };
             block.MouseLeftButtonDown += onClick;
             return block;
         }
@@ -725,31 +708,11 @@ namespace ASM970.control.GUI.LPanel
         private MonitorItem newMonitorItem(int id, string title, string group)
         {
             MonitorItem item = new MonitorItem { LogicalID = id.ToString(), Title = group };
-            item.Header = clickText(id.ToString() + " " + title, (s, e) =>
-            {
-                if (e.ClickCount == 2)
-                {
-                    onMonitorLock?.Invoke(item, e);
-                }
-                else
-                {
-                    onMonitorSelect?.Invoke(item, e);
-                }
-            });
-            MenuItem release = new MenuItem { Header = "ロック解除" };
-            release.Click += (s, e) => onMonitorRelease?.Invoke(item, e);
-            MenuItem style = new MenuItem { Header = "画面分割" };
-            style.Click += (s, e) =>
-            {
-                // 分割は選択中のモニタに掛かるので先に選択する
-                onMonitorSelect?.Invoke(item, e);
-                string label = title;
-                MonitorStyleWindow window = new MonitorStyleWindow { Owner = Window.GetWindow(this) };
-                window.SelectMonitorID(isHomeMonitor(item.LogicalID, ref label) ? MonDevice.HOME : MonDevice.RX);
-                window.TextLable = item.LogicalID + " " + label;
-                window.onMonitoDivided += (ws, we) => onSeparateChange?.Invoke(ws, we);
-                window.Show();
-            };
+            item.Header = clickText(id.ToString() + " " + title, item, new MouseButtonEventHandler(monitorItem_MouseLeftButtonDown));
+            MenuItem release = new MenuItem { Header = "ロック解除", Tag = item };
+            release.Click += new RoutedEventHandler(release_Click);
+            MenuItem style = new MenuItem { Header = "画面分割", Tag = Tuple.Create(item, title) };
+            style.Click += new RoutedEventHandler(style_Click);
             item.ContextMenu = new ContextMenu { ItemsSource = new[] { release, style } };
             return item;
         }
@@ -788,23 +751,10 @@ namespace ASM970.control.GUI.LPanel
         {
             short unit = (short)row["UnitID"];
             int id = (int)row["LogicalID"];
-            CameraItem item = new CameraItem { UnitID = unit.ToString(), LogicalID = id, CameraLID = m_XML.isGlobal ? id : unit * 100000 + id };
-            item.Header = clickText(id.ToString("D4") + " " + (string)row["Title"], (s, e) => onCameraSelect?.Invoke(item, e));
+            CameraItem item = new CameraItem { UnitID = unit.ToString(), LogicalID = id, CameraLID = m_XML.isGlobal ? id : unit * 100000 + id, Tag = row };
+            item.Header = clickText(id.ToString("D4") + " " + (string)row["Title"], item, new MouseButtonEventHandler(cameraItem_MouseLeftButtonDown));
             item.ToolTip = string.Empty;
-            item.ToolTipOpening += (s, e) =>
-            {
-                // 録画装置側のカメラID（ASR500 / VI-SVR）
-                string tip = string.IsNullOrEmpty((string)row["IPA"]) ? "Analog" : (string)row["IPA"] + ":" + row["Port"].ToString();
-                ASM970.Lib.RemoteTransObject.clsRecorder rec = m_XML.getRecorderInfo(unit, id);
-                if (rec != null)
-                {
-                    string asr = XMLServerInfo.getASR500CameraID((short)rec.ChNo, rec.IPAddr, m_ASR500);
-                    string vis = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, rec.IPAddr, m_VISVR);
-                    tip += "\nRecorder " + rec.IPAddr + ":" + rec.PortNo.ToString() + " CH" + rec.ChNo.ToString()
-                        + (asr.Length > 0 ? " ASR500[" + asr + "]" : string.Empty) + (vis.Length > 0 ? " VI-SVR[" + vis + "]" : string.Empty);
-                }
-                item.ToolTip = tip;
-            };
+            item.ToolTipOpening += new ToolTipEventHandler(cameraItem_ToolTipOpening);
             showStatus(item, m_CameraTable, unit, id);
             return item;
         }
@@ -816,23 +766,10 @@ namespace ASM970.control.GUI.LPanel
         {
             short unit = (short)row["UnitID"];
             int id = (int)row["LogicalID"];
-            RecorderItem item = new RecorderItem { UnitID = unit, DvrID = id };
-            item.Header = clickText((string)row["Title"], (s, e) => onDVRMultiScreenSelect?.Invoke(item, e));
+            RecorderItem item = new RecorderItem { UnitID = unit, DvrID = id, Tag = row };
+            item.Header = clickText((string)row["Title"], item, new MouseButtonEventHandler(recorderItem_MouseLeftButtonDown));
             item.ToolTip = string.Empty;
-            item.ToolTipOpening += (s, e) =>
-            {
-                // 録画装置の履歴（本線・予備）
-                string tip = (string)row["IPA"] + ":" + row["Port"].ToString();
-                if (m_RecHistory != null)
-                {
-                    foreach (DataRow hist in m_RecHistory.Select("UnitID = " + unit.ToString() + " AND RecIDLID = " + id.ToString()))
-                    {
-                        tip += "\n" + hist["StartTime"].ToString() + "-" + hist["EndTime"].ToString() + " Main " + hist["MainIPA"].ToString() + ":" + hist["MainPort"].ToString()
-                            + " Backup " + hist["BackupIPA"].ToString() + ":" + hist["BackupPort"].ToString();
-                    }
-                }
-                item.ToolTip = tip;
-            };
+            item.ToolTipOpening += new ToolTipEventHandler(recorderItem_ToolTipOpening);
             showStatus(item, m_RecorderTable, unit, id);
             return item;
         }
@@ -849,6 +786,213 @@ namespace ASM970.control.GUI.LPanel
                 int.TryParse(rows[0]["HlsStatus"].ToString(), out status);
             }
             ((TextBlock)item.Header).Foreground = status == 0 ? Brushes.Black : Brushes.Gray;
+        }
+
+        /// <summary>
+        /// 簡易操作ボタン：簡易操作画面を開く
+        /// </summary>
+        private void m_SimpleOpButton_Click(object sender, RoutedEventArgs e)
+        {
+            showSimpleOperation();
+        }
+
+        /// <summary>
+        /// モニタ・カメラのタブの切替：開いているタブを覚える（中の一覧の選択は除く）
+        /// </summary>
+        private void m_Tabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.Source == m_Tabs)
+            {
+                m_OpenMode = (openmode)m_Tabs.SelectedIndex;
+            }
+        }
+
+        /// <summary>
+        /// エリアのクリック：エリアが選ばれたことを知らせる（一覧の選択は変えない）
+        /// </summary>
+        private void areaText_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            AreaItem item = (AreaItem)((TextBlock)sender).Tag;
+            e.Handled = true;
+            if (onAreaSelect != null)
+            {
+                onAreaSelect(item, e);
+            }
+        }
+
+        /// <summary>
+        /// エリアの地図ボタン：エリアの地図表示を求める
+        /// </summary>
+        private void map_Click(object sender, RoutedEventArgs e)
+        {
+            AreaItem item = (AreaItem)((Button)sender).Tag;
+            if (MapChange != null)
+            {
+                MapChange(item, new RecvArg(e, item.ID));
+            }
+        }
+
+        /// <summary>
+        /// エリア見出しのクリック：現在のエリアの地図表示を求める
+        /// </summary>
+        private void root_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            AreaItem item = findAreaItem(currentArea());
+            if (item != null)
+            {
+                if (MapChange != null)
+                {
+                    MapChange(item, new RecvArg(e, item.ID));
+                }
+            }
+        }
+
+        /// <summary>
+        /// ユニット見出しのダブルクリック：知らせる
+        /// </summary>
+        private void group_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            CameraUnitGroup group = (CameraUnitGroup)((TextBlock)sender).Tag;
+            if (e.ClickCount == 2)
+            {
+                if (onUnitTitleClicked != null)
+                {
+                    onUnitTitleClicked(group, e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// モニタのクリック：選択を、ダブルクリック：ロックを知らせる
+        /// </summary>
+        private void monitorItem_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            MonitorItem item = (MonitorItem)((TextBlock)sender).Tag;
+            if (e.ClickCount == 2)
+            {
+                if (onMonitorLock != null)
+                {
+                    onMonitorLock(item, e);
+                }
+            }
+            else
+            {
+                if (onMonitorSelect != null)
+                {
+                    onMonitorSelect(item, e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// モニタのメニュー「ロック解除」：知らせる
+        /// </summary>
+        private void release_Click(object sender, RoutedEventArgs e)
+        {
+            MonitorItem item = (MonitorItem)((MenuItem)sender).Tag;
+            if (onMonitorRelease != null)
+            {
+                onMonitorRelease(item, e);
+            }
+        }
+
+        /// <summary>
+        /// モニタのメニュー「画面分割」：モニタを選択して画面分割の画面を開く
+        /// </summary>
+        private void style_Click(object sender, RoutedEventArgs e)
+        {
+            Tuple<MonitorItem, string> target = (Tuple<MonitorItem, string>)((MenuItem)sender).Tag;
+            MonitorItem item = target.Item1;
+            // 分割は選択中のモニタに掛かるので先に選択する
+            if (onMonitorSelect != null)
+            {
+                onMonitorSelect(item, e);
+            }
+            string label = target.Item2;
+            MonitorStyleWindow window = new MonitorStyleWindow { Owner = Window.GetWindow(this) };
+            window.SelectMonitorID(isHomeMonitor(item.LogicalID, ref label) ? MonDevice.HOME : MonDevice.RX);
+            window.TextLable = item.LogicalID + " " + label;
+            window.onMonitoDivided += new RoutedEventHandler(window_onMonitoDivided);
+            window.Show();
+        }
+
+        /// <summary>
+        /// 画面分割の画面で分割が選ばれた：知らせる（sender は MonitorStyleWindow）
+        /// </summary>
+        private void window_onMonitoDivided(object sender, RoutedEventArgs e)
+        {
+            if (onSeparateChange != null)
+            {
+                onSeparateChange(sender, e);
+            }
+        }
+
+        /// <summary>
+        /// カメラのクリック：知らせる
+        /// </summary>
+        private void cameraItem_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            CameraItem item = (CameraItem)((TextBlock)sender).Tag;
+            if (onCameraSelect != null)
+            {
+                onCameraSelect(item, e);
+            }
+        }
+
+        /// <summary>
+        /// カメラのツールチップ：カメラのアドレスと録画装置側のカメラIDを出す
+        /// </summary>
+        private void cameraItem_ToolTipOpening(object sender, ToolTipEventArgs e)
+        {
+            CameraItem item = (CameraItem)sender;
+            DataRow row = (DataRow)item.Tag;
+            short unit = (short)row["UnitID"];
+            int id = (int)row["LogicalID"];
+            // 録画装置側のカメラID（ASR500 / VI-SVR）
+            string tip = string.IsNullOrEmpty((string)row["IPA"]) ? "Analog" : (string)row["IPA"] + ":" + row["Port"].ToString();
+            ASM970.Lib.RemoteTransObject.clsRecorder rec = m_XML.getRecorderInfo(unit, id);
+            if (rec != null)
+            {
+                string asr = XMLServerInfo.getASR500CameraID((short)rec.ChNo, rec.IPAddr, m_ASR500);
+                string vis = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, rec.IPAddr, m_VISVR);
+                tip += "\nRecorder " + rec.IPAddr + ":" + rec.PortNo.ToString() + " CH" + rec.ChNo.ToString()
+                    + (asr.Length > 0 ? " ASR500[" + asr + "]" : string.Empty) + (vis.Length > 0 ? " VI-SVR[" + vis + "]" : string.Empty);
+            }
+            item.ToolTip = tip;
+        }
+
+        /// <summary>
+        /// 録画装置のクリック：知らせる
+        /// </summary>
+        private void recorderItem_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            RecorderItem item = (RecorderItem)((TextBlock)sender).Tag;
+            if (onDVRMultiScreenSelect != null)
+            {
+                onDVRMultiScreenSelect(item, e);
+            }
+        }
+
+        /// <summary>
+        /// 録画装置のツールチップ：録画装置のアドレスと履歴（本線・予備）を出す
+        /// </summary>
+        private void recorderItem_ToolTipOpening(object sender, ToolTipEventArgs e)
+        {
+            RecorderItem item = (RecorderItem)sender;
+            DataRow row = (DataRow)item.Tag;
+            short unit = (short)row["UnitID"];
+            int id = (int)row["LogicalID"];
+            // 録画装置の履歴（本線・予備）
+            string tip = (string)row["IPA"] + ":" + row["Port"].ToString();
+            if (m_RecHistory != null)
+            {
+                foreach (DataRow hist in m_RecHistory.Select("UnitID = " + unit.ToString() + " AND RecIDLID = " + id.ToString()))
+                {
+                    tip += "\n" + hist["StartTime"].ToString() + "-" + hist["EndTime"].ToString() + " Main " + hist["MainIPA"].ToString() + ":" + hist["MainPort"].ToString()
+                        + " Backup " + hist["BackupIPA"].ToString() + ":" + hist["BackupPort"].ToString();
+                }
+            }
+            item.ToolTip = tip;
         }
         #endregion
     }

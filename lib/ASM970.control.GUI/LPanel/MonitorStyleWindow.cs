@@ -73,14 +73,8 @@ namespace ASM970.control.GUI.LPanel
                 short number = styles[i, 0];
                 short style = styles[i, 1];
                 string name = number.ToString() + (number == 4 && device != MonDevice.RX ? ((char)('A' + style)).ToString() : "");
-                Button btn = new Button { Content = name, MinWidth = 40, Margin = new Thickness(2) };
-                btn.Click += (s, e) =>
-                {
-                    MonitorNumber = number;
-                    MonitorStyle = style;
-                    onMonitoDivided?.Invoke(this, e);
-                    Close();
-                };
+                Button btn = new Button { Content = name, MinWidth = 40, Margin = new Thickness(2), Tag = new short[] { number, style } };
+                btn.Click += new RoutedEventHandler(btn_Click);
                 m_Buttons.Children.Add(btn);
             }
         }
@@ -91,6 +85,23 @@ namespace ASM970.control.GUI.LPanel
         public MonDevice GetDeviceType()
         {
             return m_Device;
+        }
+        #endregion
+
+        #region イベントハンドラ
+        /// <summary>
+        /// 分割ボタン：押されたボタンの分割数と配置を覚え、通知して閉じる
+        /// </summary>
+        private void btn_Click(object sender, RoutedEventArgs e)
+        {
+            short[] divide = (short[])((Button)sender).Tag;
+            MonitorNumber = divide[0];
+            MonitorStyle = divide[1];
+            if (onMonitoDivided != null)
+            {
+                onMonitoDivided(this, e);
+            }
+            Close();
         }
         #endregion
     }

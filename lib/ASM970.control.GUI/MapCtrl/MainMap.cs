@@ -94,6 +94,12 @@ namespace ASM970.control.GUI.MapCtrl
         /// <summary>ドラッグ中の画像の合わせ方</summary>
         internal Stretch DragStretch { get; set; }
 
+        /// <summary>左ボタンが押されている（離せばクリック、動かせばドラッグ）</summary>
+        internal bool Pressed { get; set; }
+
+        /// <summary>左ボタンを押した位置</summary>
+        internal Point PressPoint { get; set; }
+
         /// <summary>
         /// ドラッグ中に出す画像（null は通常の表示のまま）
         /// </summary>
@@ -182,15 +188,8 @@ namespace ASM970.control.GUI.MapCtrl
         public MainMap()
         {
             Button home = new Button { Content = "既定の地図", Margin = new Thickness(4, 0, 0, 0) };
-            home.Click += (s, e) => MyMapChange?.Invoke(this, new MapIDArg(-1));
-            m_MapList.SelectionChanged += (s, e) =>
-            {
-                ComboBoxItem item = m_MapList.SelectedItem as ComboBoxItem;
-                if (!m_Updating && item != null)
-                {
-                    MyMapChange?.Invoke(this, new MapIDArg((int)item.Tag));
-                }
-            };
+            home.Click += new RoutedEventHandler(home_Click);
+            m_MapList.SelectionChanged += new SelectionChangedEventHandler(m_MapList_SelectionChanged);
             StackPanel bar = new StackPanel { Orientation = Orientation.Horizontal, Children = { m_MapList, home } };
             DockPanel.SetDock(bar, Dock.Top);
             DockPanel dock = new DockPanel();
@@ -397,7 +396,10 @@ namespace ASM970.control.GUI.MapCtrl
         /// </summary>
         private void notify(string message, LogLevel level)
         {
-            onNotifyLogMessage?.Invoke(this, new myLogRecvArg(message, level));
+            if (onNotifyLogMessage != null)
+            {
+                onNotifyLogMessage(this, new myLogRecvArg(message, level));
+            }
         }
 
         /// <summary>
@@ -484,7 +486,8 @@ namespace ASM970.control.GUI.MapCtrl
             {
                 XElement target = maps().FirstOrDefault(m => (int)m.Attribute("MapID") == id);
                 icon.Child = new TextBlock { Text = "→" + ((string)target?.Attribute("Title") ?? id.ToString()) };
-                icon.MouseLeftButtonUp += (s, e) => MyCamIconClick?.Invoke(this, new RecvCamIDArg(id, "MAP"));
+                icon.Tag = id;
+                icon.MouseLeftButtonUp += new MouseButtonEventHandler(mapIcon_MouseLeftButtonUp);
             }
             else
             {
@@ -511,35 +514,94 @@ namespace ASM970.control.GUI.MapCtrl
                 Opacity = status == 0 ? 1.0 : 0.5,
                 DragStretch = MonitorControlCustomizeSetting != null && MonitorControlCustomizeSetting.MonitorFitMode ? Stretch.Fill : Stretch.Uniform,
             };
-            bool pressed = false;
-            Point start = new Point();
-            icon.MouseLeftButtonDown += (s, e) =>
-            {
-                pressed = true;
-                start = e.GetPosition(icon);
-            };
-            icon.MouseLeftButtonUp += (s, e) =>
-            {
-                if (pressed)
-                {
-                    pressed = false;
-                    MyCamIconClick?.Invoke(this, new RecvCamIDArg(id, "CAM"));
-                }
-            };
-            icon.MouseMove += (s, e) =>
-            {
-                Vector move = e.GetPosition(icon) - start;
-                if (!pressed || e.LeftButton != MouseButtonState.Pressed
-                    || (Math.Abs(move.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(move.Y) < SystemParameters.MinimumVerticalDragDistance))
-                {
-                    return;
-                }
-                pressed = false;
-                requireGetImage?.Invoke(icon, EventArgs.Empty);
-                DragDrop.DoDragDrop(icon, UnitID.ToString() + "," + id.ToString(), DragDropEffects.Copy);
-                icon.EndDragging();
-            };
+            icon.MouseLeftButtonDown += new MouseButtonEventHandler(cameraIcon_MouseLeftButtonDown);
+            icon.MouseLeftButtonUp += new MouseButtonEventHandler(cameraIcon_MouseLeftButtonUp);
+            icon.MouseMove += new MouseEventHandler(cameraIcon_MouseMove);
             return icon;
+        }
+
+        /// <summary>
+        /// 既定の地図ボタン：既定の地図への切替を求める
+        /// </summary>
+        private void home_Click(object sender, RoutedEventArgs e)
+        {
+            if (MyMapChange != null)
+            {
+                MyMapChange(this, new MapIDArg(-1));
+            }
+        }
+
+        /// <summary>
+        /// 地図一覧の選択：選んだ地図への切替を求める（一覧の更新中は求めない）
+        /// </summary>
+        private void m_MapList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ComboBoxItem item = m_MapList.SelectedItem as ComboBoxItem;
+            if (!m_Updating && item != null)
+            {
+                if (MyMapChange != null)
+                {
+                    MyMapChange(this, new MapIDArg((int)item.Tag));
+                }
+            }
+        }
+
+        /// <summary>
+        /// 地図リンクのアイコン：クリックを知らせる（MAP）
+        /// </summary>
+        private void mapIcon_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (MyCamIconClick != null)
+            {
+                MyCamIconClick(this, new RecvCamIDArg((int)((Border)sender).Tag, "MAP"));
+            }
+        }
+
+        /// <summary>
+        /// カメラアイコンの左ボタン押下：押した位置を覚える
+        /// </summary>
+        private void cameraIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            CameraIcon icon = (CameraIcon)sender;
+            icon.Pressed = true;
+            icon.PressPoint = e.GetPosition(icon);
+        }
+
+        /// <summary>
+        /// カメラアイコンの左ボタンを離した：押していたらクリックを知らせる（CAM）
+        /// </summary>
+        private void cameraIcon_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            CameraIcon icon = (CameraIcon)sender;
+            if (icon.Pressed)
+            {
+                icon.Pressed = false;
+                if (MyCamIconClick != null)
+                {
+                    MyCamIconClick(this, new RecvCamIDArg(icon.CamIconID, "CAM"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// カメラアイコンを押して動かした：画像を求めてからドラッグする
+        /// </summary>
+        private void cameraIcon_MouseMove(object sender, MouseEventArgs e)
+        {
+            CameraIcon icon = (CameraIcon)sender;
+            Vector move = e.GetPosition(icon) - icon.PressPoint;
+            if (!icon.Pressed || e.LeftButton != MouseButtonState.Pressed
+                || (Math.Abs(move.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(move.Y) < SystemParameters.MinimumVerticalDragDistance))
+            {
+                return;
+            }
+            icon.Pressed = false;
+            if (requireGetImage != null)
+            {
+                requireGetImage(icon, EventArgs.Empty);
+            }
+            DragDrop.DoDragDrop(icon, UnitID.ToString() + "," + icon.CamIconID.ToString(), DragDropEffects.Copy);
+            icon.EndDragging();
         }
         #endregion
     }

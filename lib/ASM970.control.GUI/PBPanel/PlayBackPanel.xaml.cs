@@ -351,44 +351,66 @@ namespace ASM970.control.GUI.PBPanel
         /// </summary>
         private void playCtl(PlayCtlElemIndex code)
         {
-            onPlayCtlElemEvent?.Invoke(this, new PlayCtlElemEventArg((short)code, m_Tab));
+            if (onPlayCtlElemEvent != null)
+            {
+                onPlayCtlElemEvent(this, new PlayCtlElemEventArg((short)code, m_Tab));
+            }
         }
 
         /// <summary>段階指定の早戻し</summary>
         private void btnStepRew_Click(object sender, RoutedEventArgs e)
         {
-            onStepSetEvent?.Invoke(this, new STEPSETArgs((short)PlayCtlElemIndex.P_RW_BTN, cmbStep.SelectedIndex + 1));
+            if (onStepSetEvent != null)
+            {
+                onStepSetEvent(this, new STEPSETArgs((short)PlayCtlElemIndex.P_RW_BTN, cmbStep.SelectedIndex + 1));
+            }
         }
 
         /// <summary>段階指定の早送り</summary>
         private void btnStepFF_Click(object sender, RoutedEventArgs e)
         {
-            onStepSetEvent?.Invoke(this, new STEPSETArgs((short)PlayCtlElemIndex.P_FF_BTN, cmbStep.SelectedIndex + 1));
+            if (onStepSetEvent != null)
+            {
+                onStepSetEvent(this, new STEPSETArgs((short)PlayCtlElemIndex.P_FF_BTN, cmbStep.SelectedIndex + 1));
+            }
         }
 
         /// <summary>手動録画開始</summary>
         private void btnRecStart_Click(object sender, RoutedEventArgs e)
         {
-            onManualRecStartClick?.Invoke(this, new PlayCtlElemEventArg(1, m_Tab));
+            if (onManualRecStartClick != null)
+            {
+                onManualRecStartClick(this, new PlayCtlElemEventArg(1, m_Tab));
+            }
         }
 
         /// <summary>手動録画停止</summary>
         private void btnRecStop_Click(object sender, RoutedEventArgs e)
         {
-            onManualRecStopClick?.Invoke(this, new PlayCtlElemEventArg(0, m_Tab));
+            if (onManualRecStopClick != null)
+            {
+                onManualRecStopClick(this, new PlayCtlElemEventArg(0, m_Tab));
+            }
         }
 
         /// <summary>カメラ制御画面へ</summary>
         private void btnCamera_Click(object sender, RoutedEventArgs e)
         {
-            onCameraClick?.Invoke(this, e);
+            if (onCameraClick != null)
+            {
+                onCameraClick(this, e);
+            }
         }
 
         /// <summary>横長 / 通常表示の切替</summary>
         private void btnStyle_Click(object sender, RoutedEventArgs e)
         {
             ChangeLongMode(!m_IsLong);
-            (m_IsLong ? onChangeStyle_L : onChangeStyle_S)?.Invoke(this, EventArgs.Empty);
+            EventHandler handler = m_IsLong ? onChangeStyle_L : onChangeStyle_S;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>DVRメニューの開閉</summary>
@@ -411,7 +433,10 @@ namespace ASM970.control.GUI.PBPanel
         /// </summary>
         private void dvrCtl(EventHandler<PlayCtlElemEventArg> handler, object button)
         {
-            handler?.Invoke(this, new PlayCtlElemEventArg(short.Parse((string)((Button)button).Tag, CultureInfo.InvariantCulture), m_Tab));
+            if (handler != null)
+            {
+                handler(this, new PlayCtlElemEventArg(short.Parse((string)((Button)button).Tag, CultureInfo.InvariantCulture), m_Tab));
+            }
         }
 
         /// <summary>タブの切替</summary>
@@ -472,7 +497,10 @@ namespace ASM970.control.GUI.PBPanel
         {
             m_TL[m_Tab].Cursor = getDateTime(m_Tab);
             redraw();
-            onGoToDateClick?.Invoke(this, new PlayCtlElemEventArg(0, m_Tab));
+            if (onGoToDateClick != null)
+            {
+                onGoToDateClick(this, new PlayCtlElemEventArg(0, m_Tab));
+            }
         }
 
         /// <summary>前の日</summary>
@@ -490,7 +518,10 @@ namespace ASM970.control.GUI.PBPanel
             tl.LoadedDay = tl.Cursor.Date;
             showEntry(tl.Cursor);
             redraw();
-            onTLRenew?.Invoke(m_Tab, tl.Cursor);
+            if (onTLRenew != null)
+            {
+                onTLRenew(m_Tab, tl.Cursor);
+            }
         }
 
         /// <summary>タイムラインのクリック：その時刻を現在位置と日時入力にする</summary>
@@ -550,10 +581,16 @@ namespace ASM970.control.GUI.PBPanel
         /// <summary>時計の刻み</summary>
         private void m_Clock_Tick(object sender, EventArgs e)
         {
-            onTLGetTime?.Invoke(m_Tab);
+            if (onTLGetTime != null)
+            {
+                onTLGetTime(m_Tab);
+            }
             if (++m_ClockTicks % AUTO_RENEW_TICKS == 0)
             {
-                onTLAutoRenew?.Invoke(m_Tab, m_TL[m_Tab].Cursor);
+                if (onTLAutoRenew != null)
+                {
+                    onTLAutoRenew(m_Tab, m_TL[m_Tab].Cursor);
+                }
             }
         }
 
@@ -587,12 +624,18 @@ namespace ASM970.control.GUI.PBPanel
             if (changed)
             {
                 tl.LoadedDay = playTime.Date;
-                onTLRenew?.Invoke(tab, playTime);
+                if (onTLRenew != null)
+                {
+                    onTLRenew(tab, playTime);
+                }
             }
             else if (playTime < tl.LoadedDay.AddDays(-1) || playTime >= tl.LoadedDay.AddDays(2))
             {
                 tl.LoadedDay = playTime.Date;
-                onTLReload?.Invoke(tab, playTime);
+                if (onTLReload != null)
+                {
+                    onTLReload(tab, playTime);
+                }
             }
             refreshStatus();
             redraw();
@@ -913,11 +956,20 @@ namespace ASM970.control.GUI.PBPanel
             lstSync.Items.Clear();
             foreach (PlayBackTimeline.Row row in m_TL[1].Rows)
             {
-                PlayBackTimeline.Row target = row;
-                CheckBox chk = new CheckBox { Content = paneName(row.MonitorID) + " " + row.Title, IsChecked = row.Selected };
-                chk.Click += (s, e) => { target.Selected = (chk.IsChecked == true); refreshStatus(); };
+                CheckBox chk = new CheckBox { Content = paneName(row.MonitorID) + " " + row.Title, IsChecked = row.Selected, Tag = row };
+                chk.Click += new RoutedEventHandler(chkSync_Click);
                 lstSync.Items.Add(chk);
             }
+        }
+
+        /// <summary>
+        /// 同期再生の行のチェック：行の選択を変えて状態表示を更新する
+        /// </summary>
+        private void chkSync_Click(object sender, RoutedEventArgs e)
+        {
+            CheckBox chk = (CheckBox)sender;
+            ((PlayBackTimeline.Row)chk.Tag).Selected = (chk.IsChecked == true);
+            refreshStatus();
         }
 
         /// <summary>

@@ -46,14 +46,14 @@ namespace ASM970.control.GUI.RPanel
             buttons.Children.Add(button("Ack", "Ack"));
             buttons.Children.Add(button("Reset", "Reset"));
             buttons.Children.Add(m_Delete);
-            m_Play.Click += (s, e) => m_OnClick(this, "Play");
-            m_Delete.Click += (s, e) => m_OnClick(this, "Release");
+            m_Play.Click += new RoutedEventHandler(m_Play_Click);
+            m_Delete.Click += new RoutedEventHandler(m_Delete_Click);
 
             DockPanel dock = new DockPanel();
             dock.Children.Add(buttons);
             dock.Children.Add(m_Text);
             Child = dock;
-            MouseLeftButtonUp += (s, e) => m_OnClick(this, "Select");
+            MouseLeftButtonUp += new MouseButtonEventHandler(AlarmListPanelItem_MouseLeftButtonUp);
         }
         #endregion
 
@@ -119,11 +119,45 @@ namespace ASM970.control.GUI.RPanel
         /// </summary>
         private Button button(string text, string operation)
         {
-            Button btn = new Button { Content = text };
-            btn.Click += (s, e) => m_OnClick(this, operation);
+            Button btn = new Button { Content = text, Tag = operation };
+            btn.Click += new RoutedEventHandler(btn_Click);
             return btn;
         }
 
+        #endregion
+
+        #region イベントハンドラ
+        /// <summary>
+        /// 再生ボタン：Play を知らせる
+        /// </summary>
+        private void m_Play_Click(object sender, RoutedEventArgs e)
+        {
+            m_OnClick(this, "Play");
+        }
+
+        /// <summary>
+        /// 削除ボタン：Release を知らせる
+        /// </summary>
+        private void m_Delete_Click(object sender, RoutedEventArgs e)
+        {
+            m_OnClick(this, "Release");
+        }
+
+        /// <summary>
+        /// 行のクリック：Select を知らせる
+        /// </summary>
+        private void AlarmListPanelItem_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            m_OnClick(this, "Select");
+        }
+
+        /// <summary>
+        /// 操作ボタン：ボタンの操作名を知らせる
+        /// </summary>
+        private void btn_Click(object sender, RoutedEventArgs e)
+        {
+            m_OnClick(this, (string)((Button)sender).Tag);
+        }
         #endregion
     }
 }

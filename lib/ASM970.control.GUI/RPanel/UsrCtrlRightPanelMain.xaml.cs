@@ -161,12 +161,12 @@ namespace ASM970.control.GUI.RPanel
             ctlTour.onSeqCtlClick += TourCtl_Click;
             ctlGroupSeq.onSeqCtlClick += GroupCtl_Click;
             m_Buzzer.Tick += m_Buzzer_Tick;
-            m_Psapi.OnError += (s, e) => m_ActiveError = e.description + " (" + e.errorCode.ToString() + ")";
-            m_Psapi.OnFtpStatusCB += (s, e) => { if (e.status == 0) { chunkDone(); } };
-            m_EvApi.evError += (s, e) => { m_ActiveError = e.Description + " (" + e.ErrorCode.ToString() + ")"; chunkDone(); };
-            m_EvApi.evDownloadStatus += (s, e) => { if (e.Status == 0) { chunkDone(); } };
-            m_ViApi.evError += (s, e) => { m_ActiveError = e.Description + " (" + e.ErrorCode.ToString() + ")"; chunkDone(); };
-            m_ViApi.evDownloadStatus += (s, e) => { if (e.Status == 0) { chunkDone(); } };
+            m_Psapi.OnError += new EventHandler<OnErrorArgs>(m_Psapi_OnError);
+            m_Psapi.OnFtpStatusCB += new EventHandler<OnStatus3Args>(m_Psapi_OnFtpStatusCB);
+            m_EvApi.evError += new EventHandler<ASM970.Lib.EvApi.ErrorArgs>(m_EvApi_evError);
+            m_EvApi.evDownloadStatus += new EventHandler<ASM970.Lib.EvApi.DownloadStatus>(m_EvApi_evDownloadStatus);
+            m_ViApi.evError += new EventHandler<ASM970.Lib.VIApi.ErrorArgs>(m_ViApi_evError);
+            m_ViApi.evDownloadStatus += new EventHandler<ASM970.Lib.VIApi.DownloadStatus>(m_ViApi_evDownloadStatus);
             opeChangeOpenMode();
         }
         #endregion
@@ -211,7 +211,10 @@ namespace ASM970.control.GUI.RPanel
         /// <summary>ダウンロード画面へ（権限がなければ開かない）</summary>
         private void rbDownload_Click(object sender, RoutedEventArgs e)
         {
-            onMenuDownloadClick?.Invoke(this, new MyClickArgs(null, null));
+            if (onMenuDownloadClick != null)
+            {
+                onMenuDownloadClick(this, new MyClickArgs(null, null));
+            }
             if (DownloadRight == "0")
             {
                 M_OpenMode = R_openmode.DevType_EMPTY;
@@ -313,7 +316,10 @@ namespace ASM970.control.GUI.RPanel
                     AlarmListPanelItem gone = m_Items[id];
                     m_Items.Remove(id);
                     pnlAlarms.Children.Remove(gone);
-                    onDeleteAlarm?.Invoke(this, new AlarmCamIDArgs(gone.SrcLID));
+                    if (onDeleteAlarm != null)
+                    {
+                        onDeleteAlarm(this, new AlarmCamIDArgs(gone.SrcLID));
+                    }
                 }
             }
             bool occurred = false;
@@ -389,7 +395,10 @@ namespace ASM970.control.GUI.RPanel
                 },
                 dt = st.Dt,
             };
-            AlarmPopupEvent?.Invoke(this, args);
+            if (AlarmPopupEvent != null)
+            {
+                AlarmPopupEvent(this, args);
+            }
         }
 
         /// <summary>
@@ -488,21 +497,33 @@ namespace ASM970.control.GUI.RPanel
             switch (operation)
             {
                 case "Play":
-                    AlmPlayBtnClick?.Invoke(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_PLAY_BTN, 0));
+                    if (AlmPlayBtnClick != null)
+                    {
+                        AlmPlayBtnClick(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_PLAY_BTN, 0));
+                    }
                     break;
                 case "Live":
                     // 選択中（再生へ移る途中）の行のライブはカメラを選んで再生位置へ、それ以外はライブ表示
                     if (item.IsSelectd)
                     {
-                        AlmPlayBtnClick?.Invoke(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_LIVE_BTN, 0));
+                        if (AlmPlayBtnClick != null)
+                        {
+                            AlmPlayBtnClick(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_LIVE_BTN, 0));
+                        }
                     }
                     else
                     {
-                        AlmLiveClick?.Invoke(item, new MyClickArgs(operation, item));
+                        if (AlmLiveClick != null)
+                        {
+                            AlmLiveClick(item, new MyClickArgs(operation, item));
+                        }
                     }
                     break;
                 default:
-                    AlmBtnClick?.Invoke(item, new MyClickArgs(operation, item));
+                    if (AlmBtnClick != null)
+                    {
+                        AlmBtnClick(item, new MyClickArgs(operation, item));
+                    }
                     break;
             }
         }
@@ -510,25 +531,37 @@ namespace ASM970.control.GUI.RPanel
         /// <summary>全解除</summary>
         private void btnAllReset_Click(object sender, RoutedEventArgs e)
         {
-            AlmBtnClick?.Invoke(this, new MyClickArgs("AllReset", selectedItem()));
+            if (AlmBtnClick != null)
+            {
+                AlmBtnClick(this, new MyClickArgs("AllReset", selectedItem()));
+            }
         }
 
         /// <summary>留保</summary>
         private void btnSuspend_Click(object sender, RoutedEventArgs e)
         {
-            AlmBtnClick?.Invoke(this, new MyClickArgs("Suspend", selectedItem()));
+            if (AlmBtnClick != null)
+            {
+                AlmBtnClick(this, new MyClickArgs("Suspend", selectedItem()));
+            }
         }
 
         /// <summary>動作</summary>
         private void btnArmed_Click(object sender, RoutedEventArgs e)
         {
-            AlmBtnClick?.Invoke(this, new MyClickArgs("Armed", selectedItem()));
+            if (AlmBtnClick != null)
+            {
+                AlmBtnClick(this, new MyClickArgs("Armed", selectedItem()));
+            }
         }
 
         /// <summary>アラーム処理の選択肢（0:解除 1:処置 2:留保 3:動作）</summary>
         private void btnAck_Click(object sender, RoutedEventArgs e)
         {
-            AlmAckClick?.Invoke(this, new RecvArg(EventArgs.Empty, cmbAck.SelectedIndex.ToString(CultureInfo.InvariantCulture)));
+            if (AlmAckClick != null)
+            {
+                AlmAckClick(this, new RecvArg(EventArgs.Empty, cmbAck.SelectedIndex.ToString(CultureInfo.InvariantCulture)));
+            }
         }
 
         /// <summary>
@@ -544,50 +577,68 @@ namespace ASM970.control.GUI.RPanel
         /// <summary>インターロック</summary>
         private void btnLock_Click(object sender, RoutedEventArgs e)
         {
-            onLockClick?.Invoke(this, new MyClickArgs(null, null));
+            if (onLockClick != null)
+            {
+                onLockClick(this, new MyClickArgs(null, null));
+            }
         }
 
         /// <summary>インターロック解除</summary>
         private void btnUnLock_Click(object sender, RoutedEventArgs e)
         {
-            onUnLockClick?.Invoke(this, new MyClickArgs(null, null));
+            if (onUnLockClick != null)
+            {
+                onUnLockClick(this, new MyClickArgs(null, null));
+            }
         }
 
         /// <summary>マルチ画面</summary>
         private void btnMultiScreen_Click(object sender, RoutedEventArgs e)
         {
-            onMultiScreenClick?.Invoke(this, new MyClickArgs(null, null));
+            if (onMultiScreenClick != null)
+            {
+                onMultiScreenClick(this, new MyClickArgs(null, null));
+            }
         }
 
         /// <summary>カメラ音声（Tag 1:オン 0:オフ）</summary>
         private void btnAudio_Click(object sender, RoutedEventArgs e)
         {
-            onAudioBtnClick?.Invoke(this, new ControlCode(tagOf(sender)));
+            if (onAudioBtnClick != null)
+            {
+                onAudioBtnClick(this, new ControlCode(tagOf(sender)));
+            }
         }
 
         /// <summary>画面表示（OSD）の設定</summary>
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
-            onSubmitClick?.Invoke(this, new onSubmitArgs
+            if (onSubmitClick != null)
             {
-                CameraTitle = chkCameraTitle.IsChecked == true,
-                TextInfo = chkTextInfo.IsChecked == true,
-                ScreenID = chkScreenID.IsChecked == true,
-                TimeDate = chkTimeDate.IsChecked == true,
-            });
+                onSubmitClick(this, new onSubmitArgs
+                {
+                    CameraTitle = chkCameraTitle.IsChecked == true,
+                    TextInfo = chkTextInfo.IsChecked == true,
+                    ScreenID = chkScreenID.IsChecked == true,
+                    TimeDate = chkTimeDate.IsChecked == true,
+                });
+            }
         }
 
         /// <summary>映像解析（AVMD）の設定</summary>
         private void btnSubmit2_Click(object sender, RoutedEventArgs e)
         {
-            onSubmit2Click?.Invoke(this, new onSubmit2Args
+            if (onSubmit2Click != null)
             {
-                BeforeDetermined = chkBeforeDetermined.IsChecked == true,
-                Intruder = chkIntruder.IsChecked == true,
-                IntruderTrack = chkIntruderTrack.IsChecked == true,
-                ObjectAbandonment = chkObjectAbandonment.IsChecked == true,
-                FaceDetect = chkFaceDetect.IsChecked == true,
-            });
+                onSubmit2Click(this, new onSubmit2Args
+                {
+                    BeforeDetermined = chkBeforeDetermined.IsChecked == true,
+                    Intruder = chkIntruder.IsChecked == true,
+                    IntruderTrack = chkIntruderTrack.IsChecked == true,
+                    ObjectAbandonment = chkObjectAbandonment.IsChecked == true,
+                    FaceDetect = chkFaceDetect.IsChecked == true,
+                });
+            }
         }
         #endregion
 
@@ -663,19 +714,28 @@ namespace ASM970.control.GUI.RPanel
                 ctlGroupSeq.SeqID = btn.SeqID;
                 ctlGroupSeq.IsEnabled = true;
             }
-            onSequenceBtnClick?.Invoke(btn, EventArgs.Empty);
+            if (onSequenceBtnClick != null)
+            {
+                onSequenceBtnClick(btn, EventArgs.Empty);
+            }
         }
 
         /// <summary>ツアー操作パネルのボタン（値は ControlCodeList）</summary>
         private void TourCtl_Click(object sender, int code)
         {
-            onTourSeqCtlClick?.Invoke(ctlTour, new ControlCode(code));
+            if (onTourSeqCtlClick != null)
+            {
+                onTourSeqCtlClick(ctlTour, new ControlCode(code));
+            }
         }
 
         /// <summary>グループシーケンス操作パネルのボタン（値は ControlCodeList）</summary>
         private void GroupCtl_Click(object sender, int code)
         {
-            onGroupSeqCtlClick?.Invoke(ctlGroupSeq, new ControlCode(code));
+            if (onGroupSeqCtlClick != null)
+            {
+                onGroupSeqCtlClick(ctlGroupSeq, new ControlCode(code));
+            }
         }
         #endregion
 
@@ -1033,7 +1093,10 @@ namespace ASM970.control.GUI.RPanel
                 item.Result = "NG";
                 notify(Res.msg4075 + " " + item.FileName + Res.msg4076);
                 log(m_ActiveError, LogLevel.ERROR);
-                onDownloadError?.Invoke(this, new RecvArg(EventArgs.Empty, m_ActiveError));
+                if (onDownloadError != null)
+                {
+                    onDownloadError(this, new RecvArg(EventArgs.Empty, m_ActiveError));
+                }
             }
             lstDownload.Items.Refresh();
             if (!m_Cancel && m_Queue.Count > 0)
@@ -1051,7 +1114,69 @@ namespace ASM970.control.GUI.RPanel
             IsNowDownloading = downloading;
             btnDownload.IsEnabled = m_DownloadEnable && !downloading;
             btnCancel.IsEnabled = downloading;
-            onChangeDownloadStatus?.Invoke(downloading, EventArgs.Empty);
+            if (onChangeDownloadStatus != null)
+            {
+                onChangeDownloadStatus(downloading, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// 録画機（iPROPS FTP）のエラー：ダウンロード中のファイルのエラーにする
+        /// </summary>
+        private void m_Psapi_OnError(object sender, OnErrorArgs e)
+        {
+            m_ActiveError = e.description + " (" + e.errorCode.ToString() + ")";
+        }
+
+        /// <summary>
+        /// 録画機（iPROPS FTP）の状態：終わったらファイル1つの終わりにする
+        /// </summary>
+        private void m_Psapi_OnFtpStatusCB(object sender, OnStatus3Args e)
+        {
+            if (e.status == 0)
+            {
+                chunkDone();
+            }
+        }
+
+        /// <summary>
+        /// 録画機（ASR500）のエラー：ダウンロード中のファイルのエラーにして、ファイル1つの終わりにする
+        /// </summary>
+        private void m_EvApi_evError(object sender, ASM970.Lib.EvApi.ErrorArgs e)
+        {
+            m_ActiveError = e.Description + " (" + e.ErrorCode.ToString() + ")";
+            chunkDone();
+        }
+
+        /// <summary>
+        /// 録画機（ASR500）の状態：終わったらファイル1つの終わりにする
+        /// </summary>
+        private void m_EvApi_evDownloadStatus(object sender, ASM970.Lib.EvApi.DownloadStatus e)
+        {
+            if (e.Status == 0)
+            {
+                chunkDone();
+            }
+        }
+
+        /// <summary>
+        /// 録画機（VI-SVR）のエラー：ダウンロード中のファイルのエラーにして、ファイル1つの終わりにする
+        /// </summary>
+        private void m_ViApi_evError(object sender, ASM970.Lib.VIApi.ErrorArgs e)
+        {
+            m_ActiveError = e.Description + " (" + e.ErrorCode.ToString() + ")";
+            chunkDone();
+        }
+
+        /// <summary>
+        /// 録画機（VI-SVR）の状態：終わったらファイル1つの終わりにする
+        /// </summary>
+        private void m_ViApi_evDownloadStatus(object sender, ASM970.Lib.VIApi.DownloadStatus e)
+        {
+            if (e.Status == 0)
+            {
+                chunkDone();
+            }
         }
         #endregion
 
@@ -1078,7 +1203,10 @@ namespace ASM970.control.GUI.RPanel
         /// </summary>
         private void notify(string message)
         {
-            onFtpMassegeNotify?.Invoke(message, EventArgs.Empty);
+            if (onFtpMassegeNotify != null)
+            {
+                onFtpMassegeNotify(message, EventArgs.Empty);
+            }
             log(message, LogLevel.INFO);
         }
 
@@ -1087,7 +1215,10 @@ namespace ASM970.control.GUI.RPanel
         /// </summary>
         private void log(string message, LogLevel level)
         {
-            onNotifyLogMessage?.Invoke(this, new RecvArg(EventArgs.Empty, "[RPanel]" + message) { LogLevel = level });
+            if (onNotifyLogMessage != null)
+            {
+                onNotifyLogMessage(this, new RecvArg(EventArgs.Empty, "[RPanel]" + message) { LogLevel = level });
+            }
         }
 
         /// <summary>

@@ -257,7 +257,10 @@ namespace ASM970.control.GUI.SPanel
         /// </summary>
         public void CancelSearch()
         {
-            onCancelRequest?.Invoke();
+            if (onCancelRequest != null)
+            {
+                onCancelRequest();
+            }
         }
         #endregion
 
@@ -292,14 +295,20 @@ namespace ASM970.control.GUI.SPanel
             }
             if (missing.Count > 0)
             {
-                onSearchErrMsgNotify?.Invoke("No recorder records camera " + string.Join(", ", missing) + ".", EventArgs.Empty);
+                if (onSearchErrMsgNotify != null)
+                {
+                    onSearchErrMsgNotify("No recorder records camera " + string.Join(", ", missing) + ".", EventArgs.Empty);
+                }
             }
             if (infos.Count == 0)
             {
                 Error(END_NOT_STARTED);
                 return;
             }
-            onSearchQuery?.Invoke(this, new onSearchEventArg { myList = infos, UnitID = (short)cams[0][0] });
+            if (onSearchQuery != null)
+            {
+                onSearchQuery(this, new onSearchEventArg { myList = infos, UnitID = (short)cams[0][0] });
+            }
         }
 
         /// <summary>
@@ -313,12 +322,15 @@ namespace ASM970.control.GUI.SPanel
                 Error(END_INVALID_CONDITION);
                 return;
             }
-            onAlarmlogQuery?.Invoke(this, new onAlarmlogEventArg
+            if (onAlarmlogQuery != null)
             {
-                alarmid = Selected(m_Alarms).Select(item => (globalAlarmid)item.Tag).ToList(),
-                startTime = start,
-                endTime = end,
-            });
+                onAlarmlogQuery(this, new onAlarmlogEventArg
+                {
+                    alarmid = Selected(m_Alarms).Select(item => (globalAlarmid)item.Tag).ToList(),
+                    startTime = start,
+                    endTime = end,
+                });
+            }
         }
 
         /// <summary>
@@ -332,14 +344,17 @@ namespace ASM970.control.GUI.SPanel
                 Error(END_INVALID_CONDITION);
                 return;
             }
-            onOpelogQuery?.Invoke(this, new onOperationlogEventArg
+            if (onOpelogQuery != null)
             {
-                opetypelist = Selected(m_OpeTypes).Select(item => (string)item.Content).ToList(),
-                operatorlist = Words(m_Operators.Text),
-                clientlist = Words(m_Clients.Text),
-                startTime = start,
-                endTime = end,
-            });
+                onOpelogQuery(this, new onOperationlogEventArg
+                {
+                    opetypelist = Selected(m_OpeTypes).Select(item => (string)item.Content).ToList(),
+                    operatorlist = Words(m_Operators.Text),
+                    clientlist = Words(m_Clients.Text),
+                    startTime = start,
+                    endTime = end,
+                });
+            }
         }
 
         /// <summary>
@@ -356,12 +371,15 @@ namespace ASM970.control.GUI.SPanel
         private void ResultBtn_Click(object sender, RoutedEventArgs e)
         {
             m_ResultVisible = !m_ResultVisible;
-            onNotifyVisibility?.Invoke(this, new VisibleChangeArgs
+            if (onNotifyVisibility != null)
             {
-                IsAlarmlog = m_Tabs.SelectedIndex == 1,
-                IsOpelog = m_Tabs.SelectedIndex == 2,
-                IsResultVisible = m_ResultVisible,
-            });
+                onNotifyVisibility(this, new VisibleChangeArgs
+                {
+                    IsAlarmlog = m_Tabs.SelectedIndex == 1,
+                    IsOpelog = m_Tabs.SelectedIndex == 2,
+                    IsResultVisible = m_ResultVisible,
+                });
+            }
         }
 
         /// <summary>
@@ -381,7 +399,10 @@ namespace ASM970.control.GUI.SPanel
                     QueryReset();
                     break;
             }
-            onClickResetBtn?.Invoke(this, EventArgs.Empty);
+            if (onClickResetBtn != null)
+            {
+                onClickResetBtn(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -389,7 +410,10 @@ namespace ASM970.control.GUI.SPanel
         /// </summary>
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
-            onCloseRequest?.Invoke(this, EventArgs.Empty);
+            if (onCloseRequest != null)
+            {
+                onCloseRequest(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -403,7 +427,10 @@ namespace ASM970.control.GUI.SPanel
                 return;
             }
             m_ResultVisible = true;
-            onSearchTypeTag?.Invoke(this, new onSearchTypeTagEventArg { isAlarmLog = m_Tabs.SelectedIndex == 1, isOpeLog = m_Tabs.SelectedIndex == 2 });
+            if (onSearchTypeTag != null)
+            {
+                onSearchTypeTag(this, new onSearchTypeTagEventArg { isAlarmLog = m_Tabs.SelectedIndex == 1, isOpeLog = m_Tabs.SelectedIndex == 2 });
+            }
         }
         #endregion
 
@@ -414,7 +441,10 @@ namespace ASM970.control.GUI.SPanel
         private void Error(int reason)
         {
             EndReason = reason;
-            onErrorEvent?.Invoke(this, EventArgs.Empty);
+            if (onErrorEvent != null)
+            {
+                onErrorEvent(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>

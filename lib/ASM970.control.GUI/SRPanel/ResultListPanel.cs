@@ -51,7 +51,7 @@ namespace ASM970.control.GUI.SRPanel
             m_List.View = view;
 
             Button close = new Button { Content = "Close" };
-            close.Click += delegate { onCloseWindow?.Invoke(this, EventArgs.Empty); };
+            close.Click += new RoutedEventHandler(close_Click);
             m_Bar.Children.Add(close);
             m_Bar.Children.Add(m_Info);
 
@@ -128,6 +128,19 @@ namespace ASM970.control.GUI.SRPanel
         {
             m_List.ItemsSource = m_Rows.Select(row => m_Format.Cells(row, m_TimeFields)).ToList();
             m_Info.Text = m_Rows.Count + " items";
+        }
+        #endregion
+
+        #region イベントハンドラ
+        /// <summary>
+        /// 閉じるボタン：閉じるよう知らせる
+        /// </summary>
+        private void close_Click(object sender, RoutedEventArgs e)
+        {
+            if (onCloseWindow != null)
+            {
+                onCloseWindow(this, EventArgs.Empty);
+            }
         }
         #endregion
     }

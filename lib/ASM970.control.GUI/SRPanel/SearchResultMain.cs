@@ -66,14 +66,7 @@ namespace ASM970.control.GUI.SRPanel
             m_List.MouseDoubleClick += List_MouseDoubleClick;
             m_DownloadBtn.Click += DownloadBtn_Click;
             m_Bar.Children.Insert(0, m_DownloadBtn);
-            m_Download.onChangeDownloadStatus += delegate(object sender, EventArgs e)
-            {
-                Dispatcher.Invoke(new Action(delegate
-                {
-                    m_DownloadBtn.Content = (bool)sender ? "Cancel download" : "Download";
-                    m_DownloadBtn.IsEnabled = m_DownloadEnable || (bool)sender;
-                }));
-            };
+            m_Download.onChangeDownloadStatus += new EventHandler(m_Download_onChangeDownloadStatus);
         }
 
         #region メソッド
@@ -213,13 +206,16 @@ namespace ASM970.control.GUI.SRPanel
         /// </summary>
         private void Notify(int clickType, int status, string[] row)
         {
-            onSelectedSearchResult?.Invoke(this, new SearchResultEventArgs
+            if (onSelectedSearchResult != null)
             {
-                cameraId = row[0],
-                clickType = clickType,
-                status = status,
-                startDate = DateTime.ParseExact(row[1], ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture),
-            });
+                onSelectedSearchResult(this, new SearchResultEventArgs
+                {
+                    cameraId = row[0],
+                    clickType = clickType,
+                    status = status,
+                    startDate = DateTime.ParseExact(row[1], ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture),
+                });
+            }
         }
 
         /// <summary>
@@ -235,12 +231,18 @@ namespace ASM970.control.GUI.SRPanel
             }
             if (m_Right != "0")
             {
-                onProhibit?.Invoke(this, EventArgs.Empty);
+                if (onProhibit != null)
+                {
+                    onProhibit(this, EventArgs.Empty);
+                }
                 return;
             }
             if (m_List.SelectedItems.Count == 0)
             {
-                onMessageFromSearchResult?.Invoke(this, new MessageNotificationArgs { Message = "Select the recordings to download." });
+                if (onMessageFromSearchResult != null)
+                {
+                    onMessageFromSearchResult(this, new MessageNotificationArgs { Message = "Select the recordings to download." });
+                }
                 return;
             }
             System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog { ShowNewFolderButton = false };
@@ -258,6 +260,18 @@ namespace ASM970.control.GUI.SRPanel
             {
                 m_Download.Start(m_List.SelectedItems.Cast<object>().Select(item => m_Rows[m_List.Items.IndexOf(item)]).ToList(), dialog.SelectedPath);
             }
+        }
+
+        /// <summary>
+        /// ダウンロード状態が変わった：ボタンの表示と使える・使えないを合わせる（sender は bool: true=ダウンロード中）
+        /// </summary>
+        private void m_Download_onChangeDownloadStatus(object sender, EventArgs e)
+        {
+            Dispatcher.Invoke(new Action(delegate
+            {
+                m_DownloadBtn.Content = (bool)sender ? "Cancel download" : "Download";
+                m_DownloadBtn.IsEnabled = m_DownloadEnable || (bool)sender;
+            }));
         }
         #endregion
     }
