@@ -78,22 +78,6 @@ namespace ASM970.Lib.libimapi2
     }
 
     /// <summary>
-    /// ディスクに載せるファイルまたはフォルダ
-    /// </summary>
-    public interface IMediaItem
-    {
-        /// <summary>パス</summary>
-        string Path { get; }
-
-        /// <summary>
-        /// ファイルシステムイメージのフォルダに加える
-        /// </summary>
-        /// <param name="rootItem">加えるフォルダ</param>
-        /// <returns>加えられた場合 true</returns>
-        bool AddToFileSystem(IFsiDirectoryItem rootItem);
-    }
-
-    /// <summary>
     /// データ書き込み
     /// </summary>
     public interface IDiscFormat2Data

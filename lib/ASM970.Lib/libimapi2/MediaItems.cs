@@ -1,11 +1,25 @@
-// Not a stand-in: the program's own disc-burning helpers (the files and folders put on the disc,
-// and the progress of a burn), beside the IMAPI2 interfaces they use.
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
 namespace ASM970.Lib.libimapi2
 {
+    /// <summary>
+    /// ディスクに載せるファイルまたはフォルダ
+    /// </summary>
+    public interface IMediaItem
+    {
+        /// <summary>パス</summary>
+        string Path { get; }
+
+        /// <summary>
+        /// ファイルシステムイメージのフォルダに加える
+        /// </summary>
+        /// <param name="rootItem">加えるフォルダ</param>
+        /// <returns>加えられた場合 true</returns>
+        bool AddToFileSystem(IFsiDirectoryItem rootItem);
+    }
+
     /// <summary>
     /// 書き込みの段階
     /// </summary>
