@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using ASM970.Lib.FireAlarmPaser;
+using ASM970.Lib.WriteLog;
+using ASM970.control.GUI.WriteLog;
 
 namespace ASM970.control.GUI.FRPanel
 {
@@ -43,6 +45,9 @@ namespace ASM970.control.GUI.FRPanel
 
         /// <summary>接続できないことを知らせた（接続できるまで再度は知らせない）</summary>
         private bool m_blnErrorReported;
+
+        /// <summary>ログ</summary>
+        private readonly ClsOutputCtrLog m_log = new ClsOutputCtrLog();
         #endregion
 
         #region イベント
@@ -136,13 +141,20 @@ namespace ASM970.control.GUI.FRPanel
                     {
                         connected = true;
                         m_blnErrorReported = false;
-                        ConnectStateChanged?.Invoke(this, new ConnectStateChangedEventArgs { UnitID = UnitID, Connected = true });
+                        if (ConnectStateChanged != null)
+                        {
+                            ConnectStateChanged(this, new ConnectStateChangedEventArgs { UnitID = UnitID, Connected = true });
+                        }
                         Receive(client.GetStream());
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // 接続できない・切断された・停止した
+                    // 接続できない・切断された・停止した（接続できないことは知らせる時に一度だけ書く）
+                    if (!stop.WaitOne(0) && (connected || !m_blnErrorReported))
+                    {
+                        m_log.OutputLog("[ERROR]FireReceiverClient UnitID=" + UnitID.ToString() + " " + ex.GetBaseException().Message, LogLevel.ERROR);
+                    }
                 }
                 finally
                 {
@@ -150,12 +162,18 @@ namespace ASM970.control.GUI.FRPanel
                 }
                 if (connected)
                 {
-                    ConnectStateChanged?.Invoke(this, new ConnectStateChangedEventArgs { UnitID = UnitID, Connected = false });
+                    if (ConnectStateChanged != null)
+                    {
+                        ConnectStateChanged(this, new ConnectStateChangedEventArgs { UnitID = UnitID, Connected = false });
+                    }
                 }
                 else if (!m_blnErrorReported && !stop.WaitOne(0))
                 {
                     m_blnErrorReported = true;
-                    ConnectError?.Invoke(this, new FRSErrorEventArg { errType = ERR_CONNECT });
+                    if (ConnectError != null)
+                    {
+                        ConnectError(this, new FRSErrorEventArg { errType = ERR_CONNECT });
+                    }
                 }
             }
             while (!stop.WaitOne(RETRY_INTERVAL));
@@ -209,7 +227,10 @@ namespace ASM970.control.GUI.FRPanel
                 }
                 list = m_alarms.Select(a => a.Copy(a == added)).ToList();
             }
-            FireAlarmListChanged?.Invoke(this, new FireAlarmListEventArgs { FAUnitID = UnitID, IPA = IPA, FireAlarmList = list });
+            if (FireAlarmListChanged != null)
+            {
+                FireAlarmListChanged(this, new FireAlarmListEventArgs { FAUnitID = UnitID, IPA = IPA, FireAlarmList = list });
+            }
         }
         #endregion
     }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using ASM970.Lib.LogSearch;
+using ASM970.Lib.WriteLog;
 using ASM970.Lib.XML;
 
 namespace ASM970.Lib.AlarmLog
@@ -169,7 +170,7 @@ namespace ASM970.Lib.AlarmLog
                 foreach (SearchUnit unit in units)
                 {
                     Dictionary<int, string> names = DisplayNames(unit.AlarmInfoXml);
-                    reached |= ClsLogFtp.ReadDays(unit.IP, LOG_PATH, startTime, endTime, line =>
+                    bool unitReached = ClsLogFtp.ReadDays(unit.IP, LOG_PATH, startTime, endTime, line =>
                     {
                         string[] f = line.Split(',');
                         DateTime time;
@@ -186,11 +187,17 @@ namespace ASM970.Lib.AlarmLog
                         sb.AppendLine(string.Join(",", f[0], unit.UnitID, id, f[2], f[3], name));
                         count++;
                     });
+                    if (!unitReached)
+                    {
+                        ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsAlarmlog no log server reached UnitID=" + unit.UnitID.ToString(), LogLevel.ERROR);
+                    }
+                    reached |= unitReached;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // アラーム情報XMLの不正など：接続できない時と同じく終了を知らせる
+                ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsAlarmlog " + ex.Message, LogLevel.ERROR);
                 reached = false;
             }
             lock (m_units)

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
+using ASM970.Lib.WriteLog;
 using Npgsql;
 
 namespace ASM970.Lib.ClsPostgreSQL
@@ -81,8 +82,9 @@ namespace ASM970.Lib.ClsPostgreSQL
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsPostgreSQLAcc IsStatusActive IPA=" + ipa + " " + ex.Message, LogLevel.ERROR);
                 return false;
             }
         }
@@ -112,11 +114,15 @@ namespace ASM970.Lib.ClsPostgreSQL
                     new NpgsqlDataAdapter(cmd).Fill(dt);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsPostgreSQLAcc GetRecordData IPA=" + ipa + " " + ex.Message, LogLevel.ERROR);
                 return -1;
             }
-            onRecordDataReturn?.Invoke(mode, ipa, dt);
+            if (onRecordDataReturn != null)
+            {
+                onRecordDataReturn(mode, ipa, dt);
+            }
             return 0;
         }
 
@@ -138,8 +144,9 @@ namespace ASM970.Lib.ClsPostgreSQL
             {
                 con = Connect(ipa);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsPostgreSQLAcc GetAimDataAsync IPA=" + ipa + " " + ex.Message, LogLevel.ERROR);
                 return -1;
             }
             Task.Run(() =>
@@ -158,11 +165,15 @@ namespace ASM970.Lib.ClsPostgreSQL
                         new NpgsqlDataAdapter(cmd).Fill(dt);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsPostgreSQLAcc GetAimDataAsync IPA=" + ipa + " " + ex.Message, LogLevel.ERROR);
                     dt = null;
                 }
-                onAlmDataReturn?.Invoke(mode, ipa, dt);
+                if (onAlmDataReturn != null)
+                {
+                    onAlmDataReturn(mode, ipa, dt);
+                }
             });
             return 0;
         }

@@ -1,7 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
+using ASM970.Lib.WriteLog;
 
 namespace ASM970.Lib.RemoteTransObject
 {
@@ -59,7 +59,7 @@ namespace ASM970.Lib.RemoteTransObject
             }
             catch (Exception ex)
             {
-                Trace.WriteLine("ClsClient.sendmessage Exception:" + ex.Message);
+                ClsWriteLog.ControllerLog.WriteLog("[ERROR]ClsClient sendmessage " + ex.Message, LogLevel.ERROR);
                 return false;
             }
         }

@@ -16,6 +16,11 @@ namespace ASM970.Lib.WriteLog
         private static readonly object m_lock = new object();
 
         /// <summary>
+        /// コントローラログ（実行フォルダのLog、ファイル名の先頭 Controller）
+        /// </summary>
+        public static readonly ClsWriteLog ControllerLog = new ClsWriteLog(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log"), "Controller");
+
+        /// <summary>
         /// ログフォルダ
         /// </summary>
         private readonly string m_strLogDir;
