@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using ASM970.Lib.WriteLog;
 
 namespace ASM970.control.GUI.WriteLog
@@ -17,7 +15,7 @@ namespace ASM970.control.GUI.WriteLog
         /// <summary>
         /// コントローラログの書き込み先（実行フォルダのLog）
         /// </summary>
-        private static readonly ClsWriteLog m_writer = new ClsWriteLog(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log"), "Controller");
+        private static readonly ClsWriteLog m_writer = ClsWriteLog.ControllerLog;
 
         /// <summary>
         /// ログを出力する
