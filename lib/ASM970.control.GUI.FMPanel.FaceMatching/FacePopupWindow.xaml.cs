@@ -47,7 +47,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         public FacePopupWindow()
         {
             InitializeComponent();
-            m_Buzzer.Tick += m_Buzzer_Tick;
+            m_Buzzer.Tick += new EventHandler(m_Buzzer_Tick);
         }
 
         #region プロパティ
@@ -117,16 +117,9 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
             {
                 return;
             }
-            popup.VideoControl += (s, e) => VideoControl?.Invoke(this, e);
-            popup.AlarmListButtonClick += (s, e) => AlarmListButtonClick?.Invoke(this, e);
-            popup.CloseButtonClick += (s, e) =>
-            {
-                stk_Popups.Children.Remove(popup);
-                if (stk_Popups.Children.Count == 0)
-                {
-                    AllPopupClose();
-                }
-            };
+            popup.VideoControl += new VideoControlEventHandler(popup_VideoControl);
+            popup.AlarmListButtonClick += new EventHandler(popup_AlarmListButtonClick);
+            popup.CloseButtonClick += new EventHandler(popup_CloseButtonClick);
             stk_Popups.Children.Insert(0, popup);
             while (stk_Popups.Children.Count > MaxPopups)
             {
@@ -162,6 +155,40 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
                 return;
             }
             SystemSounds.Exclamation.Play();
+        }
+
+        /// <summary>
+        /// ポップアップの再生・ライブボタン
+        /// </summary>
+        private void popup_VideoControl(object sender, clsVideoControlEventArgs e)
+        {
+            if (VideoControl != null)
+            {
+                VideoControl(this, e);
+            }
+        }
+
+        /// <summary>
+        /// ポップアップの「アラームリストへ」ボタン
+        /// </summary>
+        private void popup_AlarmListButtonClick(object sender, EventArgs e)
+        {
+            if (AlarmListButtonClick != null)
+            {
+                AlarmListButtonClick(this, e);
+            }
+        }
+
+        /// <summary>
+        /// ポップアップの閉じるボタン：そのポップアップを閉じる（最後の1つならウィンドウも）
+        /// </summary>
+        private void popup_CloseButtonClick(object sender, EventArgs e)
+        {
+            stk_Popups.Children.Remove((UCFacePopup)sender);
+            if (stk_Popups.Children.Count == 0)
+            {
+                AllPopupClose();
+            }
         }
         #endregion
     }

@@ -232,7 +232,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
                 MsgDisplay("Cannot connect to the face-recognition server.");
                 return;
             }
-            engine.AlarmReceived += engine_AlarmReceived;
+            engine.AlarmReceived += new EventHandler<FaceAlarm>(engine_AlarmReceived);
             FaceServer.Engine = engine;
             FaceServer.CanRegist = XMLSververInfo.IsFaceRegControl;
         }
@@ -310,7 +310,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         private void MsgDisplay(string message)
         {
-            onMsgDisplay?.Invoke(message, EventArgs.Empty);
+            if (onMsgDisplay != null)
+            {
+                onMsgDisplay(message, EventArgs.Empty);
+            }
         }
         #endregion
 
@@ -444,7 +447,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
             FaceServer.CanRegist = false;
             if (engine != null)
             {
-                engine.AlarmReceived -= engine_AlarmReceived;
+                engine.AlarmReceived -= new EventHandler<FaceAlarm>(engine_AlarmReceived);
                 engine.LogOff();
             }
         }
@@ -463,7 +466,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
                     m_Alarms.Add(alarm);
                     ShowLists();
                 }
-                FaceMatchingAlarmEvent?.Invoke(this, new AlarmNoticeEventArgs { AlarmData = alarm, CameraData = alarm.Camera });
+                if (FaceMatchingAlarmEvent != null)
+                {
+                    FaceMatchingAlarmEvent(this, new AlarmNoticeEventArgs { AlarmData = alarm, CameraData = alarm.Camera });
+                }
             }));
         }
 
@@ -513,8 +519,11 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
             FaceAlarm alarm = search ? m_SearchResults[index] : m_Alarms.Items[index];
             if (alarm.Camera != null)
             {
-                VideoControl?.Invoke(this, new clsVideoControlEventArgs(type, alarm.Camera.CamListId,
-                    type == clsVideoControlEventArgs.ControlTypes.PlayBack ? alarm.Time : (DateTime?)null));
+                if (VideoControl != null)
+                {
+                    VideoControl(this, new clsVideoControlEventArgs(type, alarm.Camera.CamListId,
+                        type == clsVideoControlEventArgs.ControlTypes.PlayBack ? alarm.Time : (DateTime?)null));
+                }
             }
         }
 
@@ -551,7 +560,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
             TabItem page = ((TabControl)sender).SelectedItem as TabItem;
             if (e.OriginalSource == sender && page != null && IsVisible)
             {
-                onOpeLogWrite?.Invoke(new object[] { clsCtrlOpeLog.Face.FaceMon.OpeType.FaceMon, (string)page.Header }, EventArgs.Empty);
+                if (onOpeLogWrite != null)
+                {
+                    onOpeLogWrite(new object[] { clsCtrlOpeLog.Face.FaceMon.OpeType.FaceMon, (string)page.Header }, EventArgs.Empty);
+                }
             }
         }
         #endregion

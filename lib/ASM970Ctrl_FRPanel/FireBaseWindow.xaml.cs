@@ -141,19 +141,55 @@ namespace ASM970.control.GUI.FRPanel
         /// </summary>
         private void AddClient(FireReceiverClient client)
         {
-            client.ConnectStateChanged += (s, e) => Post(client, () =>
+            client.ConnectStateChanged += new EventHandler<ConnectStateChangedEventArgs>(client_ConnectStateChanged);
+            client.ConnectError += new EventHandler<FRSErrorEventArg>(client_ConnectError);
+            client.FireAlarmListChanged += new EventHandler<FireAlarmListEventArgs>(client_FireAlarmListChanged);
+            m_clients.Add(client);
+        }
+
+        /// <summary>
+        /// 火災受信機に接続・切断した（受信スレッド）
+        /// </summary>
+        private void client_ConnectStateChanged(object sender, ConnectStateChangedEventArgs e)
+        {
+            Post((FireReceiverClient)sender, () =>
             {
                 Log("[FIRE:EVENT]ConnectStateChanged UnitID=" + e.UnitID.ToString() + " Connected=" + e.Connected.ToString());
-                ConnectStateChanged?.Invoke(this, e);
+                if (ConnectStateChanged != null)
+                {
+                    ConnectStateChanged(this, e);
+                }
             });
-            client.ConnectError += (s, e) => Post(client, () => FRSErrorEvent?.Invoke(this, e));
-            client.FireAlarmListChanged += (s, e) => Post(client, () =>
+        }
+
+        /// <summary>
+        /// 火災受信機に接続できない（受信スレッド）
+        /// </summary>
+        private void client_ConnectError(object sender, FRSErrorEventArg e)
+        {
+            Post((FireReceiverClient)sender, () =>
+            {
+                if (FRSErrorEvent != null)
+                {
+                    FRSErrorEvent(this, e);
+                }
+            });
+        }
+
+        /// <summary>
+        /// 火災受信機の発生中アラームが変わった（受信スレッド）
+        /// </summary>
+        private void client_FireAlarmListChanged(object sender, FireAlarmListEventArgs e)
+        {
+            Post((FireReceiverClient)sender, () =>
             {
                 m_alarms[e.FAUnitID] = e.FireAlarmList;
                 ShowAlarms();
-                FireAlarmListChanged?.Invoke(this, e);
+                if (FireAlarmListChanged != null)
+                {
+                    FireAlarmListChanged(this, e);
+                }
             });
-            m_clients.Add(client);
         }
 
         /// <summary>
@@ -412,7 +448,10 @@ namespace ASM970.control.GUI.FRPanel
         /// </summary>
         private void Log(string text)
         {
-            onLogOutput?.Invoke(text, EventArgs.Empty);
+            if (onLogOutput != null)
+            {
+                onLogOutput(text, EventArgs.Empty);
+            }
         }
         #endregion
 
@@ -447,26 +486,38 @@ namespace ASM970.control.GUI.FRPanel
         {
             if (m_current != null && m_current.CamID != 0)
             {
-                VideoControl?.Invoke(this, new VideoControlEventArgs { control = control, cameraId = m_current.CamID.ToString(), startDate = m_current.Time });
+                if (VideoControl != null)
+                {
+                    VideoControl(this, new VideoControlEventArgs { control = control, cameraId = m_current.CamID.ToString(), startDate = m_current.Time });
+                }
             }
         }
 
         /// <summary>確認</summary>
         private void btnAck_Click(object sender, RoutedEventArgs e)
         {
-            onAckClick?.Invoke(sender, e);
+            if (onAckClick != null)
+            {
+                onAckClick(sender, e);
+            }
         }
 
         /// <summary>ヘルプ</summary>
         private void btnHelp_Click(object sender, RoutedEventArgs e)
         {
-            onHelpClick?.Invoke(sender, e);
+            if (onHelpClick != null)
+            {
+                onHelpClick(sender, e);
+            }
         }
 
         /// <summary>閉じる</summary>
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            onCloseClick?.Invoke(sender, e);
+            if (onCloseClick != null)
+            {
+                onCloseClick(sender, e);
+            }
         }
 
         /// <summary>
@@ -482,14 +533,17 @@ namespace ASM970.control.GUI.FRPanel
             }
             Button button = (Button)sender;
             button.IsEnabled = false;
-            FRSAlarmlogQuery?.Invoke(this, new FRSAlarmlogEventArg
+            if (FRSAlarmlogQuery != null)
             {
-                startTime = start,
-                endTime = end,
-                zone = txtZone.Text.Trim(),
-                addr = txtAddr.Text.Trim(),
-                skind = int.Parse((string)button.Tag),
-            });
+                FRSAlarmlogQuery(this, new FRSAlarmlogEventArg
+                {
+                    startTime = start,
+                    endTime = end,
+                    zone = txtZone.Text.Trim(),
+                    addr = txtAddr.Text.Trim(),
+                    skind = int.Parse((string)button.Tag),
+                });
+            }
         }
 
         /// <summary>
@@ -504,22 +558,28 @@ namespace ASM970.control.GUI.FRPanel
                 return;
             }
             int kind = int.Parse((string)((Button)sender).Tag);
-            FRDownloadControl?.Invoke(this, new FRDownloadParamEventArgs
+            if (FRDownloadControl != null)
             {
-                downloadList = LogList(kind).SelectedItems.Cast<ListBoxItem>().Select(i => (FireRow)i.Tag)
-                                .Select(r => new FRDownLoadListItem { camId = r.CamID, startTime = r.Time }).ToList(),
-                downloadDurationMin = minutes,
-                audioDownload = chkAudio.IsChecked == true,
-                burnToCDDVD = chkBurn.IsEnabled && chkBurn.IsChecked == true,
-                viewerDownload = chkViewer.IsChecked == true,
-                logkind = kind,
-            });
+                FRDownloadControl(this, new FRDownloadParamEventArgs
+                {
+                    downloadList = LogList(kind).SelectedItems.Cast<ListBoxItem>().Select(i => (FireRow)i.Tag)
+                                    .Select(r => new FRDownLoadListItem { camId = r.CamID, startTime = r.Time }).ToList(),
+                    downloadDurationMin = minutes,
+                    audioDownload = chkAudio.IsChecked == true,
+                    burnToCDDVD = chkBurn.IsEnabled && chkBurn.IsChecked == true,
+                    viewerDownload = chkViewer.IsChecked == true,
+                    logkind = kind,
+                });
+            }
         }
 
         /// <summary>ダウンロードのキャンセル</summary>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            FRDownloadCancel?.Invoke(this, EventArgs.Empty);
+            if (FRDownloadCancel != null)
+            {
+                FRDownloadCancel(this, EventArgs.Empty);
+            }
         }
         #endregion
     }

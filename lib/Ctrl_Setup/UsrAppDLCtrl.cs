@@ -32,9 +32,8 @@ namespace ASM970.control.GUI.Setup
         {
             foreach (string name in new string[] { "AppFilePath", "IconFilePath" })
             {
-                string target = name;
-                Button browse = new Button { Content = "...", Width = 30, Margin = new Thickness(5, 0, 0, 0) };
-                browse.Click += (sender, e) => selectFile(target);
+                Button browse = new Button { Content = "...", Width = 30, Margin = new Thickness(5, 0, 0, 0), Tag = name };
+                browse.Click += new RoutedEventHandler(browse_Click);
                 m_Rows[name].Children.Add(browse);
             }
         }
@@ -80,6 +79,14 @@ namespace ASM970.control.GUI.Setup
             {
                 IsDialogVisible = false;
             }
+        }
+
+        /// <summary>
+        /// 選択ボタン（Tag が入力欄の項目名）
+        /// </summary>
+        private void browse_Click(object sender, RoutedEventArgs e)
+        {
+            selectFile((string)((Button)sender).Tag);
         }
         #endregion
     }

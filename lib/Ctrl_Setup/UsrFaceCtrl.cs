@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace ASM970.control.GUI.Setup
 {
     /// <summary>
@@ -25,14 +27,7 @@ namespace ASM970.control.GUI.Setup
         /// </summary>
         public UsrFaceCtrl() : base(ClsSetupItems.Face())
         {
-            IsVisibleChanged += (sender, e) =>
-            {
-                if (IsVisible && m_License == null)
-                {
-                    m_License = UsrLicenseCtrl.LoginServerInfo().IsFaceMatchingControl;
-                    IsEnabled = m_License.Value;
-                }
-            };
+            IsVisibleChanged += new DependencyPropertyChangedEventHandler(UsrFaceCtrl_IsVisibleChanged);
         }
         #endregion
 
@@ -67,6 +62,18 @@ namespace ASM970.control.GUI.Setup
         public void CloseLicense()
         {
             m_License = null;
+        }
+
+        /// <summary>
+        /// 表示された：ライセンスを読んでいなければ読む
+        /// </summary>
+        private void UsrFaceCtrl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (IsVisible && m_License == null)
+            {
+                m_License = UsrLicenseCtrl.LoginServerInfo().IsFaceMatchingControl;
+                IsEnabled = m_License.Value;
+            }
         }
         #endregion
     }

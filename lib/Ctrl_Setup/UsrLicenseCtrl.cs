@@ -39,21 +39,14 @@ namespace ASM970.control.GUI.Setup
         public UsrLicenseCtrl()
         {
             Button update = new Button { Content = "Update", Width = 100, Margin = new Thickness(5), HorizontalAlignment = HorizontalAlignment.Left };
-            update.Click += (sender, e) => showLicense();
+            update.Click += new RoutedEventHandler(update_Click);
             StackPanel panel = new StackPanel();
             panel.Children.Add(m_Text);
             panel.Children.Add(update);
             Content = panel;
 
             // 表示される度に読み直す
-            IsVisibleChanged += (sender, e) =>
-            {
-                if (IsVisible)
-                {
-                    m_Shown = null;
-                    showLicense();
-                }
-            };
+            IsVisibleChanged += new DependencyPropertyChangedEventHandler(UsrLicenseCtrl_IsVisibleChanged);
         }
         #endregion
 
@@ -90,7 +83,30 @@ namespace ASM970.control.GUI.Setup
             m_Shown = text;
             if (changed)
             {
-                onForceLogout?.Invoke(this, EventArgs.Empty);
+                if (onForceLogout != null)
+                {
+                    onForceLogout(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 更新ボタン
+        /// </summary>
+        private void update_Click(object sender, RoutedEventArgs e)
+        {
+            showLicense();
+        }
+
+        /// <summary>
+        /// 表示された：読み直す
+        /// </summary>
+        private void UsrLicenseCtrl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (IsVisible)
+            {
+                m_Shown = null;
+                showLicense();
             }
         }
         #endregion

@@ -52,7 +52,7 @@ namespace ASM970.control.GUI.Setup
             for (int i = 0; i < names.Length; i++)
             {
                 Button button = new Button { Content = names[i], Height = 30 };
-                button.Click += button_Click;
+                button.Click += new RoutedEventHandler(button_Click);
                 m_Buttons[i] = button;
                 // 枠はボタンに重ねる（枠を隠してもボタンは隠れない）
                 m_Borders[i] = new Border { BorderBrush = Brushes.Blue, BorderThickness = new Thickness(3), IsHitTestVisible = false, Visibility = Visibility.Hidden };
@@ -122,9 +122,15 @@ namespace ASM970.control.GUI.Setup
             Button button = (Button)sender;
             if (button == m_SuspendButton)
             {
-                SuspendVisibleChg?.Invoke(this, new RecvArg(EventArgs.Empty, "SuspendVisible"));
+                if (SuspendVisibleChg != null)
+                {
+                    SuspendVisibleChg(this, new RecvArg(EventArgs.Empty, "SuspendVisible"));
+                }
             }
-            MyClick?.Invoke(this, new RecvArg(EventArgs.Empty, (string)button.Content));
+            if (MyClick != null)
+            {
+                MyClick(this, new RecvArg(EventArgs.Empty, (string)button.Content));
+            }
         }
         #endregion
     }

@@ -62,24 +62,23 @@ namespace ASM970.control.GUI.Setup
             StackPanel list = new StackPanel();
             foreach (ClsSetupItem item in items)
             {
-                ClsSetupItem target = item;
                 StackPanel row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(5) };
                 row.Children.Add(new Label { Content = item.Name, Width = 200 });
                 Control input;
                 if (item.IsText || (item.Choices == null && item.Max - item.Min > 10))
                 {
-                    TextBox text = new TextBox { Width = 250, VerticalContentAlignment = VerticalAlignment.Center };
-                    text.TextChanged += (sender, e) => onInput(target, text.Text);
+                    TextBox text = new TextBox { Width = 250, VerticalContentAlignment = VerticalAlignment.Center, Tag = item };
+                    text.TextChanged += new TextChangedEventHandler(text_TextChanged);
                     input = text;
                 }
                 else
                 {
-                    ComboBox combo = new ComboBox { Width = 250 };
+                    ComboBox combo = new ComboBox { Width = 250, Tag = item };
                     for (int value = item.Min; value <= item.Max; value++)
                     {
                         combo.Items.Add(item.Choices == null ? value.ToString() : item.Choices[value - item.Min]);
                     }
-                    combo.SelectionChanged += (sender, e) => onInput(target, (combo.SelectedIndex + target.Min).ToString());
+                    combo.SelectionChanged += new SelectionChangedEventHandler(combo_SelectionChanged);
                     input = combo;
                 }
                 row.Children.Add(input);
@@ -96,13 +95,7 @@ namespace ASM970.control.GUI.Setup
             Content = new ScrollViewer { Content = list, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
 
             // 表示の度に、変更中でなければ読み直す（閉じる時に破棄された変更を捨てる）
-            IsVisibleChanged += (sender, e) =>
-            {
-                if (IsVisible && !blnAllChgFlg)
-                {
-                    ShowRegData();
-                }
-            };
+            IsVisibleChanged += new DependencyPropertyChangedEventHandler(UsrSetupPage_IsVisibleChanged);
         }
         #endregion
 
@@ -142,7 +135,10 @@ namespace ASM970.control.GUI.Setup
                 {
                     arg.MyMesList.AddRange(written.Select(item => item.Name));
                 }
-                MySetRegistMes?.Invoke(this, arg);
+                if (MySetRegistMes != null)
+                {
+                    MySetRegistMes(this, arg);
+                }
             }
         }
 
@@ -182,6 +178,36 @@ namespace ASM970.control.GUI.Setup
             if (m_Warnings.TryGetValue(item.Name, out warning))
             {
                 warning.Visibility = item.IsValid ? Visibility.Collapsed : Visibility.Visible;
+            }
+        }
+
+        /// <summary>
+        /// テキスト入力欄の変更（Tag が項目）
+        /// </summary>
+        private void text_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            TextBox text = (TextBox)sender;
+            onInput((ClsSetupItem)text.Tag, text.Text);
+        }
+
+        /// <summary>
+        /// コンボボックスの選択（Tag が項目、選択位置 + 最小値が値）
+        /// </summary>
+        private void combo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ComboBox combo = (ComboBox)sender;
+            ClsSetupItem target = (ClsSetupItem)combo.Tag;
+            onInput(target, (combo.SelectedIndex + target.Min).ToString());
+        }
+
+        /// <summary>
+        /// 表示された：変更中でなければ読み直す
+        /// </summary>
+        private void UsrSetupPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (IsVisible && !blnAllChgFlg)
+            {
+                ShowRegData();
             }
         }
         #endregion

@@ -57,8 +57,8 @@ namespace ASM970.control.GUI.Setup
         /// </summary>
         public UsrSuspendCtrl()
         {
-            m_AllArm.Click += (sender, e) => MyClick?.Invoke(this, new RecvArg(EventArgs.Empty, "SuspendAllSelect"));
-            m_AllDisarm.Click += (sender, e) => MyClick?.Invoke(this, new RecvArg(EventArgs.Empty, "SuspendAllDisAlarm"));
+            m_AllArm.Click += new RoutedEventHandler(m_AllArm_Click);
+            m_AllDisarm.Click += new RoutedEventHandler(m_AllDisarm_Click);
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal };
             buttons.Children.Add(m_AllArm);
             buttons.Children.Add(m_AllDisarm);
@@ -122,7 +122,10 @@ namespace ASM970.control.GUI.Setup
             SuspResetClick();
             if (list.Count > 0)
             {
-                MySubmitClick?.Invoke(this, new RecvStructArg(EventArgs.Empty, list));
+                if (MySubmitClick != null)
+                {
+                    MySubmitClick(this, new RecvStructArg(EventArgs.Empty, list));
+                }
             }
         }
 
@@ -156,14 +159,43 @@ namespace ASM970.control.GUI.Setup
                     IsChecked = suspend,
                     IsEnabled = m_ArmDis,
                     Margin = new Thickness(5),
+                    Tag = id,
                 };
-                check.Click += (sender, e) =>
-                {
-                    m_Pending[id] = (check.IsChecked == true);
-                    BlnChgSuspendFlg = true;
-                };
+                check.Click += new RoutedEventHandler(check_Click);
                 m_List.Children.Add(check);
             }
+        }
+
+        /// <summary>
+        /// 全警戒ボタン
+        /// </summary>
+        private void m_AllArm_Click(object sender, RoutedEventArgs e)
+        {
+            if (MyClick != null)
+            {
+                MyClick(this, new RecvArg(EventArgs.Empty, "SuspendAllSelect"));
+            }
+        }
+
+        /// <summary>
+        /// 全解除ボタン
+        /// </summary>
+        private void m_AllDisarm_Click(object sender, RoutedEventArgs e)
+        {
+            if (MyClick != null)
+            {
+                MyClick(this, new RecvArg(EventArgs.Empty, "SuspendAllDisAlarm"));
+            }
+        }
+
+        /// <summary>
+        /// アラームのチェック（Tag がアラームID）：未登録の選択にする
+        /// </summary>
+        private void check_Click(object sender, RoutedEventArgs e)
+        {
+            CheckBox check = (CheckBox)sender;
+            m_Pending[(int)check.Tag] = (check.IsChecked == true);
+            BlnChgSuspendFlg = true;
         }
         #endregion
     }

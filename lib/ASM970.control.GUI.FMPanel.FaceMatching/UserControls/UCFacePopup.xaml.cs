@@ -95,7 +95,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// </summary>
         private void btn_Play_Click(object sender, RoutedEventArgs e)
         {
-            VideoControl?.Invoke(this, new clsVideoControlEventArgs(clsVideoControlEventArgs.ControlTypes.PlayBack, CameraData.CamListId, m_Time));
+            if (VideoControl != null)
+            {
+                VideoControl(this, new clsVideoControlEventArgs(clsVideoControlEventArgs.ControlTypes.PlayBack, CameraData.CamListId, m_Time));
+            }
         }
 
         /// <summary>
@@ -103,7 +106,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// </summary>
         private void btn_Live_Click(object sender, RoutedEventArgs e)
         {
-            VideoControl?.Invoke(this, new clsVideoControlEventArgs(clsVideoControlEventArgs.ControlTypes.CameraSelect, CameraData.CamListId, null));
+            if (VideoControl != null)
+            {
+                VideoControl(this, new clsVideoControlEventArgs(clsVideoControlEventArgs.ControlTypes.CameraSelect, CameraData.CamListId, null));
+            }
         }
 
         /// <summary>
@@ -111,7 +117,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// </summary>
         private void btn_AlarmList_Click(object sender, RoutedEventArgs e)
         {
-            AlarmListButtonClick?.Invoke(this, EventArgs.Empty);
+            if (AlarmListButtonClick != null)
+            {
+                AlarmListButtonClick(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
@@ -119,7 +128,10 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// </summary>
         private void btn_Close_Click(object sender, RoutedEventArgs e)
         {
-            CloseButtonClick?.Invoke(this, EventArgs.Empty);
+            if (CloseButtonClick != null)
+            {
+                CloseButtonClick(this, EventArgs.Empty);
+            }
         }
         #endregion
 
