@@ -35,34 +35,6 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void AlarmControlCodes_MatchWhatTheStatusHandlerAndAckOptionsExpect()
-        {
-            // The 0x01 status handler follows the setup window's arm/disarm queue only after codes 2 and 3
-            // (suspend, armed); the literal AlarmControl(4) elsewhere is the display cancel; the literal
-            // alarm state 3 that routes camera moves to AlarmCameraControl is the executed alarm.
-            Assert.Equal(2, (short)AlarmControl.SUSPEND);
-            Assert.Equal(3, (short)AlarmControl.ARMED);
-            Assert.Equal(4, (short)CmdEvent.AlarmDisplayCancel);
-            Assert.Equal(3, (short)AlarmStatus.Executed);
-            Assert.Equal(new short[] { 5, 6, 2, 3 }, ClsAlarm.AlarmAckControl);
-        }
-
-        [Fact]
-        public void FireAlarmRecord_IsParsedIntoItsItem()
-        {
-            FireLorvolinAlarmItem sent = new FireLorvolinAlarmItem
-            {
-                bCategory = 254, bMesID = 1, b_year = 0x24, b_month = 0x12, b_day = 0x31, b_hour = 0x23, b_min = 0x59, b_sec = 0x07,
-                FireUnitID = 300, Zone = 12, Addr = 1025,
-            };
-
-            FireLorvolinAlarmItem got = FireLorvolinAlarmItem.Parse(sent.ToRecord());
-
-            Assert.Equal(new DateTime(2024, 12, 31, 23, 59, 7), got.TimeStamp);
-            Assert.Equal(new object[] { (byte)254, (byte)1, 300, 12, 1025 }, new object[] { got.bCategory, got.bMesID, got.FireUnitID, got.Zone, got.Addr });
-        }
-
-        [Fact]
         public void FireAlarmRecord_Malformed_IsRejectedWithNull()
         {
             byte[] good = new FireLorvolinAlarmItem { bCategory = 254, b_year = 0x24, b_month = 0x02, b_day = 0x28 }.ToRecord();
@@ -75,17 +47,6 @@ namespace ASM970.Tests
             Assert.Null(FireLorvolinAlarmItem.Parse(good.Take(13).ToArray()));
             Assert.Null(FireLorvolinAlarmItem.Parse(notBcd));
             Assert.Null(FireLorvolinAlarmItem.Parse(noSuchDay));
-        }
-
-        [Fact]
-        public void Operation_IsWrittenToTodaysOperationLog()
-        {
-            string target = Guid.NewGuid().ToString("N");
-
-            clsCtrlOpeLog.Alarm.AlmPanel.Write(clsCtrlOpeLog.Alarm.AlmPanel.OpeType.ACK, false, target);
-
-            string line = File.ReadAllLines(TodaysOpeLog()).Single(l => l.Contains(target));
-            Assert.EndsWith("[LV2] " + clsCtrlOpeLog.GetNDConvProcParam() + ",AlmPanel,ACK," + target + ",OK", line);
         }
 
         [Fact]

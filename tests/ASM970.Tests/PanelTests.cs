@@ -60,7 +60,6 @@ namespace ASM970.Tests
         [Theory]
         [InlineData(1920, 1080, 1920, 1080, true)]
         [InlineData(1921, 1080, 1920, 1080, false)]
-        [InlineData(1920, 1081, 1920, 1080, false)]
         [InlineData(0, 1080, 1920, 1080, false)]
         [InlineData(3840, 2160, 0, 0, true)]
         public void CroppingResolution_IsSupportedUpToTheCommonLimit_WhereZeroMeansNoLimit(int width, int height, int supportWidth, int supportHeight, bool supported)

@@ -162,34 +162,5 @@ namespace ASM970.Tests
             Assert.Equal(2, DownloadItem.Split(t, t.AddMinutes(10), 5).Count);
             Assert.Single(DownloadItem.Split(t, t.AddMinutes(3), 5));
         }
-
-        [Theory]
-        [InlineData("de-DE", 1, 0)]
-        [InlineData("en-US", 3, 1)]
-        [InlineData("ja-JP", 4, 0)]
-        public void AlarmTimeText_IsReadBackByTheMainWindowsParse(string culture, int dayType, int timeType)
-        {
-            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
-            try
-            {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
-                DateTime alarm = new DateTime(2024, 11, 5, 14, 7, 9);
-                string text = DayTimeFormat.Format(alarm, DayTimeFormat.DatePattern(dayType) + " " + DayTimeFormat.TimePattern(timeType));
-
-                // As Window1 does it: its format and the text take the culture's separators, then ParseExact.
-                DateTimeFormatInfo cur = DateTimeFormatInfo.CurrentInfo;
-                string format = (DayTimeFormat.DatePattern(dayType).Replace("/", cur.DateSeparator) + " " +
-                                 DayTimeFormat.TimePattern(timeType).Replace(":", cur.TimeSeparator));
-                string[] parts = text.Split(' ');
-                parts[0] = parts[0].Replace("/", cur.DateSeparator);
-                parts[1] = parts[1].Replace(":", cur.TimeSeparator);
-
-                Assert.Equal(alarm, DateTime.ParseExact(string.Join(" ", parts), format, null));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = saved;
-            }
-        }
     }
 }

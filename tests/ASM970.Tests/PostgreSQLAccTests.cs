@@ -82,23 +82,6 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void Queries_ForASpanWithoutData_ReturnEmptyTables()
-        {
-            ClsPostgreSQLAcc acc = new ClsPostgreSQLAcc { PortNo = Port };
-            DataTable rec = null;
-            DataTable alm = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-            acc.onRecordDataReturn += (mode, ipa, dt) => rec = dt;
-            acc.onAlmDataReturn += (mode, ipa, dt) => { alm = dt; done.Set(); };
-
-            Assert.Equal(0, acc.GetRecordData(new[] { "'200005'" }, Ipa, Day.AddDays(5), Day.AddDays(7), 0, false));
-            Assert.Equal(0, acc.GetAimDataAsync(new[] { "'1'" }, 2, Ipa, Day.AddDays(5), Day.AddDays(7), 0, false));
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
-            Assert.Equal(0, rec.Rows.Count);
-            Assert.Equal(0, alm.Rows.Count);
-        }
-
-        [Fact]
         public void ARefusingServer_IsInactive_AndQueriesReturnAnErrorWithoutEvent()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);

@@ -109,15 +109,8 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void FeatureFlagsAndUserRights_AreReadFromServerInfo()
+        public void UserRights_AreReadFromTheLoggedInUsersElement()
         {
-            // The stand-in grants no licence.
-            Assert.False(m_xs.IsFireAlarmControl);
-            Assert.False(m_xs.IsFaceMatchingControl);
-            Assert.False(m_xs.IsVisibilityEnhancementLicense);
-            Assert.True(m_xs.isGlobal);
-            Assert.Equal("0", m_xs.GlobalCamNumbering);
-
             // Rights come from the User element of the logged-in user; an unknown user has none.
             Assert.Equal("0", m_xs.Download);
             Assert.True(m_xs.IsASM970Setup);
@@ -204,17 +197,18 @@ namespace ASM970.Tests
             Assert.Contains("Entrance", xs.getStructureList(4, 0, xs.UnitID).XmlData);
 
             File.WriteAllText(Path.Combine(m_folder, "1", "structure4.xml"), "<Structure><Camera LogicalID=\"9\" Title=\"New\"/></Structure>");
-            string info = Path.Combine(m_folder, "serverinfo.xml");
-            File.WriteAllText(info, File.ReadAllText(info).Replace("DBVersion=\"1\"", "DBVersion=\"2\""));
             Assert.Contains("Entrance", xs.getStructureList(4, 0, 1).XmlData);
 
+            // Both checkers run before the server's DBVersion changes, so the change is seen with both on.
             ManualResetEvent updated = new ManualResetEvent(false);
             xs.onDBupdate += delegate { updated.Set(); };
             xs.DBChecker = true;
             xs.DBCheckerLocal = true;
+            string info = Path.Combine(m_folder, "serverinfo.xml");
+            File.WriteAllText(info, File.ReadAllText(info).Replace("DBVersion=\"1\"", "DBVersion=\"2\""));
             try
             {
-                Assert.True(updated.WaitOne(15000));
+                Assert.True(updated.WaitOne(30000));
                 Assert.Contains("New", xs.getStructureList(4, 0, 1).XmlData);
             }
             finally

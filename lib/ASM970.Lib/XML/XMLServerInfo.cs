@@ -677,11 +677,22 @@ namespace ASM970.Lib.XML
             }
             if (m_DBChecker && m_Context != null)
             {
-                m_Context.Post(delegate { onDBupdate?.Invoke(this, EventArgs.Empty); }, null);
+                m_Context.Post(new SendOrPostCallback(raiseDBupdate), null);
             }
             else if (m_DBChecker)
             {
-                onDBupdate?.Invoke(this, EventArgs.Empty);
+                raiseDBupdate(null);
+            }
+        }
+
+        /// <summary>
+        /// データベース変更を通知する
+        /// </summary>
+        private void raiseDBupdate(object state)
+        {
+            if (onDBupdate != null)
+            {
+                onDBupdate(this, EventArgs.Empty);
             }
         }
 

@@ -7,7 +7,9 @@ using ASM970.Lib.EvApi;
 using ASM970.Lib.ipropsapi;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.VIApi;
+using ASM970.Lib.WriteLog;
 using ASM970.Lib.XML;
+using ASM970.control.GUI.WriteLog;
 
 namespace ASM970.control.GUI.SRPanel
 {
@@ -42,6 +44,8 @@ namespace ASM970.control.GUI.SRPanel
         /// <summary>録画検索に使った録画装置（カメラID → 録画装置）。検索パネルが検索条件を作るとき書く</summary>
         public static readonly Dictionary<string, clsRecorder> Recorders = new Dictionary<string, clsRecorder>();
 
+        /// <summary>コントローラログ</summary>
+        private readonly ClsOutputCtrLog m_log = new ClsOutputCtrLog();
         private readonly UserPsapi m_Ps = new UserPsapi();
         private readonly UserEvAPI m_Ev = new UserEvAPI();
         private readonly LibVIAPILight m_Vi = new LibVIAPILight();
@@ -81,13 +85,12 @@ namespace ASM970.control.GUI.SRPanel
         /// </summary>
         public ResultDownload()
         {
-            // ipropsapi はエラーの後にも転送終了を知らせる
-            m_Ps.OnError += delegate { m_Failed = true; };
-            m_Ps.OnFtpStatusCB += delegate(object sender, OnStatus3Args e) { if (e.status == STATUS_END) JobEnd(!m_Failed); };
-            m_Ev.evDownloadStatus += delegate(object sender, Lib.EvApi.DownloadStatus e) { if (e.Status == STATUS_END) JobEnd(true); };
-            m_Ev.evError += delegate { JobEnd(false); };
-            m_Vi.evDownloadStatus += delegate(object sender, Lib.VIApi.DownloadStatus e) { if (e.Status == STATUS_END) JobEnd(true); };
-            m_Vi.evError += delegate { JobEnd(false); };
+            m_Ps.OnError += new EventHandler<OnErrorArgs>(m_Ps_OnError);
+            m_Ps.OnFtpStatusCB += new EventHandler<OnStatus3Args>(m_Ps_OnFtpStatusCB);
+            m_Ev.evDownloadStatus += new EventHandler<Lib.EvApi.DownloadStatus>(m_Ev_evDownloadStatus);
+            m_Ev.evError += new EventHandler<Lib.EvApi.ErrorArgs>(m_Ev_evError);
+            m_Vi.evDownloadStatus += new EventHandler<Lib.VIApi.DownloadStatus>(m_Vi_evDownloadStatus);
+            m_Vi.evError += new EventHandler<Lib.VIApi.ErrorArgs>(m_Vi_evError);
             m_Ps.OnErrorEnable = m_Ps.OnFtpStatusCBEnable = 1;
             m_Ev.DownloadStatusEnable = m_Ev.ErrorEnable = 1;
             m_Vi.DownloadStatusEnable = m_Vi.ErrorEnable = 1;
@@ -132,8 +135,14 @@ namespace ASM970.control.GUI.SRPanel
                 }
             }
             IsDownloading = true;
-            onChangeDownloadStatus?.Invoke(true, EventArgs.Empty);
-            onFtpMassegeNotify?.Invoke("Download started.", EventArgs.Empty);
+            if (onChangeDownloadStatus != null)
+            {
+                onChangeDownloadStatus(true, EventArgs.Empty);
+            }
+            if (onFtpMassegeNotify != null)
+            {
+                onFtpMassegeNotify("Download started.", EventArgs.Empty);
+            }
             Next();
         }
 
@@ -179,13 +188,80 @@ namespace ASM970.control.GUI.SRPanel
                 {
                     return;
                 }
+                m_log.OutputLog("[ERROR]ResultDownload cannot start " + m_Current.Path + " from " + m_Current.Recorder.IPAddr, LogLevel.ERROR);
                 m_NG++;
             }
             m_Current = null;
             m_Jobs.Clear();
             IsDownloading = false;
-            onChangeDownloadStatus?.Invoke(false, EventArgs.Empty);
-            onFtpMassegeNotify?.Invoke(m_Cancel ? "Download canceled." : "Download finished (OK: " + m_OK + ", NG: " + m_NG + ").", EventArgs.Empty);
+            if (onChangeDownloadStatus != null)
+            {
+                onChangeDownloadStatus(false, EventArgs.Empty);
+            }
+            if (onFtpMassegeNotify != null)
+            {
+                onFtpMassegeNotify(m_Cancel ? "Download canceled." : "Download finished (OK: " + m_OK + ", NG: " + m_NG + ").", EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// ipropsapi のエラー（エラーの後にも転送終了を知らせる）
+        /// </summary>
+        private void m_Ps_OnError(object sender, OnErrorArgs e)
+        {
+            m_log.OutputLog("[ERROR]ResultDownload ipropsapi " + e.errorCode + " " + e.description, LogLevel.ERROR);
+            m_Failed = true;
+        }
+
+        /// <summary>
+        /// ipropsapi の転送状態（転送終了でファイルが終わる）
+        /// </summary>
+        private void m_Ps_OnFtpStatusCB(object sender, OnStatus3Args e)
+        {
+            if (e.status == STATUS_END)
+            {
+                JobEnd(!m_Failed);
+            }
+        }
+
+        /// <summary>
+        /// EvApi の転送状態（転送終了でファイルが終わる）
+        /// </summary>
+        private void m_Ev_evDownloadStatus(object sender, Lib.EvApi.DownloadStatus e)
+        {
+            if (e.Status == STATUS_END)
+            {
+                JobEnd(true);
+            }
+        }
+
+        /// <summary>
+        /// EvApi のエラー（ファイルは失敗で終わる）
+        /// </summary>
+        private void m_Ev_evError(object sender, Lib.EvApi.ErrorArgs e)
+        {
+            m_log.OutputLog("[ERROR]ResultDownload EvApi " + e.ErrorCode + " " + e.Description, LogLevel.ERROR);
+            JobEnd(false);
+        }
+
+        /// <summary>
+        /// VIApi の転送状態（転送終了でファイルが終わる）
+        /// </summary>
+        private void m_Vi_evDownloadStatus(object sender, Lib.VIApi.DownloadStatus e)
+        {
+            if (e.Status == STATUS_END)
+            {
+                JobEnd(true);
+            }
+        }
+
+        /// <summary>
+        /// VIApi のエラー（ファイルは失敗で終わる）
+        /// </summary>
+        private void m_Vi_evError(object sender, Lib.VIApi.ErrorArgs e)
+        {
+            m_log.OutputLog("[ERROR]ResultDownload VIApi " + e.ErrorCode + " " + e.Description, LogLevel.ERROR);
+            JobEnd(false);
         }
 
         /// <summary>
