@@ -91,6 +91,7 @@ namespace ASM970.control.GUI.MainWindow
         private void m_mpu_ErrorState(int ErrorCode, string ErrorDescription, int RequestID, int RequestType, string RequestDescr)
         {
             OutputLog.OutputLog("[CALL]m_mpu_ErrorState ErrorCode [" + ErrorCode.ToString("X") + "] Error Description [ " + ErrorDescription + "]", LogLevel.Debug);
+            CU950ReceiveMpuError(ErrorCode, RequestID, RequestType);
 
             // Codes 256, 29 and 277 skip the per-request handling below, because the second switch
             // handles them by logging off or logging on again.
@@ -358,7 +359,7 @@ namespace ASM970.control.GUI.MainWindow
                     // The background log-on is started only when no event type is pending.
                     if (string.IsNullOrEmpty(ls.eventType))
                     {
-                        loginOnBackground();
+                        loginRetry();
                     }
                     // Returning here skips the flag reset, the message and the setup window
                     // re-enable below.

@@ -29,7 +29,7 @@ namespace ASM970.control.GUI.MainWindow
         private const string SERVER_KEY = "SOFTWARE\\Lorvolin\\ASM970\\Server";
         /// <summary>接続待ちの確認間隔（ミリ秒）</summary>
         private const int LOGIN_CHECK_INTERVAL = 100;
-        /// <summary>CamSwitch の種別：魚眼の表示モード</summary>
+        /// <summary>CamSwitch の種別：魚眼の表示モード（最初からある種別 0, 1, 6～9, 16, 25 と VSControlType の 10～12 以外）</summary>
         private const int CAMSWITCH_FISHEYE_VIEW = 2;
         /// <summary>CamSwitch の種別：録画中の電話切替</summary>
         private const int CAMSWITCH_REC_TEL = 3;
@@ -186,6 +186,7 @@ namespace ASM970.control.GUI.MainWindow
                 reg.DeleteRegistry(SERVER_KEY, "BackupIPA");
             }
             RemoteIPAddress = linw.ServerIPA;
+            m_mpu.IPRemoteAddress = linw.ServerIPA;
             LocalIPAddress = Dns.GetHostAddresses(Dns.GetHostName()).Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).Select(a => a.ToString()).DefaultIfEmpty(IPAddress.Loopback.ToString()).First();
 
             _fConnectMPU = false;
@@ -196,7 +197,8 @@ namespace ASM970.control.GUI.MainWindow
             {
                 cs_Setup();
             }
-            if (CCNumber == 0)
+            // モニタを使わない、またはモニタが起動済み（入力し直した再試行）なら直接ログオンする
+            if (CCNumber == 0 || StartMonitorCount > 0)
             {
                 loginOnBackground();
             }
@@ -218,6 +220,32 @@ namespace ASM970.control.GUI.MainWindow
                 };
             }
             m_LoginTimer.Start();
+        }
+
+        /// <summary>
+        /// 接続できない（エラー29）：ログイン画面を開いている間は、予備系があれば次に予備系を試し、
+        /// 試し尽くしたらログイン画面にエラーを出して入力し直せるようにする。ログイン後は loginOnBackground が繰り返す
+        /// </summary>
+        private void loginRetry()
+        {
+            if (linw == null)
+            {
+                loginOnBackground();
+                return;
+            }
+            if (!backIPALogonFlg)
+            {
+                // 主系へは送った（モニタの起動通知・loginOnBackground）：予備系が無ければ試した印だけが付く
+                mainIPALogonFlg = true;
+                fExecloginOnBackground = false;
+                loginOnBackground();
+                if (fExecloginOnBackground)
+                {
+                    return;
+                }
+            }
+            OutputLog.OutputLog("[ERROR]loginRetry " + linw.ServerIPA, LogLevel.ERROR);
+            linw.MSGOut(Properties.Resources.msg5165 + " [" + linw.ServerIPA + "]");
         }
 
         /// <summary>
@@ -294,7 +322,7 @@ namespace ASM970.control.GUI.MainWindow
             m_mpu.MonitorSelect(0, (short)m_cu950.KeyNumber);
         }
 
-        /// <summary>入力番号のカメラを選ぶ（全体番号では前2桁がユニット、後5桁がカメラ）</summary>
+        /// <summary>入力番号のカメラを選ぶ（全体番号では前2桁がユニット、後5桁がカメラ。それ以外はツリー・地図と同じくユニット0）</summary>
         private void mtCAMselect()
         {
             int number = m_cu950.KeyNumber;
@@ -304,7 +332,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             else
             {
-                m_mpu.CameraSelect(0, m_LocalUnitID, number);
+                m_mpu.CameraSelect(0, 0, number);
             }
         }
 

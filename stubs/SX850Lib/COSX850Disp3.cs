@@ -133,6 +133,7 @@ namespace SX850Lib
         #region 接続
         /// <summary>
         /// ログオン（閉じた後も新しい接続を始める）。接続できれば接続通知（0x0A）、できなければエラー通知（29）を返す。
+        /// 代わりの制御PC はこの PC なので、届くのはこの PC のアドレス（127.0.0.1 など）だけ。
         /// </summary>
         public short LogOn(int UserID, double Password)
         {
@@ -156,7 +157,7 @@ namespace SX850Lib
                     local = null;
                 }
             }
-            if (local == null)
+            if (local == null || !(IPAddress.IsLoopback(remote) || local == remote.ToString()))
             {
                 m_LoggedOn = false;
                 RaiseError(ERR_CONNECT, "Cannot connect to " + IPRemoteAddress, requestID, ST_CONNECT, "LogOn");
