@@ -358,7 +358,7 @@ namespace ASM970.control.GUI.MainWindow
                     // The background log-on is started only when no event type is pending.
                     if (string.IsNullOrEmpty(ls.eventType))
                     {
-                        loginOnBackground();
+                        loginRetry();
                     }
                     // Returning here skips the flag reset, the message and the setup window
                     // re-enable below.
