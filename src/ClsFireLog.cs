@@ -120,14 +120,25 @@ namespace ASM970.control.GUI.MainWindow
                 m_blnSearching = false;
                 if (context != null)
                 {
-                    context.Post(delegate { FRSEndEvent?.Invoke(this, arg); }, null);
+                    context.Post(new SendOrPostCallback(raiseFRSEnd), arg);
                 }
                 else
                 {
-                    FRSEndEvent?.Invoke(this, arg);
+                    raiseFRSEnd(arg);
                 }
             });
             return 0;
+        }
+
+        /// <summary>
+        /// 検索終了を通知する
+        /// </summary>
+        private void raiseFRSEnd(object arg)
+        {
+            if (FRSEndEvent != null)
+            {
+                FRSEndEvent(this, (FRSEndEventArg)arg);
+            }
         }
 
         /// <summary>

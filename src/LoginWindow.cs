@@ -108,7 +108,10 @@ namespace ASM970.control.GUI.MainWindow
             PassWD = password;
             m_Message.Text = string.Empty;
             m_OK.IsEnabled = false;
-            onLogOnClick?.Invoke(this, EventArgs.Empty);
+            if (onLogOnClick != null)
+            {
+                onLogOnClick(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -52,14 +52,27 @@ namespace ASM970.control.GUI.MainWindow
             panel.Children.Add(m_Msg2);
             panel.Children.Add(m_Msg3);
             Content = panel;
-            m_Msg3.Click += delegate { finish(Window1.Exit_Event); };
-            m_Timer.Tick += delegate
+            m_Msg3.Click += new RoutedEventHandler(m_Msg3_Click);
+            m_Timer.Tick += new EventHandler(m_Timer_Tick);
+        }
+
+        /// <summary>
+        /// 終了ボタン：終了として知らせる
+        /// </summary>
+        private void m_Msg3_Click(object sender, RoutedEventArgs e)
+        {
+            finish(Window1.Exit_Event);
+        }
+
+        /// <summary>
+        /// カウントが尽きたら、受けた操作として知らせる
+        /// </summary>
+        private void m_Timer_Tick(object sender, EventArgs e)
+        {
+            if (--m_Count <= 0)
             {
-                if (--m_Count <= 0)
-                {
-                    finish(eventType);
-                }
-            };
+                finish(eventType);
+            }
         }
 
         /// <summary>

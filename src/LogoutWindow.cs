@@ -25,8 +25,8 @@ namespace ASM970.control.GUI.MainWindow
             ResizeMode = ResizeMode.NoResize;
             Button yes = new Button { Content = Properties.Resources.msg5003, MinWidth = 80, Margin = new Thickness(4) };
             Button no = new Button { Content = Properties.Resources.msg5004, MinWidth = 80, Margin = new Thickness(4) };
-            yes.Click += delegate { isClose = true; Hide(); };
-            no.Click += delegate { Hide(); };
+            yes.Click += new RoutedEventHandler(yes_Click);
+            no.Click += new RoutedEventHandler(no_Click);
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             buttons.Children.Add(yes);
             buttons.Children.Add(no);
@@ -34,6 +34,23 @@ namespace ASM970.control.GUI.MainWindow
             panel.Children.Add(label1);
             panel.Children.Add(buttons);
             Content = panel;
+        }
+
+        /// <summary>
+        /// はい：閉じる印を付けて隠す
+        /// </summary>
+        private void yes_Click(object sender, RoutedEventArgs e)
+        {
+            isClose = true;
+            Hide();
+        }
+
+        /// <summary>
+        /// いいえ：隠すだけ
+        /// </summary>
+        private void no_Click(object sender, RoutedEventArgs e)
+        {
+            Hide();
         }
 
         /// <summary>

@@ -122,15 +122,10 @@ namespace ASM970.control.GUI.MainWindow
 
             linw = new LoginWindow();
             linw.ServerIPA = new ClsRegAccess().getRegIpData(SERVER_KEY, "MainIPA");
-            linw.onLogOnClick += delegate
-            {
-                UserID = linw.UserID;
-                PassWD = linw.PassWD;
-                startLogOn();
-            };
+            linw.onLogOnClick += new EventHandler(linw_onLogOnClick);
             if (mExcutedAutoLogon)
             {
-                linw.Loaded += delegate { startLogOn(); };
+                linw.Loaded += new RoutedEventHandler(linw_Loaded);
             }
             bool? connected = linw.ShowDialog();
             if (m_LoginTimer != null)
@@ -241,16 +236,39 @@ namespace ASM970.control.GUI.MainWindow
             if (m_LoginTimer == null)
             {
                 m_LoginTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(LOGIN_CHECK_INTERVAL) };
-                m_LoginTimer.Tick += delegate
-                {
-                    if (_fConnectMPU && linw != null)
-                    {
-                        m_LoginTimer.Stop();
-                        linw.LoginOK();
-                    }
-                };
+                m_LoginTimer.Tick += new EventHandler(m_LoginTimer_Tick);
             }
             m_LoginTimer.Start();
+        }
+
+        /// <summary>
+        /// ログイン画面のOK：入力された利用者でログオンを始める
+        /// </summary>
+        private void linw_onLogOnClick(object sender, EventArgs e)
+        {
+            UserID = linw.UserID;
+            PassWD = linw.PassWD;
+            startLogOn();
+        }
+
+        /// <summary>
+        /// 自動ログオン：ログイン画面が開いたらそのままログオンを始める
+        /// </summary>
+        private void linw_Loaded(object sender, RoutedEventArgs e)
+        {
+            startLogOn();
+        }
+
+        /// <summary>
+        /// 接続できたらログイン画面を閉じる
+        /// </summary>
+        private void m_LoginTimer_Tick(object sender, EventArgs e)
+        {
+            if (_fConnectMPU && linw != null)
+            {
+                m_LoginTimer.Stop();
+                linw.LoginOK();
+            }
         }
 
         /// <summary>
