@@ -3824,8 +3824,8 @@ namespace ASM970.control.GUI.MainWindow
             Window owner = Window.GetWindow(this);
             if (owner != null)
             {
-                owner.Closing += Window_Closing;
-                owner.Closed += Window_Closed;
+                owner.Closing += new CancelEventHandler(Window_Closing);
+                owner.Closed += new EventHandler(Window_Closed);
             }
         }
 

@@ -60,7 +60,7 @@ namespace ASM970.control.GUI.MainWindow
                 grid.Children.Add(inputs[i]);
             }
             Button cancel = new Button { Content = Properties.Resources.msg5040, MinWidth = 80, Margin = new Thickness(4), IsCancel = true };
-            m_OK.Click += m_OK_Click;
+            m_OK.Click += new RoutedEventHandler(m_OK_Click);
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             buttons.Children.Add(m_OK);
             buttons.Children.Add(cancel);

@@ -133,9 +133,10 @@ namespace ASM970.control.GUI.MainWindow
                 m_LoginTimer.Stop();
             }
             linw = null;
-            // ログインをやめた場合は終了する（起動中のウインドウは表示しない）
+            // ログインをやめた場合は終了する（起動中のウインドウは表示しない。起動したモニタ画面も止める）
             if (connected != true)
             {
+                opeKillProcess(Path.GetFileNameWithoutExtension(STR_ASM970MONITOR));
                 Environment.Exit(0);
             }
 

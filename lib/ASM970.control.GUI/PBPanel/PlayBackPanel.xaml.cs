@@ -118,10 +118,10 @@ namespace ASM970.control.GUI.PBPanel
             for (int ch = 1; ch <= MAX_PANE; ch++)
             {
                 Button btn = new Button { Content = ch.ToString(), Tag = ch.ToString() };
-                btn.Click += DVRChannel_Click;
+                btn.Click += new RoutedEventHandler(DVRChannel_Click);
                 pnlDVRChannel.Children.Add(btn);
             }
-            m_Clock.Tick += m_Clock_Tick;
+            m_Clock.Tick += new EventHandler(m_Clock_Tick);
             showEntry(m_Entry[0]);
             ChangeLongMode(false);
         }

@@ -158,9 +158,9 @@ namespace ASM970.control.GUI.RPanel
             InitializeComponent();
             hostTour.Content = ctlTour;
             hostGroupSeq.Content = ctlGroupSeq;
-            ctlTour.onSeqCtlClick += TourCtl_Click;
-            ctlGroupSeq.onSeqCtlClick += GroupCtl_Click;
-            m_Buzzer.Tick += m_Buzzer_Tick;
+            ctlTour.onSeqCtlClick += new EventHandler<int>(TourCtl_Click);
+            ctlGroupSeq.onSeqCtlClick += new EventHandler<int>(GroupCtl_Click);
+            m_Buzzer.Tick += new EventHandler(m_Buzzer_Tick);
             m_Psapi.OnError += new EventHandler<OnErrorArgs>(m_Psapi_OnError);
             m_Psapi.OnFtpStatusCB += new EventHandler<OnStatus3Args>(m_Psapi_OnFtpStatusCB);
             m_EvApi.evError += new EventHandler<ASM970.Lib.EvApi.ErrorArgs>(m_EvApi_evError);
@@ -695,7 +695,7 @@ namespace ASM970.control.GUI.RPanel
                     SeqID = (int?)seq.Attribute("LogicalID") ?? 0,
                     UnitID = unit,
                 };
-                btn.Click += sequence_Click;
+                btn.Click += new RoutedEventHandler(sequence_Click);
                 panel.Children.Add(btn);
             }
         }

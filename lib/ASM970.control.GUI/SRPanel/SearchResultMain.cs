@@ -62,9 +62,9 @@ namespace ASM970.control.GUI.SRPanel
             : base(new[] { "Camera", "Start", "End" }, 1, 2)
         {
             m_List.SelectionMode = SelectionMode.Extended;
-            m_List.SelectionChanged += List_SelectionChanged;
-            m_List.MouseDoubleClick += List_MouseDoubleClick;
-            m_DownloadBtn.Click += DownloadBtn_Click;
+            m_List.SelectionChanged += new SelectionChangedEventHandler(List_SelectionChanged);
+            m_List.MouseDoubleClick += new MouseButtonEventHandler(List_MouseDoubleClick);
+            m_DownloadBtn.Click += new RoutedEventHandler(DownloadBtn_Click);
             m_Bar.Children.Insert(0, m_DownloadBtn);
             m_Download.onChangeDownloadStatus += new EventHandler(m_Download_onChangeDownloadStatus);
         }
