@@ -1,66 +1,15 @@
-using System;
-using System.Windows;
-using System.Windows.Controls;
-
 namespace ASM970.control.GUI.GroupSeqPanel
 {
     /// <summary>
-    /// グループシーケンスの操作パネル：選んだグループシーケンスを示し、操作ボタンを知らせる
+    /// グループシーケンスの操作パネル：ツアーの操作パネルと同じ作りで、種別 GROUP のシーケンスを示し、操作ボタンを知らせる
     /// </summary>
-    public class GroupSeqPanel : UserControl
+    public class GroupSeqPanel : TourSeqPanel.TourSeqPanel
     {
-        #region メンバ
-        private readonly TextBlock m_Title = new TextBlock();
-        private int m_SeqID;
-        #endregion
-
-        #region プロパティ・イベント
-        /// <summary>シーケンス種別（ASM970.Lib.Common.SeqType、既定は GROUP）</summary>
-        public int SeqType { get; set; } = (int)Lib.Common.SeqType.GROUP;
-
-        /// <summary>操作するグループシーケンスのID</summary>
-        public int SeqID
-        {
-            get { return m_SeqID; }
-            set
-            {
-                m_SeqID = value;
-                m_Title.Text = "Group " + value;
-            }
-        }
-
-        /// <summary>操作ボタンが押された（0:再生 1:一時停止 2:前 3:次 4:停止）</summary>
-        public event EventHandler<int> onSeqCtlClick;
-        #endregion
-
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public GroupSeqPanel()
+        public GroupSeqPanel() : base((int)Lib.Common.SeqType.GROUP, "Group ")
         {
-            StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal };
-            panel.Children.Add(m_Title);
-            string[] captions = { "Play", "Pause", "Up", "Down", "Stop" };
-            for (int i = 0; i < captions.Length; i++)
-            {
-                Button button = new Button { Content = captions[i], Tag = i };
-                button.Click += new RoutedEventHandler(button_Click);
-                panel.Children.Add(button);
-            }
-            Content = panel;
         }
-
-        #region イベントハンドラ
-        /// <summary>
-        /// 操作ボタン：押されたボタンの番号を知らせる
-        /// </summary>
-        private void button_Click(object sender, RoutedEventArgs e)
-        {
-            if (onSeqCtlClick != null)
-            {
-                onSeqCtlClick(this, (int)((Button)sender).Tag);
-            }
-        }
-        #endregion
     }
 }

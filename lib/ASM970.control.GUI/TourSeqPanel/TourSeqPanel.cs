@@ -11,21 +11,23 @@ namespace ASM970.control.GUI.TourSeqPanel
     {
         #region メンバ
         private readonly TextBlock m_Title = new TextBlock();
+        /// <summary>表題の語（"Tour " / "Group "）</summary>
+        private readonly string m_TitleWord;
         private int m_SeqID;
         #endregion
 
         #region プロパティ・イベント
         /// <summary>シーケンス種別（ASM970.Lib.Common.SeqType、既定は TOUR）</summary>
-        public int SeqType { get; set; } = (int)Lib.Common.SeqType.TOUR;
+        public int SeqType { get; set; }
 
-        /// <summary>操作するツアーのID</summary>
+        /// <summary>操作するシーケンスのID</summary>
         public int SeqID
         {
             get { return m_SeqID; }
             set
             {
                 m_SeqID = value;
-                m_Title.Text = "Tour " + value;
+                m_Title.Text = m_TitleWord + value;
             }
         }
 
@@ -36,8 +38,17 @@ namespace ASM970.control.GUI.TourSeqPanel
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public TourSeqPanel()
+        public TourSeqPanel() : this((int)Lib.Common.SeqType.TOUR, "Tour ")
         {
+        }
+
+        /// <summary>
+        /// 種別と表題の語を決めて作る（グループシーケンスの操作パネルも同じ作り）
+        /// </summary>
+        protected TourSeqPanel(int seqType, string titleWord)
+        {
+            SeqType = seqType;
+            m_TitleWord = titleWord;
             StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal };
             panel.Children.Add(m_Title);
             string[] captions = { "Play", "Pause", "Up", "Down", "Stop" };
