@@ -62,6 +62,8 @@ namespace ASM970.control.GUI.MainWindow
             m_mpu.ErrorState += new ErrorStateEventHandler(CU950ReceiveMpuError);
             m_mpu.DBChanged += new DBChangedEventHandler(m_mpu_DBChanged);
             m_mpu.Termination += new TerminationEventHandler(m_mpu_Termination);
+            //アラーム受信の有効化（モニタ画面の起動通知からログオンする場合も）
+            m_mpu.NotifyAlmChange = true;
         }
 
         /// <summary>
@@ -87,6 +89,7 @@ namespace ASM970.control.GUI.MainWindow
         {
             OutputLog.OutputLog("[EVENT]m_Ipanel_onSearchClick", LogLevel.INFO);
             ShowCTMode((int)PANEL_SETUP.S_OPEN);
+            IsOpenSPanel = true;
         }
 
         /// <summary>
@@ -184,6 +187,10 @@ namespace ASM970.control.GUI.MainWindow
             WindowState = (WindowState)m_XMLs.getOpenMode((int)XMLServerInfo.PANEL_DISP_TYPE.STATE);
 
             Show();
+            // サーバが既に持っているアラームを表示する（opeAlarmCheck と同じ要求）
+            Array alarmIDs = new int[1];
+            m_mpu.AlarmStatusRequest(ref alarmIDs);
+            OutputLog.OutputLog("[MPU_CALL]AlarmStatusRequest", LogLevel.Debug);
             // 起動時のモニタ確定（0x0C・ErrorState で1段ずつ進む）を始める
             flgStartMonSelect = true;
             SelectMonFirst = 0;

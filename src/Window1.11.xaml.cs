@@ -128,6 +128,8 @@ namespace ASM970.control.GUI.MainWindow
 
             // 火災報知パネルは各パネルの上に重ねる
             falm = new FireAlarmWindow();
+            // 閉じた幅（0）から開く：SetWidth のアニメーションは幅 NaN からは動かない
+            falm.Width = 0;
             Grid.SetRow(falm, 1);
             Grid_Main.Children.Add(falm);
 

@@ -789,7 +789,6 @@ namespace ASM970.control.GUI.MainWindow
         private void Spanel_onNotifyVisibility(object sender, VisibleChangeArgs vca)
         {
             OutputLog.OutputLog("[EVENT]Spanel_onNotifyVisibility", ASM970.Lib.WriteLog.LogLevel.DBG);
-            IsOpenSPanel = vca.IsResultVisible;
             // The visibility toggle goes to the alarm log results, the operation log results, or
             // otherwise the recording results.
             if (vca.IsAlarmlog)

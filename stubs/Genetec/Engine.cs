@@ -5,12 +5,13 @@
 //   %TEMP%\ASM970FaceEnrolled (Path.GetTempPath()), and that file is the registered face's image.
 // - Rule: two faces match only when their image bytes are identical, with the full similarity 250
 //   (the top of the panel's similarity slider); no other faces match.
-// - KnowWho answers the enrolled faces that match the face asked about; SearchFaces does the same
-//   for the faces enrolled within the period.
-// - Face alarms: while logged on, an image file put into the folder %TEMP%\ASM970FaceAlarm is a face
+// - Caught faces: while logged on, an image file put into the folder %TEMP%\ASM970FaceAlarm is a face
 //   that a camera caught (the number the file's name starts with is the camera list ID, 0 if none,
-//   e.g. 1200045_gate.jpg). Each enrolled face it matches raises AlarmReceived and is kept for
-//   QueryAlarms. Copy a file from ASM970FaceEnrolled into ASM970FaceAlarm to raise one.
+//   e.g. 1200045_gate.jpg), kept with its camera and time. Each enrolled face it matches raises
+//   AlarmReceived and is kept for QueryAlarms. Copy a file from ASM970FaceEnrolled into
+//   ASM970FaceAlarm to raise one.
+// - KnowWho answers the enrolled faces that match the face asked about; SearchFaces answers the
+//   caught faces within the period that match it.
 
 using System;
 using System.Collections.Generic;
@@ -43,6 +44,9 @@ namespace ASM970.control.GUI.FMPanel.Genetec.Sdk
 
         /// <summary>登録人物とその顔画像(JPEG)（プログラムが動いている間保つ）</summary>
         private static readonly Dictionary<FaceAlarm, byte[]> s_Enrolled = new Dictionary<FaceAlarm, byte[]>();
+
+        /// <summary>カメラが捉えた顔とその画像（アラームフォルダに置かれたファイル）</summary>
+        private static readonly Dictionary<FaceAlarm, byte[]> s_Caught = new Dictionary<FaceAlarm, byte[]>();
 
         /// <summary>発生した顔照合アラーム</summary>
         private static readonly List<FaceAlarm> s_Alarms = new List<FaceAlarm>();
@@ -111,7 +115,7 @@ namespace ASM970.control.GUI.FMPanel.Genetec.Sdk
         }
 
         /// <summary>
-        /// 期間内に登録した人物から、顔画像(JPEG)に似た顔を探す
+        /// 期間内にカメラが捉えた顔から、顔画像(JPEG)に似た顔を探す
         /// </summary>
         /// <param name="face">顔画像(JPEG)</param>
         /// <param name="from">開始日時</param>
@@ -119,7 +123,12 @@ namespace ASM970.control.GUI.FMPanel.Genetec.Sdk
         /// <param name="similarity">類似度の下限</param>
         public List<FaceAlarm> SearchFaces(byte[] face, DateTime from, DateTime to, int similarity)
         {
-            return KnowWho(face).Where(a => a.Time >= from && a.Time <= to && a.Similarity >= similarity).ToList();
+            CheckLogOn();
+            lock (s_Lock)
+            {
+                return s_Caught.Where(p => p.Key.Time >= from && p.Key.Time <= to && p.Key.Similarity >= similarity && p.Value.SequenceEqual(face))
+                               .Select(p => p.Key).ToList();
+            }
         }
 
         /// <summary>
@@ -165,28 +174,51 @@ namespace ASM970.control.GUI.FMPanel.Genetec.Sdk
 
         #region イベント処理
         /// <summary>
-        /// アラームフォルダに画像ファイルが置かれた（監視のスレッド）：登録人物と照合し、一致すればアラームにする
+        /// アラームフォルダに画像ファイルが置かれた（監視のスレッド）：捉えた顔として保ち、登録人物と照合し、一致すればアラームにする
         /// </summary>
         private void m_Watcher_Created(object sender, FileSystemEventArgs e)
         {
             try
             {
-                // コピー中のファイルは開けないので、書き終わるまで待つ
-                byte[] face;
-                for (int i = 0; ; i++)
+                // 書き終わるまで待つ：開けない間・空の間・前に読んだときより伸びている間は読み直す
+                byte[] face = new byte[0];
+                for (int i = 0; i < 50; i++)
                 {
+                    Thread.Sleep(100);
+                    byte[] read;
                     try
                     {
-                        face = File.ReadAllBytes(e.FullPath);
+                        read = File.ReadAllBytes(e.FullPath);
+                    }
+                    catch (IOException)
+                    {
+                        continue;
+                    }
+                    if (read.Length > 0 && read.Length == face.Length)
+                    {
                         break;
                     }
-                    catch (IOException) when (i < 50)
-                    {
-                        Thread.Sleep(100);
-                    }
+                    face = read;
+                }
+                if (face.Length == 0)
+                {
+                    return;
                 }
                 uint camListId;
                 uint.TryParse(new string(e.Name.TakeWhile(char.IsDigit).ToArray()), out camListId);
+                FaceAlarm caught;
+                lock (s_Lock)
+                {
+                    caught = new FaceAlarm
+                    {
+                        Id = ++s_LastId,
+                        Camera = new Camera { CamListId = camListId },
+                        Time = DateTime.Now,
+                        Similarity = FullScore,
+                        matchingFaceUri = new Uri(e.FullPath).AbsoluteUri,
+                    };
+                    s_Caught.Add(caught, face);
+                }
                 foreach (FaceAlarm person in KnowWho(face))
                 {
                     FaceAlarm alarm;
@@ -195,11 +227,11 @@ namespace ASM970.control.GUI.FMPanel.Genetec.Sdk
                         alarm = new FaceAlarm
                         {
                             Id = ++s_LastId,
-                            Camera = new Camera { CamListId = camListId },
-                            Time = DateTime.Now,
+                            Camera = caught.Camera,
+                            Time = caught.Time,
                             Name = person.Name,
                             Similarity = person.Similarity,
-                            matchingFaceUri = new Uri(e.FullPath).AbsoluteUri,
+                            matchingFaceUri = caught.matchingFaceUri,
                             registeredFaceUri = person.registeredFaceUri,
                         };
                         s_Alarms.Add(alarm);

@@ -198,7 +198,7 @@ namespace SX850Lib
         #region 接続
         /// <summary>
         /// ログオン（閉じた後も新しい接続を始める）。接続できれば接続通知（0x0A）、できなければエラー通知（29）を返す。
-        /// 代わりの制御PC はこの PC なので、届くのはこの PC のアドレス（127.0.0.1 など）だけ。
+        /// 代わりの制御PC はこの PC なので、届くのはこの PC のアドレスで、そこから設定（serverinfo.xml）が読める場合だけ。
         /// </summary>
         public short LogOn(int UserID, double Password)
         {
@@ -222,7 +222,7 @@ namespace SX850Lib
                     local = null;
                 }
             }
-            if (local == null || !(IPAddress.IsLoopback(remote) || local == remote.ToString()))
+            if (local == null || !(IPAddress.IsLoopback(remote) || local == remote.ToString()) || ReadXml("serverinfo.xml") == null)
             {
                 m_LoggedOn = false;
                 RaiseError(ERR_CONNECT, "Cannot connect to " + IPRemoteAddress, requestID, ST_CONNECT, "LogOn");

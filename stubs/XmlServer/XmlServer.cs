@@ -7,7 +7,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
+using System.Xml;
+using System.Xml.Linq;
 
 namespace ASM970.Stubs.XmlServer
 {
@@ -38,9 +39,17 @@ namespace ASM970.Stubs.XmlServer
                 HttpListenerResponse res = ctx.Response;
                 if (File.Exists(file))
                 {
-                    string text = Regex.Replace(File.ReadAllText(file), "<License\\b[^>]*>",
-                        delegate(Match license) { return Regex.Replace(license.Value, "=\"[^\"]*\"", "=\"0\""); });
-                    byte[] body = Encoding.UTF8.GetBytes(text);
+                    XDocument doc = XDocument.Load(file, LoadOptions.PreserveWhitespace);
+                    foreach (XAttribute flag in doc.Descendants("License").Attributes())
+                    {
+                        flag.Value = "0";
+                    }
+                    MemoryStream output = new MemoryStream();
+                    using (XmlWriter writer = XmlWriter.Create(output, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+                    {
+                        doc.Save(writer);
+                    }
+                    byte[] body = output.ToArray();
                     res.ContentType = "text/xml; charset=utf-8";
                     res.ContentLength64 = body.Length;
                     res.OutputStream.Write(body, 0, body.Length);

@@ -177,6 +177,8 @@ namespace ASM970.Tests
             Assert.Equal("Download canceled.", m_messages.Last());
             Assert.False(m_download.IsDownloading);
             Assert.True(Directory.GetFiles(m_folder, "*.h3r").Length < 48);
+            // The file that was cut off is deleted, not kept half-written.
+            Assert.All(Directory.GetFiles(m_folder), f => Assert.Equal(5 * 60 * 1024, new FileInfo(f).Length));
         }
     }
 }

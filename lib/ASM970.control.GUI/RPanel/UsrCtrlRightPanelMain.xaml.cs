@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using ASM970.control.GUI.PBPanel;
+using ASM970.control.GUI.SRPanel;
 using ASM970.Lib.Alarm;
 using ASM970.Lib.Common;
 using ASM970.Lib.EvApi;
@@ -996,62 +997,31 @@ namespace ASM970.control.GUI.RPanel
         private int startApi(DownloadItem item)
         {
             clsRecorder rec = item.Recorder;
-            string ipa = rec.IPAddr;
-            int port = rec.PortNo;
-            string user = rec.UserName;
-            string pass = rec.PassWD;
+            clsRecorder used = rec;
             foreach (KeyValuePair<PlayBackTimeline.Span, DataRow> bk in PlayBackTimeline.BackupPeriods(m_RecorderHistory, rec.IPAddr))
             {
                 if (bk.Key.Start <= item.Start && item.Start <= bk.Key.End)
                 {
-                    ipa = Convert.ToString(bk.Value["BackupIPA"]);
-                    port = Convert.ToInt32(bk.Value["BackupPort"]);
-                    user = Convert.ToString(bk.Value["BackupUsername"]);
-                    pass = Convert.ToString(bk.Value["BackupPassword"]);
+                    used = new clsRecorder
+                    {
+                        ChNo = rec.ChNo,
+                        DeviceType = rec.DeviceType,
+                        IPAddr = Convert.ToString(bk.Value["BackupIPA"]),
+                        PortNo = Convert.ToInt32(bk.Value["BackupPort"]),
+                        UserName = Convert.ToString(bk.Value["BackupUsername"]),
+                        PassWD = Convert.ToString(bk.Value["BackupPassword"]),
+                    };
                     break;
                 }
             }
             string path = Path.Combine(m_Folder, item.FileName);
-            string start = item.Start.ToString(RECORDER_TIME, CultureInfo.InvariantCulture);
-            string end = item.End.ToString(RECORDER_TIME, CultureInfo.InvariantCulture);
-            log("Download " + ipa + " ch" + rec.ChNo.ToString() + " " + start + " - " + end + " -> " + path, LogLevel.INFO);
-            int ret;
-            string asr500 = XMLServerInfo.getASR500CameraID((short)rec.ChNo, rec.IPAddr, m_ASR500CamID);
-            string visvr = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, rec.IPAddr, m_VISVRCamID);
-            if (asr500.Length > 0)
-            {
-                m_EvApi.IPAddr = ipa;
-                m_EvApi.Port = (ushort)port;
-                m_EvApi.UserName = user;
-                m_EvApi.Password = pass;
-                m_EvApi.HttpTimeout = HTTP_TIMEOUT;
-                m_EvApi.DownloadStatusEnable = 1;
-                m_EvApi.ErrorEnable = 1;
-                ret = m_EvApi.Open();
-                return (ret != 0) ? ret : m_EvApi.Download((uint)m_EvApi.CameraID2Index(uint.Parse(asr500)), start, end, (uint)rec.DeviceType, path, m_DataType);
-            }
-            if (visvr.Length > 0)
-            {
-                m_ViApi.IPAddr = ipa;
-                m_ViApi.Port = (ushort)port;
-                m_ViApi.UserName = user;
-                m_ViApi.Password = pass;
-                m_ViApi.HttpTimeout = HTTP_TIMEOUT;
-                m_ViApi.DownloadStatusEnable = 1;
-                m_ViApi.ErrorEnable = 1;
-                ret = m_ViApi.Open();
-                return (ret != 0) ? ret : m_ViApi.Download(uint.Parse(visvr), start, end, (uint)rec.DeviceType, path, m_DataType);
-            }
-            m_Psapi.IPAddr = ipa;
-            m_Psapi.HttpPort = port;
-            m_Psapi.DeviceType = rec.DeviceType;
-            m_Psapi.UserName = user;
-            m_Psapi.Password = pass;
-            m_Psapi.HttpTimeout = HTTP_TIMEOUT;
-            m_Psapi.OnErrorEnable = 1;
-            m_Psapi.OnFtpStatusCBEnable = 1;
-            ret = m_Psapi.Open();
-            return (ret != 0) ? ret : m_Psapi.FtpGet(rec.ChNo, start, end, m_DataType, int.MaxValue, path, 1);
+            log("Download " + used.IPAddr + " ch" + rec.ChNo.ToString() + " " + item.Start.ToString(RECORDER_TIME, CultureInfo.InvariantCulture) + " - " +
+                item.End.ToString(RECORDER_TIME, CultureInfo.InvariantCulture) + " -> " + path, LogLevel.INFO);
+            m_EvApi.HttpTimeout = m_ViApi.HttpTimeout = m_Psapi.HttpTimeout = HTTP_TIMEOUT;
+            m_EvApi.DownloadStatusEnable = m_EvApi.ErrorEnable = 1;
+            m_ViApi.DownloadStatusEnable = m_ViApi.ErrorEnable = 1;
+            m_Psapi.OnErrorEnable = m_Psapi.OnFtpStatusCBEnable = 1;
+            return ResultDownload.BeginFile(m_Psapi, m_EvApi, m_ViApi, used, rec.IPAddr, m_ASR500CamID, m_VISVRCamID, item.Start, item.End, m_DataType, path);
         }
 
         /// <summary>

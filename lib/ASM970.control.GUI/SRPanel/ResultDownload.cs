@@ -265,7 +265,7 @@ namespace ASM970.control.GUI.SRPanel
         }
 
         /// <summary>
-        /// ファイルが終わった（成功・失敗を数えて次へ）
+        /// ファイルが終わった（成功・失敗を数えて次へ）。やめたファイルは途中までなので、そのファイル（拡張子は問わない）を消し、数えない
         /// </summary>
         private void JobEnd(bool ok)
         {
@@ -276,7 +276,14 @@ namespace ASM970.control.GUI.SRPanel
             m_Ps.Close();
             m_Ev.Close();
             m_Vi.Close();
-            if (ok)
+            if (m_Cancel)
+            {
+                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(m_Current.Path), Path.GetFileName(m_Current.Path) + ".*"))
+                {
+                    File.Delete(file);
+                }
+            }
+            else if (ok)
             {
                 m_OK++;
             }
@@ -288,53 +295,56 @@ namespace ASM970.control.GUI.SRPanel
         }
 
         /// <summary>
-        /// 1ファイルのダウンロードを始める。録画していた録画装置（RecorderAt）から、検索に使った録画装置の
-        /// アドレスとチャネルが ASR500 / VI-SVR のカメラID表にあればそれぞれのドライバ、無ければ FTP で
+        /// 1ファイルのダウンロードを録画していた録画装置（RecorderAt）から始める
         /// </summary>
         /// <returns>0=開始、他=始められない</returns>
         private int Begin(Job job)
         {
-            clsRecorder rec = RecorderAt(job.Recorder, job.Start);
-            string start = job.Start.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
-            string end = job.End.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
-            string asr500 = XMLServerInfo.getASR500CameraID((short)rec.ChNo, job.Recorder.IPAddr, ASR500CamID);
-            string visvr = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, job.Recorder.IPAddr, VISVRCamID);
+            return BeginFile(m_Ps, m_Ev, m_Vi, RecorderAt(job.Recorder, job.Start), job.Recorder.IPAddr, ASR500CamID, VISVRCamID, job.Start, job.End, DATA_VIDEO, job.Path);
+        }
+
+        /// <summary>
+        /// 録画装置 rec からファイル1つのダウンロードを始める（右パネルのダウンロードも使う）。検索に使った録画装置の
+        /// アドレスと rec のチャネルが ASR500 / VI-SVR のカメラID表にあればそれぞれのドライバ、無ければ ipropsapi の FTP で
+        /// </summary>
+        /// <param name="searchedIPA">検索に使った録画装置のアドレス（カメラID表を引く）</param>
+        /// <param name="dataType">0:映像のみ 1:音声付き</param>
+        /// <returns>0=開始、他=始められない</returns>
+        internal static int BeginFile(UserPsapi ps, UserEvAPI ev, LibVIAPILight vi, clsRecorder rec, string searchedIPA,
+                                      DataTable asr500CamID, DataTable visvrCamID, DateTime from, DateTime to, int dataType, string path)
+        {
+            int ret;
+            string start = from.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
+            string end = to.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture);
+            string asr500 = XMLServerInfo.getASR500CameraID((short)rec.ChNo, searchedIPA, asr500CamID);
+            string visvr = XMLServerInfo.getVISVRCameraID((short)rec.ChNo, searchedIPA, visvrCamID);
             if (asr500.Length > 0)
             {
-                m_Ev.IPAddr = rec.IPAddr;
-                m_Ev.Port = (ushort)rec.PortNo;
-                m_Ev.UserName = rec.UserName;
-                m_Ev.Password = rec.PassWD;
-                if (m_Ev.Open() != 0)
-                {
-                    return -1;
-                }
-                return m_Ev.Download((uint)m_Ev.CameraID2Index(uint.Parse(asr500)), start, end, (uint)rec.DeviceType, job.Path, DATA_VIDEO);
+                ev.IPAddr = rec.IPAddr;
+                ev.Port = (ushort)rec.PortNo;
+                ev.UserName = rec.UserName;
+                ev.Password = rec.PassWD;
+                ret = ev.Open();
+                return (ret != 0) ? ret : ev.Download((uint)ev.CameraID2Index(uint.Parse(asr500)), start, end, (uint)rec.DeviceType, path, dataType);
             }
             if (visvr.Length > 0)
             {
-                m_Vi.IPAddr = rec.IPAddr;
-                m_Vi.Port = (ushort)rec.PortNo;
-                m_Vi.UserName = rec.UserName;
-                m_Vi.Password = rec.PassWD;
-                if (m_Vi.Open() != 0)
-                {
-                    return -1;
-                }
-                return m_Vi.Download(uint.Parse(visvr), start, end, (uint)rec.DeviceType, job.Path, DATA_VIDEO);
+                vi.IPAddr = rec.IPAddr;
+                vi.Port = (ushort)rec.PortNo;
+                vi.UserName = rec.UserName;
+                vi.Password = rec.PassWD;
+                ret = vi.Open();
+                return (ret != 0) ? ret : vi.Download(uint.Parse(visvr), start, end, (uint)rec.DeviceType, path, dataType);
             }
-            m_Ps.IPAddr = rec.IPAddr;
-            m_Ps.HttpPort = rec.PortNo;
-            m_Ps.FtpPort = FTP_PORT;
+            ps.IPAddr = rec.IPAddr;
+            ps.HttpPort = rec.PortNo;
+            ps.FtpPort = FTP_PORT;
             // 録画装置種別からドライバの機種コードへ（1,2:HD7/HD6→4 3:HD3→0 6:NX4→6 他→1）
-            m_Ps.DeviceType = (rec.DeviceType == 1 || rec.DeviceType == 2) ? 4 : rec.DeviceType == 3 ? 0 : rec.DeviceType == 6 ? 6 : 1;
-            m_Ps.UserName = rec.UserName;
-            m_Ps.Password = rec.PassWD;
-            if (m_Ps.Open() != 0)
-            {
-                return -1;
-            }
-            return m_Ps.FtpGet(rec.ChNo, start, end, DATA_VIDEO, int.MaxValue, job.Path, 1);
+            ps.DeviceType = (rec.DeviceType == 1 || rec.DeviceType == 2) ? 4 : rec.DeviceType == 3 ? 0 : rec.DeviceType == 6 ? 6 : 1;
+            ps.UserName = rec.UserName;
+            ps.Password = rec.PassWD;
+            ret = ps.Open();
+            return (ret != 0) ? ret : ps.FtpGet(rec.ChNo, start, end, dataType, int.MaxValue, path, 1);
         }
 
         /// <summary>
