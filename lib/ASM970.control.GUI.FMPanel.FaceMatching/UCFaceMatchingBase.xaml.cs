@@ -14,6 +14,7 @@ using ASM970.control.GUI.FMPanel.FaceMatching.UserControls;
 using ASM970.control.GUI.FMPanel.FaceMatching.Utilitys;
 using ASM970.control.GUI.FMPanel.Genetec.Sdk;
 using ASM970.control.GUI.FMPanel.Genetec.Sdk.Entities;
+using ASM970.control.GUI.SRPanel;
 
 namespace ASM970.control.GUI.FMPanel.FaceMatching
 {
@@ -86,7 +87,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         private Dictionary<string, int> m_FaceData = new Dictionary<string, int>();
 
         /// <summary>日時の表示</summary>
-        private readonly DateTimeText m_Text = new DateTimeText();
+        private readonly ResultFormat m_Text = new ResultFormat();
 
         /// <summary>開始ページ</summary>
         private int m_StartPage;
@@ -198,7 +199,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         public void SetDayFormat(int dayType, int timeType)
         {
-            m_Text.SetDayFormat(dayType, timeType);
+            m_Text.DayFormat = dayType;
+            m_Text.TimeFormat = timeType;
             ShowLists();
         }
 
@@ -283,8 +285,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         private void ShowLists()
         {
-            lv_Alarm.ItemsSource = m_Alarms.Items.Select(a => new { Alarm = a, Time = m_Text.Format(a.Time) }).ToList();
-            lv_Search.ItemsSource = m_SearchResults.Select(a => new { Alarm = a, Time = m_Text.Format(a.Time) }).ToList();
+            lv_Alarm.ItemsSource = m_Alarms.Items.Select(a => new { Alarm = a, Time = m_Text.Show(a.Time) }).ToList();
+            lv_Search.ItemsSource = m_SearchResults.Select(a => new { Alarm = a, Time = m_Text.Show(a.Time) }).ToList();
             lv_Report.ItemsSource = m_Alarms.CountByCamera();
         }
 

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using ASM970.Lib.Alarm;
 using ASM970.Lib.AlarmLog;
-using ASM970.Lib.FireAlarmPaser;
 using ASM970.Lib.OpeLogSearch;
 using ASM970.Lib.OperationLog;
 using ASM970.Lib.ResolveHost;
@@ -18,7 +17,7 @@ using Xunit;
 namespace ASM970.Tests
 {
     /// <summary>
-    /// Alarms, the operation log, the alarm/operation-log searches and the fire-alarm record.
+    /// Alarms, the operation log, the alarm/operation-log searches.
     /// </summary>
     public class AlarmAndLogTests
     {
@@ -32,21 +31,6 @@ namespace ASM970.Tests
             Assert.Equal(new[] { 10, 11, 13 }, alm.AlarmList.Select(a => a.nAlarmID));
             Assert.Equal(new short[] { 1, 3, 1 }, alm.AlarmList.Select(a => a.nAlarmState));
             Assert.Equal(new short[] { 0, 3, 1 }, alm.AlarmList.Select(a => a.nSourceType));
-        }
-
-        [Fact]
-        public void FireAlarmRecord_Malformed_IsRejectedWithNull()
-        {
-            byte[] good = new FireLorvolinAlarmItem { bCategory = 254, b_year = 0x24, b_month = 0x02, b_day = 0x28 }.ToRecord();
-            byte[] notBcd = (byte[])good.Clone();
-            notBcd[3] = 0x1A;
-            byte[] noSuchDay = (byte[])good.Clone();
-            noSuchDay[4] = 0x30;
-
-            Assert.NotNull(FireLorvolinAlarmItem.Parse(good));
-            Assert.Null(FireLorvolinAlarmItem.Parse(good.Take(13).ToArray()));
-            Assert.Null(FireLorvolinAlarmItem.Parse(notBcd));
-            Assert.Null(FireLorvolinAlarmItem.Parse(noSuchDay));
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ASM970.control.GUI.FMPanel.FaceMatching;
-using ASM970.control.GUI.FMPanel.FaceMatching.Utilitys;
 using ASM970.control.GUI.FMPanel.Genetec.Sdk;
 using ASM970.control.GUI.FMPanel.Genetec.Sdk.Entities;
 using Xunit;
@@ -10,7 +9,7 @@ using Xunit;
 namespace ASM970.Tests
 {
     /// <summary>
-    /// Face matching: the panel's alarm list (delete, reload, report) and its date/time display.
+    /// Face matching: the panel's alarm list (delete, reload, report).
     /// </summary>
     public class FaceMatchingTests
     {
@@ -45,27 +44,6 @@ namespace ASM970.Tests
 
             // The report counts the listed alarms per camera.
             Assert.Equal(new[] { new KeyValuePair<uint, int>(100007, 1), new KeyValuePair<uint, int>(100042, 1) }, list.CountByCamera());
-        }
-
-        [Fact]
-        public void DateTimeText_FollowsTheDayAndTimeFormats_WithNumericMonthsInChinese()
-        {
-            DateTime time = new DateTime(2024, 3, 5, 14, 7, 9);
-            DateTimeText text = new DateTimeText();
-
-            text.SetCulture(0);
-            text.SetDayFormat(1, 1);
-            Assert.Equal("05/Mar/24 02:07:09 PM", text.Format(time));
-            text.SetDayFormat(3, 0);
-            Assert.Equal("Mar/05/24 14:07:09", text.Format(time));
-
-            // A later language change rebuilds the pattern: Chinese writes the month as a number.
-            text.SetCulture(1);
-            Assert.Equal("03/05/24 14:07:09", text.Format(time));
-
-            text.SetCulture(3);
-            text.SetDayFormat(4, 0);
-            Assert.Equal("24/03/05 14:07:09", text.Format(time));
         }
     }
 }

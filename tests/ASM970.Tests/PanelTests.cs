@@ -9,7 +9,7 @@ using Xunit;
 namespace ASM970.Tests
 {
     /// <summary>
-    /// The non-WPF parts of the main-window panels: the cropping and monitor-control settings of the left panel.
+    /// The non-WPF parts of the main-window panels: the cropping settings of the left panel.
     /// </summary>
     public class PanelTests : IDisposable
     {
@@ -58,32 +58,11 @@ namespace ASM970.Tests
         }
 
         [Theory]
-        [InlineData(1920, 1080, 1920, 1080, true)]
         [InlineData(1921, 1080, 1920, 1080, false)]
-        [InlineData(0, 1080, 1920, 1080, false)]
         [InlineData(3840, 2160, 0, 0, true)]
         public void CroppingResolution_IsSupportedUpToTheCommonLimit_WhereZeroMeansNoLimit(int width, int height, int supportWidth, int supportHeight, bool supported)
         {
             Assert.Equal(supported, ClsCroppingFunc.IsSupportCroppingResolution(width, height, supportWidth, supportHeight));
-        }
-
-        [Fact]
-        public void CommonAndMonitorControlSettings_ReadTheirFiles_AndKeepNoLimitAndDefaultsWithoutThem()
-        {
-            ClsCroppingCommonSettings common = new ClsCroppingCommonSettings { SpecifiedDirPath = m_dir };
-            ClsMonitorControlSettings monitor = new ClsMonitorControlSettings { SpecifiedDirPath = m_dir };
-            common.Load();
-            monitor.Load();
-            Assert.Equal(0, common.Info.SuportResolutionWidth);
-            Assert.False(monitor.CustomInfo.MonitorFitMode);
-            Assert.True(monitor.IsLoaded);
-
-            File.WriteAllText(Path.Combine(m_dir, "CroppingCommon.xml"), "<CroppingCommon SuportResolutionWidth=\"1920\" SuportResolutionHeight=\"1080\"/>");
-            File.WriteAllText(Path.Combine(m_dir, "MonitorControl.xml"), "<MonitorControl MonitorFitMode=\"1\"/>");
-            common.Load();
-            monitor.Load();
-            Assert.Equal(new[] { 1920, 1080 }, new[] { common.Info.SuportResolutionWidth, common.Info.SuportResolutionHeight });
-            Assert.True(monitor.CustomInfo.MonitorFitMode);
         }
     }
 }

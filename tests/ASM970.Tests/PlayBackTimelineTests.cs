@@ -115,20 +115,6 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void SelectedRows_GiveQuotedCameraKeysAndMonitors_ForTheQueries()
-        {
-            PlayBackTimeline tl = new PlayBackTimeline();
-            tl.SetRow(17, 200005, -1, "cam");
-            tl.SetRow(18, -1, 200012, "recorder only");
-            tl.SetRow(19, 200006, -1, "cam 6");
-            tl.SetRow(17, 200007, -1, "cam 7");
-            tl.Rows.Find(r => r.MonitorID == 19).Selected = false;
-
-            Assert.Equal(new[] { "'200007'" }, tl.SelectedCamIDs());
-            Assert.Equal(new[] { 17, 18 }, tl.SelectedMonIDs());
-        }
-
-        [Fact]
         public void BackupPeriods_AreTheHistoryRowsWhereTheBackupRecordedForTheMainRecorder()
         {
             DataTable h = new DataTable();

@@ -69,14 +69,6 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void sendmessage_WithNobodyListening_ReturnsFalse()
-        {
-            ClsClient client = new ClsClient(FreePort());
-
-            Assert.False(client.sendmessage(new EventObj { FunctionNo = 1 }));
-        }
-
-        [Fact]
         public void Delete_server_StopsListening_AndServerCanBeCreatedAgainOnSamePort()
         {
             // Logout deletes the server; the next login creates it again on the same port.

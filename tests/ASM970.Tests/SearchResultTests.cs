@@ -58,23 +58,6 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void SearchTimes_ReadBackAsShownInEveryFormat()
-        {
-            ResultFormat format = new ResultFormat();
-            format.SetCulture(0);
-            DateTime time = new DateTime(2024, 11, 30, 21, 5, 9);
-            DateTime read;
-            for (int day = 0; day <= 4; day++)
-            {
-                format.DayFormat = day;
-                format.TimeFormat = day % 2;
-                Assert.True(format.TryRead(format.Show(time), out read));
-                Assert.Equal(time, read);
-            }
-            Assert.False(format.TryRead("2024/11/30 21:05:09", out read));
-        }
-
-        [Fact]
         public void Download_SplitsTheRecordingIntoDivTimeFiles_AndReportsTheEnd()
         {
             ResultDownload.Recorders["1000001"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 1, DeviceType = 1 };

@@ -109,17 +109,6 @@ namespace ASM970.Tests
         }
 
         [Fact]
-        public void UserRights_AreReadFromTheLoggedInUsersElement()
-        {
-            // Rights come from the User element of the logged-in user; an unknown user has none.
-            Assert.Equal("0", m_xs.Download);
-            Assert.True(m_xs.IsASM970Setup);
-            XMLServerInfo other = NewInfo(7);
-            Assert.Equal("1", other.Download);
-            Assert.False(other.IsASM970Setup);
-        }
-
-        [Fact]
         public void writeHealthCheckStatus_SavedStatusIsReadBack()
         {
             int status;

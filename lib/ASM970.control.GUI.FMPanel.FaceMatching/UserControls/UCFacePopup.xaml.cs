@@ -3,8 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using ASM970.control.GUI.FMPanel.FaceMatching.Pages;
-using ASM970.control.GUI.FMPanel.FaceMatching.Utilitys;
 using ASM970.control.GUI.FMPanel.Genetec.Sdk.Entities;
+using ASM970.control.GUI.SRPanel;
 
 namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
 {
@@ -44,11 +44,11 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <summary>
         /// 顔照合アラームのポップアップ
         /// </summary>
-        internal UCFacePopup(UCFaceMatchingBase.AlarmNoticeEventArgs e, DateTimeText text)
+        internal UCFacePopup(UCFaceMatchingBase.AlarmNoticeEventArgs e, ResultFormat text)
             : this(DispModeType.FaceMatching, e.CameraData, e.PopupInfo, e.AlarmData.Time)
         {
             txt_Title.Text = e.AlarmData.Name;
-            txt_Time.Text = text.Format(m_Time);
+            txt_Time.Text = text.Show(m_Time);
             txt_Source.Text = e.CameraData == null ? string.Empty : e.CameraData.CamListId.ToString();
             img_Matching.Source = UriImage(e.AlarmData.matchingFaceUri);
             img_Registered.Source = UriImage(e.AlarmData.registeredFaceUri);
@@ -57,11 +57,11 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <summary>
         /// コントローラのアラームのポップアップ
         /// </summary>
-        internal UCFacePopup(UCFaceMatchingBase.AlarmPopupEventArgs e, DateTimeText text)
+        internal UCFacePopup(UCFaceMatchingBase.AlarmPopupEventArgs e, ResultFormat text)
             : this(DispModeType.Alarm, e.CameraData, e.PopupInfo, e.dt)
         {
             txt_Title.Text = e.display;
-            txt_Time.Text = text.Format(m_Time);
+            txt_Time.Text = text.Show(m_Time);
             txt_Source.Text = e.srcDevDisplay;
             pnl_Faces.Visibility = Visibility.Collapsed;
         }

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Markup;
-using ASM970.control.GUI.FMPanel.FaceMatching.Utilitys;
+using ASM970.control.GUI.SRPanel;
 
 namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
 {
@@ -10,7 +10,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
     public class ucDateTimeContainWindow : Window
     {
         /// <summary>日時の表示</summary>
-        internal DateTimeText DateTimeText { get; } = new DateTimeText();
+        internal ResultFormat DateTimeText { get; } = new ResultFormat();
 
         /// <summary>
         /// 言語を指定する（ウィンドウ内のカレンダー等もこの言語になる）
@@ -29,7 +29,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <param name="timeType">時刻の表示タイプ（0:24時間 1:12時間）</param>
         public void SetDayFormat(int dayType, int timeType)
         {
-            DateTimeText.SetDayFormat(dayType, timeType);
+            DateTimeText.DayFormat = dayType;
+            DateTimeText.TimeFormat = timeType;
         }
     }
 }

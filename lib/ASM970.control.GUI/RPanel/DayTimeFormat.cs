@@ -15,9 +15,10 @@ namespace ASM970.control.GUI.RPanel
         /// 日付の形式（0:dd/MM/yy 1:dd/MMM/yy 2:MM/dd/yy 3:MMM/dd/yy 4:yy/MM/dd。中国語のカルチャでは月名を数字にする）
         /// </summary>
         /// <param name="dayType">Day Format</param>
-        public static string DatePattern(int dayType)
+        /// <param name="language">月名のカルチャ（省略時は現在のカルチャ）</param>
+        public static string DatePattern(int dayType, CultureInfo language = null)
         {
-            string culture = Thread.CurrentThread.CurrentCulture.ToString();
+            string culture = (language ?? Thread.CurrentThread.CurrentCulture).ToString();
             bool numericMonth = culture == "zh-CN" || culture == "zh-SG" || culture == "zh-MO" || culture == "zh-TW";
             switch (dayType)
             {

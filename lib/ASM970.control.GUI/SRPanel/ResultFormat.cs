@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using ASM970.control.GUI.RPanel;
 
 namespace ASM970.control.GUI.SRPanel
 {
@@ -13,9 +14,6 @@ namespace ASM970.control.GUI.SRPanel
         #region 定数
         /// <summary>検索結果の日時の書式</summary>
         public const string RESULT_TIME = "yyyy/MM/dd HH:mm:ss";
-
-        /// <summary>月を数字で出す中国語カルチャ</summary>
-        private static readonly string[] NumericMonthCultures = { "zh-CN", "zh-SG", "zh-MO", "zh-TW" };
         #endregion
 
         #region メンバ
@@ -119,11 +117,8 @@ namespace ASM970.control.GUI.SRPanel
         /// </summary>
         private void MakePattern()
         {
-            bool numericMonth = NumericMonthCultures.Contains(Culture.Name);
-            string[] days = { "dd/MM/yy", numericMonth ? "dd/MM/yy" : "dd/MMM/yy", "MM/dd/yy", numericMonth ? "MM/dd/yy" : "MMM/dd/yy", "yy/MM/dd" };
-            string time = (m_TimeFormat == 1) ? "hh:mm:ss tt" : "HH:mm:ss";
             // 書式の "/" と ":" は表示の言語の区切り文字になる
-            Pattern = days[m_DayFormat] + " " + time;
+            Pattern = DayTimeFormat.DatePattern(m_DayFormat, Culture) + " " + DayTimeFormat.TimePattern(m_TimeFormat);
         }
         #endregion
     }
