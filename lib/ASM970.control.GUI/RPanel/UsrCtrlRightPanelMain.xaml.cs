@@ -38,8 +38,6 @@ namespace ASM970.control.GUI.RPanel
         private const int SEQ_GROUPPRESET = (int)SeqType.GROUPPRESET;
         /// <summary>録画機のHTTPタイムアウト（秒）</summary>
         private const int HTTP_TIMEOUT = 10;
-        /// <summary>録画機の日時の書式</summary>
-        private const string RECORDER_TIME = "yyyy/MM/dd HH:mm:ss";
         #endregion
 
         #region メンバ（アラーム）
@@ -1015,8 +1013,8 @@ namespace ASM970.control.GUI.RPanel
                 }
             }
             string path = Path.Combine(m_Folder, item.FileName);
-            log("Download " + used.IPAddr + " ch" + rec.ChNo.ToString() + " " + item.Start.ToString(RECORDER_TIME, CultureInfo.InvariantCulture) + " - " +
-                item.End.ToString(RECORDER_TIME, CultureInfo.InvariantCulture) + " -> " + path, LogLevel.INFO);
+            log("Download " + used.IPAddr + " ch" + rec.ChNo.ToString() + " " + item.Start.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture) + " - " +
+                item.End.ToString(ResultFormat.RESULT_TIME, CultureInfo.InvariantCulture) + " -> " + path, LogLevel.INFO);
             m_EvApi.HttpTimeout = m_ViApi.HttpTimeout = m_Psapi.HttpTimeout = HTTP_TIMEOUT;
             m_EvApi.DownloadStatusEnable = m_EvApi.ErrorEnable = 1;
             m_ViApi.DownloadStatusEnable = m_ViApi.ErrorEnable = 1;
