@@ -94,20 +94,21 @@ namespace ASM970.Tests
         public void Download_TakesEachCameraThroughTheDriverOfItsCameraTable()
         {
             // As in the sample structure, every recorder has the same type: only the camera tables
-            // tell the ASR500 and VI-SVR cameras from the others.
-            ResultDownload.Recorders["1000011"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 1, DeviceType = 4 };
-            ResultDownload.Recorders["1000012"] = new clsRecorder { IPAddr = "127.0.0.2", PortNo = 8102, ChNo = 1, DeviceType = 4 };
-            ResultDownload.Recorders["1000013"] = new clsRecorder { IPAddr = "127.0.0.3", PortNo = 8103, ChNo = 1, DeviceType = 4 };
+            // tell the ASR500 and VI-SVR cameras from the others, and the FTP files follow the Model.
+            ResultDownload.Recorders["1000011"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 1, DeviceType = 4, Model = "NX400" };
+            ResultDownload.Recorders["1000012"] = new clsRecorder { IPAddr = "127.0.0.2", PortNo = 8102, ChNo = 1, DeviceType = 4, Model = "ASR500" };
+            ResultDownload.Recorders["1000013"] = new clsRecorder { IPAddr = "127.0.0.3", PortNo = 8103, ChNo = 1, DeviceType = 4, Model = "VideoInsight" };
+            ResultDownload.Recorders["1000014"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 2, DeviceType = 4, Model = "HD300" };
             m_download.ASR500CamID = CameraTable("ASR500CamID", "127.0.0.2", "1001");
             m_download.VISVRCamID = CameraTable("VISVRCamID", "127.0.0.3", "2001");
 
-            m_download.Start(new[] { "1000011", "1000012", "1000013" }.Select(id => new[] { id, "2024/03/05 14:00:00", "2024/03/05 14:00:10" }), m_folder);
+            m_download.Start(new[] { "1000011", "1000012", "1000013", "1000014" }.Select(id => new[] { id, "2024/03/05 14:00:00", "2024/03/05 14:00:10" }), m_folder);
 
             Assert.True(m_done.WaitOne(10000));
-            Assert.Equal("Download finished (OK: 3, NG: 0).", m_messages.Last());
+            Assert.Equal("Download finished (OK: 4, NG: 0).", m_messages.Last());
             // The stand-in recorder writes the camera as each driver names it: the FTP channel,
             // the ASR500 index (camera ID - 1), the VI-SVR camera ID.
-            Assert.Equal(new[] { "1000011_20240305140000.n3r CH1", "1000012_20240305140000.avi CH1000", "1000013_20240305140000.avi CAM2001" },
+            Assert.Equal(new[] { "1000011_20240305140000.n3r CH1", "1000012_20240305140000.avi CH1000", "1000013_20240305140000.avi CAM2001", "1000014_20240305140000.h3r CH2" },
                 Directory.GetFiles(m_folder).OrderBy(f => f).Select(f => Path.GetFileName(f) + " " + File.ReadLines(f).First().Substring(20).TrimEnd()));
         }
 
@@ -150,7 +151,7 @@ namespace ASM970.Tests
         [Fact]
         public void Download_Cancel_StopsBeforeTheRemainingFiles()
         {
-            ResultDownload.Recorders["1000005"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 1, DeviceType = 3 };
+            ResultDownload.Recorders["1000005"] = new clsRecorder { IPAddr = "127.0.0.1", PortNo = 8101, ChNo = 1, Model = "HD300" };
             m_download.DivTime = 5;
 
             m_download.Start(new[] { new[] { "1000005", "2024/03/05 10:00:00", "2024/03/05 14:00:00" } }, m_folder);

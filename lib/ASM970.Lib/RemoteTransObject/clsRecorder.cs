@@ -9,6 +9,8 @@ namespace ASM970.Lib.RemoteTransObject
         public int ChNo { get; set; }
         /// <summary>録画装置の種類（ASM970.Lib.XML.DeviceType）</summary>
         public int DeviceType { get; set; }
+        /// <summary>録画装置の機種名（Recorder@Model）</summary>
+        public string Model { get; set; }
         /// <summary>IPアドレス</summary>
         public string IPAddr { get; set; }
         /// <summary>ポート番号</summary>

@@ -259,6 +259,7 @@ namespace ASM970.Lib.XML
             {
                 ChNo = (int)chnl.Attribute("Chnl"),
                 DeviceType = analog ? (int)DeviceType.Analog : (int.TryParse((string)rec.Attribute("SWType"), out swType) ? swType : (int)DeviceType.UNKNOWN),
+                Model = (string)rec.Attribute("Model"),
                 IPAddr = (string)rec.Attribute("IPA"),
                 PortNo = (int?)rec.Attribute("Port") ?? 0,
                 UserName = (string)rec.Attribute("Username"),

@@ -1004,6 +1004,7 @@ namespace ASM970.control.GUI.RPanel
                     {
                         ChNo = rec.ChNo,
                         DeviceType = rec.DeviceType,
+                        Model = rec.Model,
                         IPAddr = Convert.ToString(bk.Value["BackupIPA"]),
                         PortNo = Convert.ToInt32(bk.Value["BackupPort"]),
                         UserName = Convert.ToString(bk.Value["BackupUsername"]),
@@ -1048,6 +1049,10 @@ namespace ASM970.control.GUI.RPanel
             if (m_Cancel)
             {
                 item.Result = "Cancelled";
+                foreach (string file in Directory.GetFiles(m_Folder, item.FileName + ".*"))
+                {
+                    File.Delete(file);
+                }
             }
             else if (m_ActiveError == null)
             {

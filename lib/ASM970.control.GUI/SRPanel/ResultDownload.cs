@@ -26,6 +26,12 @@ namespace ASM970.control.GUI.SRPanel
         private const int STATUS_END = 0;
         /// <summary>データ種別: 映像のみ</summary>
         private const int DATA_VIDEO = 0;
+        /// <summary>EvApi の機種コード（EV_FTPGET_ALT 0x80000000 付き。火災パネルと同じ）</summary>
+        private const uint EV_DEVTYPE = 0x80000000u + 0x104u;
+        /// <summary>VIApi の機種コード（VIAPI_DEVTYPE_VISVR = VIAPI_BASE + 0x4）</summary>
+        private const uint VIAPI_DEVTYPE_VISVR = 0x104u;
+        /// <summary>録画装置の Model に含まれる機種名（最後に合うものの番号で ipropsapi の機種コードを決める）</summary>
+        private static readonly string[] RecorderDevType = new string[] { "RT4", "HD7", "HD6", "HD3", "ASR5", "VideoInsight", "NX4" };
         #endregion
 
         #region 型
@@ -325,7 +331,7 @@ namespace ASM970.control.GUI.SRPanel
                 ev.UserName = rec.UserName;
                 ev.Password = rec.PassWD;
                 ret = ev.Open();
-                return (ret != 0) ? ret : ev.Download((uint)ev.CameraID2Index(uint.Parse(asr500)), start, end, (uint)rec.DeviceType, path, dataType);
+                return (ret != 0) ? ret : ev.Download((uint)ev.CameraID2Index(uint.Parse(asr500)), start, end, EV_DEVTYPE, path, dataType);
             }
             if (visvr.Length > 0)
             {
@@ -334,13 +340,14 @@ namespace ASM970.control.GUI.SRPanel
                 vi.UserName = rec.UserName;
                 vi.Password = rec.PassWD;
                 ret = vi.Open();
-                return (ret != 0) ? ret : vi.Download(uint.Parse(visvr), start, end, (uint)rec.DeviceType, path, dataType);
+                return (ret != 0) ? ret : vi.Download(uint.Parse(visvr), start, end, VIAPI_DEVTYPE_VISVR, path, dataType);
             }
             ps.IPAddr = rec.IPAddr;
             ps.HttpPort = rec.PortNo;
             ps.FtpPort = FTP_PORT;
-            // 録画装置種別からドライバの機種コードへ（1,2:HD7/HD6→4 3:HD3→0 6:NX4→6 他→1）
-            ps.DeviceType = (rec.DeviceType == 1 || rec.DeviceType == 2) ? 4 : rec.DeviceType == 3 ? 0 : rec.DeviceType == 6 ? 6 : 1;
+            // Model の機種名の番号からドライバの機種コードへ（1,2:HD7/HD6→4 3:HD3→0 6:NX4→6 他→1）
+            int model = Array.FindLastIndex(RecorderDevType, name => rec.Model != null && rec.Model.Contains(name));
+            ps.DeviceType = (model == 1 || model == 2) ? 4 : model == 3 ? 0 : model == 6 ? 6 : 1;
             ps.UserName = rec.UserName;
             ps.Password = rec.PassWD;
             ret = ps.Open();
@@ -369,6 +376,7 @@ namespace ASM970.control.GUI.SRPanel
                     {
                         ChNo = rec.ChNo,
                         DeviceType = rec.DeviceType,
+                        Model = rec.Model,
                         IPAddr = (string)row[side + "IPA"],
                         PortNo = Convert.ToInt32(row[side + "Port"]),
                         UserName = (string)row[side + "Username"],
