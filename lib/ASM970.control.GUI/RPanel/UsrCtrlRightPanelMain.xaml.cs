@@ -1049,10 +1049,7 @@ namespace ASM970.control.GUI.RPanel
             if (m_Cancel)
             {
                 item.Result = "Cancelled";
-                foreach (string file in Directory.GetFiles(m_Folder, item.FileName + ".*"))
-                {
-                    File.Delete(file);
-                }
+                ResultDownload.DeleteFiles(Path.Combine(m_Folder, item.FileName));
             }
             else if (m_ActiveError == null)
             {

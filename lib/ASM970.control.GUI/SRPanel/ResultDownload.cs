@@ -284,10 +284,7 @@ namespace ASM970.control.GUI.SRPanel
             m_Vi.Close();
             if (m_Cancel)
             {
-                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(m_Current.Path), Path.GetFileName(m_Current.Path) + ".*"))
-                {
-                    File.Delete(file);
-                }
+                DeleteFiles(m_Current.Path);
             }
             else if (ok)
             {
@@ -352,6 +349,17 @@ namespace ASM970.control.GUI.SRPanel
             ps.Password = rec.PassWD;
             ret = ps.Open();
             return (ret != 0) ? ret : ps.FtpGet(rec.ChNo, start, end, dataType, int.MaxValue, path, 1);
+        }
+
+        /// <summary>
+        /// 途中で止めたファイル（拡張子なしの保存先 path の path.*）を消す（右パネルのダウンロードも使う）
+        /// </summary>
+        internal static void DeleteFiles(string path)
+        {
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path) + ".*"))
+            {
+                File.Delete(file);
+            }
         }
 
         /// <summary>
