@@ -22,8 +22,8 @@ namespace ASM970.control.GUI.MainWindow
     public partial class FMWindow : ucDateTimeContainWindow, IFaceMatchingBase
     {
         /// <summary>
-        /// Only the constructor taking a UCFaceMatchingBase assigns this; with the parameterless
-        /// constructor it stays null and the event subscriptions there throw.
+        /// The constructor taking a UCFaceMatchingBase hosts the caller's panel; the parameterless
+        /// constructor creates its own.
         /// </summary>
         private UCFaceMatchingBase uc_Face = null;
 
@@ -145,6 +145,8 @@ namespace ASM970.control.GUI.MainWindow
         public FMWindow()
         {
             this.InitializeComponent();
+            this.uc_Face = new UCFaceMatchingBase();
+            this.grd_Main.Children.Add(uc_Face);
             uc_Face.VideoControl += new VideoControlEventHandler(PageView_VideoControl);
             uc_Face.FaceMatchingAlarmEvent += new EventHandler<UCFaceMatchingBase.AlarmNoticeEventArgs>(uc_Face_FaceMatchingAlarmEvent);
             uc_Face.onMsgDisplay += new EventHandler(uc_Face_onMsgDisplay);

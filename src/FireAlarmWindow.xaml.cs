@@ -3301,9 +3301,18 @@ namespace ASM970.control.GUI.MainWindow
         {
             LogOutPut("[FIRE:CALL]backgroundBurnWorker_RunWorkerCompleted in FireAlarmWindow");
 
-            // The completion message is shown whatever the result was. e.Result is not read.
-            string msg = ASM970.control.GUI.RPanel.Properties.Resources.msg4172;
-            onFtpMassegeNotify(msg, null);
+            // The completion message is shown only when the disc was written (Result 0). A COM
+            // failure has already shown its error code; an image that could not be built (-1)
+            // shows it here.
+            if (0.Equals(e.Result))
+            {
+                string msg = ASM970.control.GUI.RPanel.Properties.Resources.msg4172;
+                onFtpMassegeNotify(msg, null);
+            }
+            else if ((-1).Equals(e.Result))
+            {
+                onFtpMassegeNotify(ASM970.control.GUI.RPanel.Properties.Resources.msg4174 + "(-1)", null);
+            }
             AfterDownloadSetting();
         }
 

@@ -70,12 +70,13 @@ namespace ASM970.control.GUI.MainWindow
 
         private void ASC970CheckThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A null Result ends polling for good. Any other result restarts the worker only while
-            // no event type is set. RunWorkerAsync is allowed here because the worker is no longer
-            // busy when this handler runs.
-            if (e.Result != null && (ls != null))
+            // A null Result ends polling for good. Any other result, or an exception thrown by the
+            // poll (Result is then not read, as reading it would rethrow), restarts the worker only
+            // while no event type is set. RunWorkerAsync is allowed here because the worker is no
+            // longer busy when this handler runs.
+            if ((e.Error != null || e.Result != null) && (ls != null))
             {
-                if (e.Result.Equals(0))
+                if (e.Error != null || e.Result.Equals(0))
                 {
                     // エラーが発生したとき
                     if (string.IsNullOrEmpty(ls.eventType))

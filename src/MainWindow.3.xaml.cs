@@ -934,7 +934,7 @@ namespace ASM970.control.GUI.MainWindow
                 }
             }
 
-            if (strMainIPA != "") 
+            if (!string.IsNullOrEmpty(strMainIPA)) 
             {
                 return true;
             }

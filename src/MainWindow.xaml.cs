@@ -239,12 +239,13 @@ namespace ASM970.control.GUI.MainWindow
                 bool showPopupWindow = true;
                 // Source type 70 does not raise a new popup when the face popup is already visible
                 // in FaceMatching mode for the same camera list ID. The ID compared here must be
-                // built exactly like the one above, or the suppression never matches.
-                if ((args.almData.nSourceType == 70 &&
+                // built exactly like the one above, or the suppression never matches. The popup's
+                // state is read on the UI thread, since the alarm may arrive on another thread.
+                if ((args.almData.nSourceType == 70 && this.Dispatcher.Invoke(() =>
                  uc_FacePopupCtrl.Visibility == Visibility.Visible &&
                     uc_FacePopupCtrl.DispMode == UCFacePopup.DispModeType.FaceMatching &&
                       uc_FacePopupCtrl.CameraData != null &&
-                         uc_FacePopupCtrl.CameraData.CamListId == uc_args.CameraData.CamListId))
+                         uc_FacePopupCtrl.CameraData.CamListId == uc_args.CameraData.CamListId)))
                 {
                     showPopupWindow = false;
                 }

@@ -658,6 +658,8 @@ namespace ASM970.control.GUI.MainWindow
             UsrLicenseSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrLicenseSetter.Margin.Top;
             UsrVisibilityEnhancementSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
             UsrVisibilityEnhancementSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrVisibilityEnhancementSetter.Margin.Top;
+            UsrMapSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
+            UsrMapSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrMapSetter.Margin.Top;
         }
         /// <summary>
         /// Resets only the panel whose selector border is Visible. If no border is visible, nothing

@@ -147,27 +147,27 @@ namespace ASM970.control.GUI.MainWindow
             OutputLog.OutputLog("[CALL]NotifyCameraControl", LogLevel.DEBUG);
             int monWinNum = 0;
             int monPos = 0;
+            bool ret = false;
             // GetHomeMonitorPosition reads UI state, so it must run on the UI thread.
             // Dispatcher.Invoke is synchronous, so monPos and monWinNum are filled by the time the
-            // code below reads them. If the lookup finds nothing, both stay 0 and client window 0
-            // is used.
+            // code below reads them. If the lookup finds nothing, nothing is sent.
             if (this.Dispatcher.CheckAccess())
             {
                 // アクセス権が良ければ直接呼び出す
-                GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), ref monPos, ref monWinNum);
+                ret = GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), ref monPos, ref monWinNum);
             }
             else
             {
                 // 他スレッドのオブジェクトにアクセスする場合、UI Threadで行わなければならない
                 Action action = delegate()
                 {
-                    GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), ref monPos, ref monWinNum);
+                    ret = GetHomeMonitorPosition(short.Parse(m_Ipanel.MonitorNumber), ref monPos, ref monWinNum);
                 };
                 Dispatcher.Invoke(action);
             }
             // A null slot means that client window is not running. In that case the request is
             // dropped without notice.
-            if (cc[monWinNum] != null)
+            if (ret && cc[monWinNum] != null)
             {
                 EventObj eventMsg = new EventObj();
 
@@ -359,22 +359,23 @@ namespace ASM970.control.GUI.MainWindow
 
             int monWinNum = 0;
             int monPos = 0;
+            bool ret = false;
             // The lookup has to run on the UI thread. The Invoke is synchronous, so the out values
-            // are ready before cc is indexed.
+            // are ready before cc is indexed. A monitor outside the home monitors gets no request.
             if (this.Dispatcher.CheckAccess())
             {
-                GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
+                ret = GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
             }
             else
             {
                 Action action = delegate()
                 {
-                    GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
+                    ret = GetHomeMonitorPosition(MonitorID, ref monPos, ref monWinNum);
                 };
                 Dispatcher.Invoke(action);
             }
 
-            if (cc[monWinNum] != null)     // クライアントが起動しているか、チェック
+            if (ret && cc[monWinNum] != null)     // クライアントが起動しているか、チェック
             {
                 EventObj eventMsg = new EventObj();
 

@@ -65,9 +65,9 @@ namespace ASM970.control.GUI.MainWindow
                     }
                 }
 
-                // The IP lookup uses the unit currently selected in Lpanel, while the structure
-                // list is fetched for m_XMLs.UnitID. The two can differ.
-                short UnitID = Lpanel.getNowSelectUnitID;
+                // The servers are looked up for the alarms' unit, in the structure list fetched
+                // for m_XMLs.UnitID.
+                short UnitID = (short)unit_id;
                 ResultDat param = m_XMLs.getStructureList(0, 0, m_XMLs.UnitID);
                 if (param.ErrorCode != -1)
                 {
@@ -101,13 +101,16 @@ namespace ASM970.control.GUI.MainWindow
                         if (alarmlog.StartSearch(IP, alarmidlist, arg.startTime, arg.endTime, unit_id) != 0)
                         {
                             Spanel.IsNowSearching = false;
+                            Spanel.SetPanelEnableAlarm(true);
                             ShowMSG(Lib.Common.iconSelect.Information, null, Properties.Resources.msg5130, null, Properties.Resources.msg5131);
                             return;
                         }
+                        return;
                     }
                 }
-                // The global-numbering path always returns here, even when the unit lookup fails.
-                // In that case no search starts and the panel stays disabled.
+                // The global-numbering path always returns here. When the unit lookup fails, no
+                // search starts, so the panel is enabled again.
+                Spanel.SetPanelEnableAlarm(true);
                 return;
             }
 
@@ -201,6 +204,7 @@ namespace ASM970.control.GUI.MainWindow
             if (alarmlog.StartSearchGlobal(arg.startTime, arg.endTime) != 0)
             {
                 Spanel.IsNowSearching = false;
+                Spanel.SetPanelEnableAlarm(true);
                 ShowMSG(Lib.Common.iconSelect.Information, null, Properties.Resources.msg5130, null, Properties.Resources.msg5131);
                 return;
             }

@@ -197,6 +197,7 @@ namespace ASM970.control.GUI.MainWindow
                                         }
                                         catch (Exception e)
                                         {
+                                            OutputLog.OutputLog("[ERROR]opeMyProcRecved ASR500CamID Exception[" + e.ToString() + "]", LogLevel.ERROR);
                                         }
 
                                     }
@@ -222,6 +223,7 @@ namespace ASM970.control.GUI.MainWindow
                                         }
                                         catch (Exception e)
                                         {
+                                            OutputLog.OutputLog("[ERROR]opeMyProcRecved VISVRCamID Exception[" + e.ToString() + "]", LogLevel.ERROR);
                                         }
 
                                     }

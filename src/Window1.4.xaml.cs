@@ -38,12 +38,11 @@ namespace ASM970.control.GUI.MainWindow
                 m_mpu.CameraMenu(arg.MenuCode);
                 OutputLog.OutputLog("[EVENT]CameraMenu [MenuCode:" + arg.MenuCode.ToString() + "]", ASM970.Lib.WriteLog.LogLevel.Information);
 
-                // Menu code 10 is always followed by a second CameraMenu call with code 1. The log
-                // line for that second call still records the original code 10, not 1.
+                // Menu code 10 is always followed by a second CameraMenu call with code 1.
                 if (arg.MenuCode == 10)
                 {
                     m_mpu.CameraMenu(1);
-                    OutputLog.OutputLog("[CALL]CameraMenu [MenuCode:" + arg.MenuCode.ToString() + "]", ASM970.Lib.WriteLog.LogLevel.Information);
+                    OutputLog.OutputLog("[CALL]CameraMenu [MenuCode:1]", ASM970.Lib.WriteLog.LogLevel.Information);
                 }
             }
         }

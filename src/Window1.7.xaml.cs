@@ -154,13 +154,12 @@ namespace ASM970.control.GUI.MainWindow
                         {
                             XElement ParentDvr = Channel.First();
                             // A camera whose parent recorder is not SWType "4" is marked no
-                            // signal. If it is type 4 and the model matches none of the listed
-                            // recorder names, it is also marked no signal. If the channel is
-                            // missing from the list entirely, the flag stays false.
+                            // signal. If it is type 4 and the model, or a missing Model, matches
+                            // none of the listed recorder names, it is also marked no signal. A
+                            // channel missing from the list entirely is marked no signal too.
                             if ((string)ParentDvr.Parent.Attribute("SWType") == "4") //フォーマットバージョン1.18以下のデータについては、Modelが欠落している場合があるのでSWTypeを確認する。
                             {
-                                // This throws if a type-4 recorder has no Model attribute.
-                                string model = (string)(Channel.First().Parent.Attribute("Model"));
+                                string model = (string)(Channel.First().Parent.Attribute("Model")) ?? string.Empty;
                                 if (!(model.Contains(RecorderTypeName[0])) && //DR1-NS
                                     !(model.Contains(RecorderTypeName[1])) && //DR3
                                     !(model.Contains(RecorderTypeName[2])) && //DR4
@@ -177,6 +176,10 @@ namespace ASM970.control.GUI.MainWindow
                             {
                                 flgNoSignal = true;
                             }
+                        }
+                        else
+                        {
+                            flgNoSignal = true;
                         }
                         MsgDat = null;
                         MsgDat = m_XMLs.getStructureList(4, 0, TurretID); //4

@@ -920,15 +920,19 @@ namespace ASM970.control.GUI.MainWindow
             }
 
             // The "All" lists hold every device that has an address, changed or not. The other
-            // lists hold only devices whose status changed.
-            HealthStatusUpdate_Cam(lUnitId, xmlString,
-                                    ref updateList_Cam,
-                                    ref updateList_CamAnalog,
-                                    ref updateList_CamAll);
+            // lists hold only devices whose status changed. The camera and recorder tables are
+            // bound to the left panel, so they are read and written on the UI thread.
+            this.Dispatcher.Invoke(new Action(delegate()
+            {
+                HealthStatusUpdate_Cam(lUnitId, xmlString,
+                                        ref updateList_Cam,
+                                        ref updateList_CamAnalog,
+                                        ref updateList_CamAll);
 
-            HealthStatusUpdate_Rec(lUnitId, xmlString,
-                                    ref updateList_Rec,
-                                    ref updateList_RecAll);
+                HealthStatusUpdate_Rec(lUnitId, xmlString,
+                                        ref updateList_Rec,
+                                        ref updateList_RecAll);
+            }));
 
             HealthStatusUpdate_Enc(lUnitId, xmlString,
                                     ref updateList_Enc,

@@ -143,8 +143,8 @@ namespace ASM970.control.GUI.MainWindow
         {
             OutputLog.OutputLog("[CALL]Endproc", ASM970.Lib.WriteLog.LogLevel.Normal);
 
-            // Steps in the try stop at the first exception, and the catch returns silently. The
-            // finally block still kills the converter process and shuts down the monitor lines.
+            // Steps in the try stop at the first exception, which the catch logs before it returns.
+            // The finally block still kills the converter process and shuts down the monitor lines.
             try
             {
                 #region MPU回線を切る
@@ -230,8 +230,9 @@ namespace ASM970.control.GUI.MainWindow
                 }
                 #endregion
             }
-            catch
+            catch (Exception ex)
             {
+                OutputLog.OutputLog("[ERROR]Endproc Exception[" + ex.ToString() + "]", ASM970.Lib.WriteLog.LogLevel.ERROR);
                 return;
             }
             finally

@@ -313,11 +313,10 @@ namespace ASM970.control.GUI.MainWindow
                             foreach (var eachMon in selectedMon)
                             {
                                 // Each selected monitor is marked in the 16-entry command string
-                                // by its offset from the first home monitor. Monitor IDs must
-                                // therefore lie at or above homeMonitorID[0]. Offsets past
-                                // MAX_SEARCH_ERROR_CAM - 1 are skipped here.
+                                // by its offset from the first home monitor. Offsets below 0 or
+                                // past MAX_SEARCH_ERROR_CAM - 1 are skipped here.
                                 int tmp = eachMon - homeMonitorID[0];
-                                if (tmp <= MAX_SEARCH_ERROR_CAM - 1)
+                                if (tmp >= 0 && tmp <= MAX_SEARCH_ERROR_CAM - 1)
                                 {
                                     cmdKind[tmp] = 0x31;
                                 }
@@ -678,10 +677,13 @@ namespace ASM970.control.GUI.MainWindow
                                 foreach (var eachMon in selectedMon)
                                 {
                                     // Each selected monitor's offset from the first home monitor
-                                    // selects its slot in the command string. Here the offset is
-                                    // used without the upper-range check done in the play case.
+                                    // selects its slot in the command string. Offsets outside the
+                                    // 16 slots are skipped, as in the play case.
                                     int tmp = eachMon - homeMonitorID[0];
-                                    cmdKind[tmp] = 0x31;
+                                    if (tmp >= 0 && tmp <= MAX_SEARCH_ERROR_CAM - 1)
+                                    {
+                                        cmdKind[tmp] = 0x31;
+                                    }
                                 }
 
                                 string sendSyncCtll = System.Text.Encoding.ASCII.GetString(cmdKind);

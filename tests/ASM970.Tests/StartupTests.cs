@@ -6,6 +6,10 @@ using ASM970.Lib.WriteLog;
 using ASM970.control.GUI.WriteLog;
 using Xunit;
 
+// Several test classes write the same registry keys, which Mono keeps in files that it does not
+// guard across threads, so the classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ASM970.Tests
 {
     /// <summary>
