@@ -702,8 +702,7 @@ namespace ASM970.control.GUI.MainWindow
                     string mpuBackIPA = "";
                     // An empty address or NO_BACKUP_IPA both mean no controller is linked to this
                     // fire unit, and nothing is queued for it.
-                    GetMpuIPAbyFireUnitID(unitId, out mpuMainIPA, out mpuBackIPA);
-                    if ((mpuMainIPA != "") && (mpuMainIPA != NO_BACKUP_IPA))
+                    if (GetMpuIPAbyFireUnitID(unitId, out mpuMainIPA, out mpuBackIPA) && (mpuMainIPA != NO_BACKUP_IPA))
                     {
                         FireLorvolinAlarmItem paraStatus = new FireLorvolinAlarmItem();
                         paraStatus.TimeStamp = item.TimeStamp;

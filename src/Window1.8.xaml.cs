@@ -509,12 +509,9 @@ namespace ASM970.control.GUI.MainWindow
                     }
                     Rpanel.ScreenBuild_GroupSeqPanel((int)SysStatus.AreaNumber);
                     Rpanel.ScreenBuild_GroupPrePanel((int)SysStatus.AreaNumber);
-                    // The return value is ignored here. If the monitor is not found, IndexHome
-                    // keeps the value it had before the call, which is 0 unless the call set it,
-                    // and the deselect notice goes to that window.
-                    GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome);
-
-                    if (cc[IndexHome] != null)
+                    // The deselect notice is sent only when the monitor is found in a home
+                    // monitor window.
+                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome) && cc[IndexHome] != null)
                     {
                         EventObj evnobj = new EventObj();
                         evnobj.FunctionNo = 7;
