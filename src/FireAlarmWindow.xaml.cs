@@ -32,7 +32,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
 using System.Windows.Forms;
-using WinForms = System.Windows.Forms;
 
 using ASM970.Lib.EvApi;
 using ASM970.Lib.VIApi;
@@ -380,7 +379,7 @@ namespace ASM970.control.GUI.MainWindow
 
             int iUnitID = XML_INFO.UnitID;
             // 全構成を取得
-            ResultDat dat = XML_INFO.getStructureList(0, 0, iUnitID);
+            ResultDat dat = XML_INFO.getStructureList((int)ClsConstXML.XmlStructurType.UnitStructure, 0, iUnitID);
             // When the structure query fails, no unit is read. The merge below then removes every
             // camera, because none of them has a recorder entry.
             if (dat.ErrorCode != -1)
@@ -420,7 +419,7 @@ namespace ASM970.control.GUI.MainWindow
             DBGTRACE("InitCamListItemDictByUnit() called");
 
             // カメラ構成を取得
-            ResultDat dat = XML_INFO.getStructureList(4, 0, unitID);
+            ResultDat dat = XML_INFO.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, unitID);
             if (dat.ErrorCode != -1)
             {
                 XElement root = XElement.Parse(dat.XmlData);
@@ -444,7 +443,7 @@ namespace ASM970.control.GUI.MainWindow
                             // In non-global mode, cameras are keyed as unit × 100000 + logical ID.
                             // For example, unit 3 camera 12 becomes 300012. This keeps IDs from
                             // different units apart as long as the logical ID stays below 100000.
-                            uiCamID = (uint)(uiUnitID * 100000 + uiCameraID);
+                            uiCamID = uiUnitID * 100000 + uiCameraID;
                         }
 
                         item.Tag = uiCamID.ToString();
@@ -488,7 +487,7 @@ namespace ASM970.control.GUI.MainWindow
             }
 
             // DVR & Cam取得
-            ResultDat dat = XML_INFO.getStructureList(5, 0, unitID);
+            ResultDat dat = XML_INFO.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, unitID);
             if (dat.ErrorCode != -1)
             {
                 XElement root = XElement.Parse(dat.XmlData);
@@ -509,7 +508,7 @@ namespace ASM970.control.GUI.MainWindow
                         }
                         else
                         {
-                            uiCamID = (uint)(uiUnitID * 100000 + uiCamNo);
+                            uiCamID = uiUnitID * 100000 + uiCamNo;
                         }
 
                         item.UnitID = unitID;
@@ -529,7 +528,7 @@ namespace ASM970.control.GUI.MainWindow
                             // is skipped.
                             if (((string)xelm.Parent.Attribute("Model")).Contains(RecorderDevType[i]))
                             {
-                                item.DeviceType = (int)i;
+                                item.DeviceType = i;
                             }
                         }
                         // Tag holds the recorder's LogicalID only in this temporary map. Camera
@@ -703,8 +702,7 @@ namespace ASM970.control.GUI.MainWindow
                         end = start;
                         // The end time is the alarm row start plus the requested minutes. For
                         // example, 10:00 with 5 minutes gives 10:05.
-                        double duration = e.downloadDurationMin;
-                        end = end.AddMinutes(duration);
+                        end = end.AddMinutes(e.downloadDurationMin);
                         ArrayList backupList = new ArrayList();
                         // When the backup history has recorder periods that overlap this window,
                         // those periods replace the single target. The time span is split per
@@ -1228,7 +1226,7 @@ namespace ASM970.control.GUI.MainWindow
                         "FireAkarmWindow Call FtpGet(" + m_da.CameraChnl + ", " + startTime + ", " + endTime + ", " + m_da.DataType + ", " + m_da.EventType + ", " + m_da.SavePath + m_da.downloadingFileName + ", " + m_da.SynchroStatus + ")");
                     // The result is reported asynchronously through PS_API_OnFtpStatusCB or
                     // PS_API_OnError. Those handlers advance the job.
-                    int i = PS_API.FtpGet(m_da.CameraChnl, startTime, endTime, m_da.DataType, m_da.EventType, m_da.SavePath + m_da.downloadingFileName, m_da.SynchroStatus);
+                    PS_API.FtpGet(m_da.CameraChnl, startTime, endTime, m_da.DataType, m_da.EventType, m_da.SavePath + m_da.downloadingFileName, m_da.SynchroStatus);
                 }
                 else
                 {
@@ -1299,8 +1297,7 @@ namespace ASM970.control.GUI.MainWindow
                 {
                     DateTime parseStart = DateTime.Parse(startTime);
                     DateTime parseEnd = DateTime.Parse(endTime);
-                    TimeSpan tSpan = parseEnd - parseStart;
-                    if (tSpan.TotalMinutes > 30)
+                    if ((parseEnd - parseStart).TotalMinutes > 30)
                     {
                         parseEnd = parseEnd - TimeSpan.FromHours(1);
                         endTime = parseEnd.ToString("yyyy/MM/dd HH:mm:ss");
@@ -1352,7 +1349,7 @@ namespace ASM970.control.GUI.MainWindow
                     //#Call FTP API.
                     evApi.ErrorEnable = 1;
                     //EV_FTPGET_ALT = &H80000000
-                    int i = evApi.Download(camChnl, startTime, endTime, 0x80000000u + 0x104u, (m_da.SavePath + m_da.downloadingFileName), dataType);
+                    evApi.Download(camChnl, startTime, endTime, 0x80000000u + 0x104u, (m_da.SavePath + m_da.downloadingFileName), dataType);
                 }
                 else
                 {
@@ -1418,8 +1415,7 @@ namespace ASM970.control.GUI.MainWindow
                 {
                     DateTime parseStart = DateTime.Parse(startTime);
                     DateTime parseEnd = DateTime.Parse(endTime);
-                    TimeSpan tSpan = parseEnd - parseStart;
-                    if (tSpan.TotalMinutes > 30)
+                    if ((parseEnd - parseStart).TotalMinutes > 30)
                     {
                         parseEnd = parseEnd - TimeSpan.FromHours(1);
                         endTime = parseEnd.ToString("yyyy/MM/dd HH:mm:ss");
@@ -1463,7 +1459,7 @@ namespace ASM970.control.GUI.MainWindow
                     //#Call FTP API.
                     viApi.ErrorEnable = 1;
                     //VIAPI_DEVTYPE_VISVR = VIAPI_BASE + &H4
-                    int i = viApi.Download(camChnl, startTime, endTime, 0x104u, (m_da.SavePath + m_da.downloadingFileName), dataType);
+                    viApi.Download(camChnl, startTime, endTime, 0x104u, (m_da.SavePath + m_da.downloadingFileName), dataType);
                 }
                 else
                 {
@@ -1486,20 +1482,20 @@ namespace ASM970.control.GUI.MainWindow
             if (!string.IsNullOrEmpty(strDateTime))
             {
                 DateTime time;
-                DateTime strTime = DateTime.Parse(strDateTime);
+                DateTime srcTime = DateTime.Parse(strDateTime);
 
                 if (!string.IsNullOrEmpty(recorderTime))
                 {
                     bool isLone = false;
                     // The first hour after summer time ends is ambiguous in local time. It is
                     // mapped one hour back, so its UTC conversion comes out correct.
-                    if (!strTime.IsDaylightSavingTime() && strTime.AddHours(-1).IsDaylightSavingTime())
+                    if (!srcTime.IsDaylightSavingTime() && srcTime.AddHours(-1).IsDaylightSavingTime())
                     {
                         //世界的なサマータイムの修正対応
                         //2012.06.16
                         try
                         {
-                            strTime = strTime.AddHours(-1).ToUniversalTime().AddHours(1).ToLocalTime();
+                            srcTime = srcTime.AddHours(-1).ToUniversalTime().AddHours(1).ToLocalTime();
                         }
                         catch (Exception e)
                         {
@@ -1507,13 +1503,13 @@ namespace ASM970.control.GUI.MainWindow
                         }
 
                     }
-                    else if (!strTime.IsDaylightSavingTime() && strTime.AddHours(1).IsDaylightSavingTime())
+                    else if (!srcTime.IsDaylightSavingTime() && srcTime.AddHours(1).IsDaylightSavingTime())
                     {
                         isLone = true;
                     }
 
-                    System.Diagnostics.Trace.WriteLine("src_time[" + strTime.ToString() + "], ToUniversalTime[" + strTime.ToUniversalTime().ToString() + "]");
-                    strTime = strTime.ToUniversalTime();
+                    System.Diagnostics.Trace.WriteLine("src_time[" + srcTime.ToString() + "], ToUniversalTime[" + srcTime.ToUniversalTime().ToString() + "]");
+                    srcTime = srcTime.ToUniversalTime();
 
                     int index = 0;
                     // recorderTime is made of CRLF-separated lines. Field 0 of the first line is
@@ -1542,7 +1538,7 @@ namespace ASM970.control.GUI.MainWindow
 
                             if (!string.IsNullOrEmpty(szTimeInfo[0]) && !string.IsNullOrEmpty(szTimeInfo[1]))
                             {
-                                time = strTime + TimeSpan.FromMinutes(iCameraZoneTime);
+                                time = srcTime + TimeSpan.FromMinutes(iCameraZoneTime);
 
                                 //2012.06.16 サマータイムの終了日限の「1時間」の調整
                                 if ((DateTime.Parse(szTimeInfo[0]) <= time && time < DateTime.Parse(szTimeInfo[1])))
@@ -1558,7 +1554,7 @@ namespace ASM970.control.GUI.MainWindow
                         }
                     }
                     //2013/8/1
-                    time = strTime + TimeSpan.FromMinutes(iCameraZoneTime);
+                    time = srcTime + TimeSpan.FromMinutes(iCameraZoneTime);
                     if (isLone)
                     {
                         time = time.AddHours(-1);
@@ -1570,7 +1566,7 @@ namespace ASM970.control.GUI.MainWindow
                 }
                 else
                 {
-                    time = strTime;
+                    time = srcTime;
                 }
 
                 return time.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
@@ -1587,18 +1583,18 @@ namespace ASM970.control.GUI.MainWindow
 
             DateTime    start   = da.StartTime;
             DateTime    end     = da.EndTime;
-            DateTime    temp    = start;
+            DateTime    chunkStart = start;
 
             // Splits the range into DivTime-minute chunks, and the last chunk takes the remainder.
             // With DivTime 5 and 10:00–10:12 the boundaries are 10:00–10:05, 10:05–10:10 and
             // 10:10–10:12. With DivTime 0 or less this loop never ends.
-            while ((end - temp).TotalSeconds > this.DivTime * 60)
+            while ((end - chunkStart).TotalSeconds > this.DivTime * 60)
             {
-                da.setStartDateTime(temp.ToString("yyyy/MM/dd HH:mm:ss"));
-                temp += TimeSpan.FromMinutes(this.DivTime);
-                da.setEndDateTime(temp.ToString("yyyy/MM/dd HH:mm:ss"));
+                da.setStartDateTime(chunkStart.ToString("yyyy/MM/dd HH:mm:ss"));
+                chunkStart += TimeSpan.FromMinutes(this.DivTime);
+                da.setEndDateTime(chunkStart.ToString("yyyy/MM/dd HH:mm:ss"));
             }
-            da.setStartDateTime(temp.ToString("yyyy/MM/dd HH:mm:ss"));
+            da.setStartDateTime(chunkStart.ToString("yyyy/MM/dd HH:mm:ss"));
             da.setEndDateTime(end.ToString("yyyy/MM/dd HH:mm:ss"));
 
             // int.MaxValue is the event type passed to FtpGet for these downloads.
@@ -1977,8 +1973,7 @@ namespace ASM970.control.GUI.MainWindow
                         }
 
                         //空き容量のチェック関数を利用
-                        int funcRetCode = DownloadDefine.CheckDriveSpace(download_path.Substring(0, 1));
-                        switch (funcRetCode)
+                        switch (DownloadDefine.CheckDriveSpace(download_path.Substring(0, 1)))
                         {
                             // Result 1 only shows a notice and continues. Result 2 stops the
                             // download.
@@ -2046,7 +2041,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             else
             {
-                int PSAPIret = PS_API.FtpCancel();
+                PS_API.FtpCancel();
             }
 
 
@@ -2083,7 +2078,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             else
             {
-                int PSAPIret = PS_API.FtpCancel();
+                PS_API.FtpCancel();
             }
 
             this.isCancelClick = true;
@@ -2167,11 +2162,9 @@ namespace ASM970.control.GUI.MainWindow
                     }
                     break;
                 case 2:                 //ダウンロード終了
-                    int result = 0;
-                    result = CheckDownloadResult();
                     // Result 2 means all chunks failed, 1 means some failed, and 0 means none
                     // failed. All of them show a per-camera end message.
-                    switch (result)
+                    switch (CheckDownloadResult())
                     {
                         case 0:
                             if (onFtpMassegeNotify != null)
@@ -2206,7 +2199,7 @@ namespace ASM970.control.GUI.MainWindow
         //------------------------------------------------------------------------------ 
         // ダウンロード結果判定
         //------------------------------------------------------------------------------ 
-        private int CheckDownloadResult()							//戻値：0=ALL_NG , 1=ALL_OK , 2=SOME_OK
+        private int CheckDownloadResult()							//戻値：0=ALL_OK , 1=SOME_NG , 2=ALL_NG
         {
             LogOutPut("[FIRE:CALL]CheckDownloadResult in FireAlarmWindow");
 
@@ -2222,7 +2215,7 @@ namespace ASM970.control.GUI.MainWindow
                     }
                 }
 
-                // All NG?
+                // No NG?
                 if (count == 0)
                 {
                     return 0;
@@ -2495,9 +2488,7 @@ namespace ASM970.control.GUI.MainWindow
 
             // Result codes per chunk: 0 = OK, 1 = empty or deleted, 2 = retried, 3 = outside the
             // recording time, 4 = network or status error.
-            int index = m_da.downloadResultList[m_da.downloadCount];
-
-            switch (index)
+            switch (m_da.downloadResultList[m_da.downloadCount])
             {
                case 0:                  //Download OK
                     if (onFtpMassegeNotify != null)
@@ -3017,8 +3008,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             if (h3rFileCount > 0)
             {
-                FileItem item = new FileItem(Path.GetFullPath(ViewerPath + ViewerForHD300));
-                this.burnFileList.Add(item);
+                this.burnFileList.Add(new FileItem(Path.GetFullPath(ViewerPath + ViewerForHD300)));
             }
 
             #region CDROMドライブ情報
@@ -3052,9 +3042,7 @@ namespace ASM970.control.GUI.MainWindow
                             discRecorder.InitializeDiscRecorder(uniqueId);
                             // Create disc format data that can be used 
                             // to check for support
-                            bool isSupportedMedia = checkMedia(discRecorder);
-
-                            if (isSupportedMedia)
+                            if (checkMedia(discRecorder))
                             {
                                 this._burnData.uniqueRecorderId = discRecorder.ActiveDiscRecorder;
                                 bNewDrive = true;  // 対応のCDROMドライブがある
@@ -3271,7 +3259,7 @@ namespace ASM970.control.GUI.MainWindow
             {
                 e.Result = ex.ErrorCode;
                 string msg = ASM970.control.GUI.RPanel.Properties.Resources.msg4174;
-                msg += "(" + ex.ErrorCode.ToString() + ")"; ;
+                msg += "(" + ex.ErrorCode.ToString() + ")";
                 onFtpMassegeNotify(msg, null);
             }
             catch (Exception ex)
@@ -3460,18 +3448,18 @@ namespace ASM970.control.GUI.MainWindow
                 // ボリューム名に日時を設定
                 DateTime dt = DateTime.Now;
                 // "ASM970" is the volume name used if the date cannot be formatted.
-                string dateTime = "ASM970";
+                string volumeName = "ASM970";
 
                 try
                 {
-                    dateTime = dt.ToString("yyyyMMddHHmmss");
+                    volumeName = dt.ToString("yyyyMMddHHmmss");
                 }
                 catch
                 {
-                    dateTime = "ASM970";
+                    volumeName = "ASM970";
                 }
 
-                fileSystemImage.VolumeName = dateTime;
+                fileSystemImage.VolumeName = volumeName;
 
                 if (multisessionInterfaces != null)
                 {
@@ -3690,9 +3678,8 @@ namespace ASM970.control.GUI.MainWindow
         {
             if (e != null)
             {
-                int errorType = e.errType;
-                // Only error type 4 shows a dialog. Other types are ignored.
-                if (errorType == 4)      
+                // Only ERR_CONNECT shows a dialog. Other types are ignored.
+                if (e.errType == FireReceiverClient.ERR_CONNECT)      
                 {
                     ShowDialogMSG(iconSelect.opemode, null, ASM970.control.GUI.MainWindow.Properties.Resources.msg5028,null,
                                 ASM970.control.GUI.MainWindow.Properties.Resources.msg5165);    
@@ -4291,9 +4278,8 @@ namespace ASM970.control.GUI.MainWindow
                     {
                         // このデータの行が一つ検索されている
                         //ダウンロードのために，冗長化用にIPAアドレス書き換え
-                        Int16 RecType = (Int16)row[REC_TYPE_STR];
                         // ビデオレコーダー主備判断
-                        if (RecType == 0)
+                        if ((Int16)row[REC_TYPE_STR] == 0)
                         {
                             da.IPA = (String)row[MAIN_IPA_STR];
                             da.HttpPort = (Int16)row[MAIN_PORT_STR];
@@ -4337,8 +4323,7 @@ namespace ASM970.control.GUI.MainWindow
             // レジストリ参照クラスのインスタンス化
             ClsRegAccess regAccess = new ClsRegAccess();
             // キー値[VISearchResultFilterEndTime]取得
-            int iRetValue = regAccess.getRegData(@"SOFTWARE\Lorvolin\ASM970\Monitor\Play", "VISearchResultFilterEndTime", 60);
-            obj.SearchResultFilterEndTime = iRetValue;
+            obj.SearchResultFilterEndTime = regAccess.getRegData(@"SOFTWARE\Lorvolin\ASM970\Monitor\Play", "VISearchResultFilterEndTime", 60);
         }
     }
 }
