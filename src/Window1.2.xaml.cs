@@ -61,17 +61,17 @@ namespace ASM970.control.GUI.MainWindow
                 var list = from n in root.Descendants("Encoder")
                            select n;
 
-                foreach (var a in list)
+                foreach (var encoder in list)
                 {
                     if (m_XMLs != null && _fConnectMPU)
                     {
                         try
                         {
-                            string strIPA    = (string)a.Attribute("IPA");
+                            string strIPA    = (string)encoder.Attribute("IPA");
                             // The explicit casts throw when Port or HealthStatus is missing or
                             // non-numeric, so the inner catch skips that element only.
-                            int    intPort   = (int)a.Attribute("Port");
-                            int    intHlsSts = (int)a.Attribute("HealthStatus");
+                            int    intPort   = (int)encoder.Attribute("Port");
+                            int    intHlsSts = (int)encoder.Attribute("HealthStatus");
         
                             int    intHlsStsOld = 0;
         
@@ -102,17 +102,17 @@ namespace ASM970.control.GUI.MainWindow
                             }
                             else
                             {
-                                foreach (DataRow tmpRows in foundRows)
+                                foreach (DataRow row in foundRows)
                                 {
                                     // Only the first matching row is compared and updated; the
                                     // break runs whether or not the status differs. An unparsable
                                     // stored status leaves the old value at zero.
-                                    int.TryParse(tmpRows["HlsStatus"].ToString(), out intHlsStsOld);
+                                    int.TryParse(row["HlsStatus"].ToString(), out intHlsStsOld);
                                     if (intHlsSts == intHlsStsOld)
                                     {
                                         break;
                                     }
-                                    tmpRows["HlsStatus"] = intHlsSts;
+                                    row["HlsStatus"] = intHlsSts;
                                     break;
                                 }
                             }
@@ -125,7 +125,6 @@ namespace ASM970.control.GUI.MainWindow
                             // for a key wins when the same IPA:Port appears twice in one document.
                             if (intHlsSts != intHlsStsOld)
                             {
-                                strKey = strIPA + ":" + intPort.ToString();
                                 if (!updateList_Enc.ContainsKey(strKey))
                                 {
                                     updateList_Enc.Add(strKey, intHlsSts);
@@ -170,15 +169,15 @@ namespace ASM970.control.GUI.MainWindow
 				var list = 	from n in root.Descendants("BackupRecorder")
 				select n;
 				
-		        foreach (var a in list)
+		        foreach (var backupRecorder in list)
 		        {
 					if (m_XMLs != null && _fConnectMPU)
                     {
                         try
                         {
-                            string strIPA    = (string)a.Attribute("IPA");
-                            int    intPort   = (int)a.Attribute("Port");
-                            int    intHlsSts = (int)a.Attribute("HealthStatus");
+                            string strIPA    = (string)backupRecorder.Attribute("IPA");
+                            int    intPort   = (int)backupRecorder.Attribute("Port");
+                            int    intHlsSts = (int)backupRecorder.Attribute("HealthStatus");
         
                             string strKey = "";
                             strKey = strIPA + ":" + intPort.ToString();
@@ -338,15 +337,13 @@ namespace ASM970.control.GUI.MainWindow
                 var list = from n in root.Descendants("ASM970")
                            select n;
 
-                foreach (var a in list)
+                foreach (var asm970Element in list)
                 {
                     if (m_XMLs != null && _fConnectMPU)
                     {
                         try
                         {
-                            int Interval = (int)a.Attribute("Interval");
-
-                            _hlsIntValINI = Interval;
+                            _hlsIntValINI = (int)asm970Element.Attribute("Interval");
                         }
                         catch
                         {
@@ -397,11 +394,10 @@ namespace ASM970.control.GUI.MainWindow
         /// </summary>
         private void DataTable2CSV(DataTable dt, string filePath)
         {
-            string fpath = filePath;
             // The UTF-8 encoding from GetEncoding writes a byte order mark at the start of the
             // file.
             System.Text.Encoding enc = System.Text.Encoding.GetEncoding("utf-8");
-            StreamWriter sw = new StreamWriter(fpath, false, enc);
+            StreamWriter sw = new StreamWriter(filePath, false, enc);
             int columnCount = dt.Columns.Count;
             int lastColumn = columnCount - 1;
             for (int i = 0; i < columnCount; i++)
@@ -668,17 +664,17 @@ namespace ASM970.control.GUI.MainWindow
 
                 var list = from n in root.Descendants("BackupRecorder")
                            select n;
-                foreach (var a in list)
+                foreach (var backupRecorder in list)
                 {
                     try
                     {
                         DataRow addRow = nowBackupRecorder.NewRow();
                         addRow["UnitID"] = lUnitId;
-                        addRow["BackupID"] = (int)a.Attribute("BackupID");
-                        addRow["IPA"] = (string)a.Attribute("IPA");
-                        addRow["Port"] = (string)a.Attribute("Port");
-                        addRow["Username"] = (string)a.Attribute("Username");
-                        addRow["Password"] = (string)a.Attribute("Password");
+                        addRow["BackupID"] = (int)backupRecorder.Attribute("BackupID");
+                        addRow["IPA"] = (string)backupRecorder.Attribute("IPA");
+                        addRow["Port"] = (string)backupRecorder.Attribute("Port");
+                        addRow["Username"] = (string)backupRecorder.Attribute("Username");
+                        addRow["Password"] = (string)backupRecorder.Attribute("Password");
 
                         nowBackupRecorder.Rows.Add(addRow);
 
@@ -711,40 +707,40 @@ namespace ASM970.control.GUI.MainWindow
 
                 var list = from n in root.Descendants("MainRecorder")
                            select n;
-                foreach (var a in list)
+                foreach (var mainRecorder in list)
                 {
                     try
                     {
                         DataRow addRow = nowLatestRecorder.NewRow();
                         addRow["UnitID"] = lUnitId;
-                        addRow["LogicalID"] = (int)a.Attribute("LogicalID");
-                        addRow["RedundantStatus"] = (int)a.Attribute("RedundantStatus");
-                        addRow["MainIPA"] = (string)a.Attribute("MainIPA");
-                        addRow["MainPort"] = (string)a.Attribute("MainPort");
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupID")))
+                        addRow["LogicalID"] = (int)mainRecorder.Attribute("LogicalID");
+                        addRow["RedundantStatus"] = (int)mainRecorder.Attribute("RedundantStatus");
+                        addRow["MainIPA"] = (string)mainRecorder.Attribute("MainIPA");
+                        addRow["MainPort"] = (string)mainRecorder.Attribute("MainPort");
+                        if (string.IsNullOrEmpty((string)mainRecorder.Attribute("BackupID")))
                         {
                             addRow["BackupID"] = 0;
                         }
                         else
                         {
-                            addRow["BackupID"] = (int)a.Attribute("BackupID");
+                            addRow["BackupID"] = (int)mainRecorder.Attribute("BackupID");
                         }
 
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupIPA")))
+                        if (string.IsNullOrEmpty((string)mainRecorder.Attribute("BackupIPA")))
                         {
                             addRow["BackupIPA"] = NO_BACKUP_IPA;
                         }
                         else
                         {
-                            addRow["BackupIPA"] = (string)a.Attribute("BackupIPA");
+                            addRow["BackupIPA"] = (string)mainRecorder.Attribute("BackupIPA");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupPort")))
+                        if (string.IsNullOrEmpty((string)mainRecorder.Attribute("BackupPort")))
                         {
                             addRow["BackupPort"] = "80";
                         }
                         else
                         {
-                            addRow["BackupPort"] = (string)a.Attribute("BackupPort");
+                            addRow["BackupPort"] = (string)mainRecorder.Attribute("BackupPort");
                         }
                         nowLatestRecorder.Rows.Add(addRow);
 
@@ -773,21 +769,21 @@ namespace ASM970.control.GUI.MainWindow
 
                 var list = from n in root.Descendants("RecHistory")
                            select n;
-                foreach (var a in list)
+                foreach (var recHistory in list)
                 {
                     try
                     {
                         DataRow addRow = nowRecorderHistory.NewRow();
                         addRow["UnitID"] = lUnitId;
-                        addRow["RecType"] = (int)a.Attribute("RecType");
-                        addRow["RecIDLID"] = (int)a.Attribute("RecIDLID");
-                        if (string.IsNullOrEmpty((string)a.Attribute("LinkedLID")))
+                        addRow["RecType"] = (int)recHistory.Attribute("RecType");
+                        addRow["RecIDLID"] = (int)recHistory.Attribute("RecIDLID");
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("LinkedLID")))
                         {
                             addRow["LinkedLID"] = 0;
                         }
                         else
                         {
-                            addRow["LinkedLID"] = (int)a.Attribute("LinkedLID");
+                            addRow["LinkedLID"] = (int)recHistory.Attribute("LinkedLID");
                         }
   
                         // Dates become digits-only 64-bit numbers with separators removed; for
@@ -796,7 +792,7 @@ namespace ASM970.control.GUI.MainWindow
                         Int64   iTime;
                         Regex rgx = new Regex(@"[/: ]", RegexOptions.Singleline);
 
-                        if( string.IsNullOrEmpty((string)a.Attribute("StartTime")) )
+                        if( string.IsNullOrEmpty((string)recHistory.Attribute("StartTime")) )
                         {
                             // An empty StartTime means the range is open from 2005/01/01.
                             string defStartTime = "2005/01/01 00:00:00";
@@ -817,7 +813,7 @@ namespace ASM970.control.GUI.MainWindow
                         }
                         else
                         {
-                            string strStartTime = (string)a.Attribute("StartTime");
+                            string strStartTime = (string)recHistory.Attribute("StartTime");
                             try
                             {
                                 strStartTime = rgx.Replace(strStartTime, "");
@@ -834,7 +830,7 @@ namespace ASM970.control.GUI.MainWindow
                             }
                         }
 
-                        if (string.IsNullOrEmpty((string)a.Attribute("EndTime")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("EndTime")))
                         {
                             // An empty EndTime means the range is open up to 2034/12/31 23:59:59.
                             string strEndTimeDef = "2034/12/31 23:59:59";
@@ -855,7 +851,7 @@ namespace ASM970.control.GUI.MainWindow
                         }
                         else
                         {
-                            string strEndTime = (string)a.Attribute("EndTime");
+                            string strEndTime = (string)recHistory.Attribute("EndTime");
                             try
                             {
                                 strEndTime = rgx.Replace(strEndTime, "");
@@ -872,72 +868,72 @@ namespace ASM970.control.GUI.MainWindow
                             }
                         }
 
-                        if (string.IsNullOrEmpty((string)a.Attribute("MainIPA")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("MainIPA")))
                         {
                             addRow["MainIPA"] = "000.000.000.000";
                         }
                         else
                         {
-                            addRow["MainIPA"] = (string)a.Attribute("MainIPA");
+                            addRow["MainIPA"] = (string)recHistory.Attribute("MainIPA");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("MainPort")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("MainPort")))
                         {
                             addRow["MainPort"] = 80;
                         }
                         else
                         {
-                            // The explicit cast throws on a port above 32767, which skips the
-                            // whole history row.
-                            addRow["MainPort"] = (Int16)(int)a.Attribute("MainPort");
+                            // A non-numeric port throws in the int cast, which skips the whole
+                            // history row; a port above 32767 wraps in the Int16 cast.
+                            addRow["MainPort"] = (Int16)(int)recHistory.Attribute("MainPort");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("MainUsername")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("MainUsername")))
                         {
                             addRow["MainUsername"] = "";
                         }
                         else
                         {
-                            addRow["MainUsername"] = (string)a.Attribute("MainUsername");
+                            addRow["MainUsername"] = (string)recHistory.Attribute("MainUsername");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("MainPassword")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("MainPassword")))
                         {
                             addRow["MainPassword"] = "";
                         }
                         else
                         {
-                            addRow["MainPassword"] = (string)a.Attribute("MainPassword");
+                            addRow["MainPassword"] = (string)recHistory.Attribute("MainPassword");
                         }
 
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupIPA")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("BackupIPA")))
                         {
                             addRow["BackupIPA"] = "000.000.000.000";
                         }
                         else
                         {
-                            addRow["BackupIPA"] = (string)a.Attribute("BackupIPA");
+                            addRow["BackupIPA"] = (string)recHistory.Attribute("BackupIPA");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupPort")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("BackupPort")))
                         {
                             addRow["BackupPort"] = 80;
                         }
                         else
                         {
-                            addRow["BackupPort"] = (Int16)(int)a.Attribute("BackupPort");
+                            addRow["BackupPort"] = (Int16)(int)recHistory.Attribute("BackupPort");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupUsername")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("BackupUsername")))
                         {
                             addRow["BackupUsername"] = "";
                         }
                         else
                         {
-                            addRow["BackupUsername"] = (string)a.Attribute("BackupUsername");
+                            addRow["BackupUsername"] = (string)recHistory.Attribute("BackupUsername");
                         }
-                        if (string.IsNullOrEmpty((string)a.Attribute("BackupPassword")))
+                        if (string.IsNullOrEmpty((string)recHistory.Attribute("BackupPassword")))
                         {
                             addRow["BackupPassword"] = "";
                         }
                         else
                         {
-                            addRow["BackupPassword"] = (string)a.Attribute("BackupPassword");
+                            addRow["BackupPassword"] = (string)recHistory.Attribute("BackupPassword");
                         }
 
                         nowRecorderHistory.Rows.Add(addRow);
@@ -973,21 +969,21 @@ namespace ASM970.control.GUI.MainWindow
 
                 var list = from n in root.Descendants("VideoChnl")
                            select n;
-                foreach (var a in list)
+                foreach (var videoChnl in list)
                 {
                     try
                     {
                         DataRow addRow = nowASR500Recorder.NewRow();
                         addRow["UnitID"] = lUnitId;
-                        addRow["Chnl"] = (int)a.Attribute("Chnl");
-                        addRow["ASR500CamID"] = (string)a.Attribute("ASR500CamID");
-                        addRow["IPA"] = (string)a.Parent.Attribute("IPA");
-                        addRow["ASCCamLID"] = (string)a.Attribute("CameraLID");
+                        addRow["Chnl"] = (int)videoChnl.Attribute("Chnl");
+                        addRow["ASR500CamID"] = (string)videoChnl.Attribute("ASR500CamID");
+                        addRow["IPA"] = (string)videoChnl.Parent.Attribute("IPA");
+                        addRow["ASCCamLID"] = (string)videoChnl.Attribute("CameraLID");
 
                         string strIPA = "";
-                        ClsResolveHostName ClsResolveHostName = new ClsResolveHostName();
-                        if (!ClsResolveHostName.ResolveHostName(
-                                (string)a.Parent.Attribute("IPA"),
+                        ClsResolveHostName resolver = new ClsResolveHostName();
+                        if (!resolver.ResolveHostName(
+                                (string)videoChnl.Parent.Attribute("IPA"),
                                 TIMER_RESOLVEHOST_VAL,
                                 ref strIPA))
                     	{
@@ -1029,21 +1025,21 @@ namespace ASM970.control.GUI.MainWindow
 
                 var list = from n in root.Descendants("VideoChnl")
                            select n;
-                foreach (var a in list)
+                foreach (var videoChnl in list)
                 {
                     try
                     {
                         DataRow addRow = nowVISVRRecorder.NewRow();
                         addRow["UnitID"] = lUnitId;
-                        addRow["Chnl"] = (int)a.Attribute("Chnl");
-                        addRow["VISVRCamID"] = (int)a.Attribute("VISVRCamID");
-                        addRow["IPA"] = (string)a.Parent.Attribute("IPA");
-                        addRow["ASCCamLID"] = (int)a.Attribute("CameraLID");
+                        addRow["Chnl"] = (int)videoChnl.Attribute("Chnl");
+                        addRow["VISVRCamID"] = (int)videoChnl.Attribute("VISVRCamID");
+                        addRow["IPA"] = (string)videoChnl.Parent.Attribute("IPA");
+                        addRow["ASCCamLID"] = (int)videoChnl.Attribute("CameraLID");
 
                         string strIPA = "";
-                        ClsResolveHostName ClsResolveHostName = new ClsResolveHostName();
-                        if (!ClsResolveHostName.ResolveHostName(
-                                (string)a.Parent.Attribute("IPA"),
+                        ClsResolveHostName resolver = new ClsResolveHostName();
+                        if (!resolver.ResolveHostName(
+                                (string)videoChnl.Parent.Attribute("IPA"),
                                 TIMER_RESOLVEHOST_VAL,
                                 ref strIPA))
                     	{
@@ -1080,11 +1076,9 @@ namespace ASM970.control.GUI.MainWindow
         {
             OutputLog.OutputLog("[EVENT][Error]Dispatcher_UnhandledException:[Message:" + e.Exception.Message + "]", LogLevel.ERROR);
 
-            string p_name = System.IO.Path.GetFileNameWithoutExtension(STR_ASM970MONITOR);
-            opeKillProcess(p_name);
+            opeKillProcess(System.IO.Path.GetFileNameWithoutExtension(STR_ASM970MONITOR));
 
-            string strPname = System.IO.Path.GetFileNameWithoutExtension(StrNdImageConveter);
-            opeKillProcess(strPname);
+            opeKillProcess(System.IO.Path.GetFileNameWithoutExtension(StrNdImageConveter));
 
             Dispose();
             System.Environment.Exit(-1);

@@ -31,16 +31,15 @@ namespace ASM970.control.GUI.MainWindow
             //0：ASM970Monitorから発生したイベントを通知する場合
             //1：ASM970Monitorのエラー発生を通知する場合
             int MonSelNum = eventMsg.MonitorWindowNumber - 1;
-            // Retry flag and counter shared by both send loops in function 0; only one of the two
+            // Sent flag and retry counter shared by both send loops in function 0; only one of the two
             // loops runs per call, so each starts from false and zero.
-            bool bTryAgain = false;
+            bool bSent = false;
             int i = 0;
             int[] monlist = null;
 
             // One-based monitor window number as sent by the monitor; MonSelNum above is the
             // zero-based index into cc, homeMonitorID, ClientMonPortNo and the lMon arrays.
-            int nSelMonNum = eventMsg.MonitorWindowNumber;
-            SourceMonitorNumber = nSelMonNum;
+            SourceMonitorNumber = eventMsg.MonitorWindowNumber;
 
             string errIPAdd = null;
             // The null check on eventMsg comes after eventMsg.MonitorWindowNumber has already been
@@ -72,7 +71,7 @@ namespace ASM970.control.GUI.MainWindow
                                 {
                                     Event_state.EventNo = 0;
                                     Event_state.FunctionNo = 1;
-                                    while (bTryAgain != true)
+                                    while (bSent != true)
                                     {
                                         // Gives up after 1000 failed sends. At 10 ms per sleep
                                         // that is at least 10 seconds of retrying; the failure is
@@ -80,7 +79,7 @@ namespace ASM970.control.GUI.MainWindow
                                         if (i == 1000) break;
                                         // sendmessage returns true on success, which ends the
                                         // loop; the event is sent again unchanged on each retry.
-                                        bTryAgain = cc[MonSelNum].sendmessage(Event_state);
+                                        bSent = cc[MonSelNum].sendmessage(Event_state);
                                         i++;
                                         System.Threading.Thread.Sleep(10);
                                     }
@@ -184,7 +183,7 @@ namespace ASM970.control.GUI.MainWindow
                                                 // Units whose structure lookup returns error code -1
                                                 // are skipped; the others are added to
                                                 // nowASR500Recorder.
-                                                ResultDat TempResultDat = m_XMLs.getStructureList(5, 0, unitNo);
+                                                ResultDat TempResultDat = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, unitNo);
                                                 if (TempResultDat.ErrorCode != -1)
                                                 {
                                                     // The unit number is cast to Int16, so a number
@@ -212,7 +211,7 @@ namespace ASM970.control.GUI.MainWindow
                                             makeUnitListFromXML(ref UnitList);
                                             foreach (int unitNo in UnitList)
                                             {
-                                                ResultDat TempResultDat = m_XMLs.getStructureList(5, 0, unitNo);
+                                                ResultDat TempResultDat = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, unitNo);
                                                 if (TempResultDat.ErrorCode != -1)
                                                 {
                                                     createVISVRCameraDataTable((Int16)unitNo, TempResultDat.XmlData);
@@ -266,10 +265,10 @@ namespace ASM970.control.GUI.MainWindow
                                     }
 
                                     //ASM970Monitorにリモートトランザクション通知情報を送信する。
-                                    while (bTryAgain != true)
+                                    while (bSent != true)
                                     {
                                         if (i == 1000) break;
-                                        bTryAgain = cc[MonSelNum].sendmessage(Event_state);
+                                        bSent = cc[MonSelNum].sendmessage(Event_state);
                                         i++;
                                         System.Threading.Thread.Sleep(10);
                                     }
@@ -457,7 +456,7 @@ namespace ASM970.control.GUI.MainWindow
                                     string btn3 = ASM970.control.GUI.MainWindow.Properties.Resources.msg5038;
                                     msgDialog box = new msgDialog(iconSelect.Warning, btn1, null, btn2, btn3);
                                     box.Owner = stWindow;
-                                    Nullable<bool> dlgBoxRet = box.ShowDialog();
+                                    box.ShowDialog();
 
                                     if (box.isPushButton == btn1)
                                     {
@@ -478,7 +477,7 @@ namespace ASM970.control.GUI.MainWindow
                                         string btn3 = ASM970.control.GUI.MainWindow.Properties.Resources.msg5038;
                                         msgDialog box = new msgDialog(iconSelect.Warning, btn1, null, btn2, btn3);
                                         box.Owner = stWindow;
-                                        Nullable<bool> dlgBoxRet = box.ShowDialog();
+                                        box.ShowDialog();
 
                                         if (box.isPushButton == btn1)
                                         {
@@ -524,7 +523,7 @@ namespace ASM970.control.GUI.MainWindow
                                 short posY = eventMsg.SelectPosNotice.PosY;
                                 if (this.Dispatcher.CheckAccess())
                                 {
-                                    m_mpu.ClickCenter(posX, posY, (short)640);
+                                    m_mpu.ClickCenter(posX, posY, 640);
                                     OutputLog.OutputLog("[MPU_CALL]ClickCenter [x:" + posX.ToString() + "], [y:" + posY.ToString() + "]", LogLevel.Info);
                                 }
                                 else
@@ -532,7 +531,7 @@ namespace ASM970.control.GUI.MainWindow
                                     this.Dispatcher.Invoke(
                                       new System.Action(() =>
                                       {
-                                          m_mpu.ClickCenter(posX, posY, (short)640);
+                                          m_mpu.ClickCenter(posX, posY, 640);
                                           OutputLog.OutputLog("[MPU_CALL]ClickCenter [x:" + posX.ToString() + "], [y:" + posY.ToString() + "]", LogLevel.Info);
                                       }));
                                 }
@@ -638,14 +637,14 @@ namespace ASM970.control.GUI.MainWindow
                                 Dictionary<string, List<int>> DevCh = new Dictionary<string, List<int>>();
                                 for (int i2 = 0; i2 < eventMsg.SyncTargetMonList.Count; i2++)
                                 {
-                                    int nMon = (int)eventMsg.SyncTargetMonList[i2];
+                                    int nMon = eventMsg.SyncTargetMonList[i2];
                                     // MonCamDvrStatusCache is indexed by [monitor index, channel,
                                     // field]; the channel comes straight from the monitor and is
                                     // not range-checked.
-                                    int nMonWndNo = (int)MonCamDvrStatusCache[MonSelNum, nMon, (int)DVR_STATUS_INFO.MonWndNo];
-                                    int nDevCh = (int)MonCamDvrStatusCache[MonSelNum, nMon, (int)DVR_STATUS_INFO.DevChNo];
-                                    int nDevKind = (int)MonCamDvrStatusCache[MonSelNum, nMon, (int)DVR_STATUS_INFO.DevKind];
-                                    clsRecorder tmpRec = m_XMLs.getRecorderInfo(nDevCh, nDevKind);
+                                    int nMonWndNo = MonCamDvrStatusCache[MonSelNum, nMon, (int)DVR_STATUS_INFO.MonWndNo];
+                                    int nCamUnitID = MonCamDvrStatusCache[MonSelNum, nMon, (int)DVR_STATUS_INFO.DevChNo];
+                                    int nCamID = MonCamDvrStatusCache[MonSelNum, nMon, (int)DVR_STATUS_INFO.DevKind];
+                                    clsRecorder tmpRec = m_XMLs.getRecorderInfo(nCamUnitID, nCamID);
                                     if (tmpRec != null &&
                                          tmpRec.DeviceType != (int)ASM970.Lib.XML.DeviceType.UNKNOWN &&
                                          tmpRec.DeviceType != (int)ASM970.Lib.XML.DeviceType.Analog)
@@ -679,7 +678,7 @@ namespace ASM970.control.GUI.MainWindow
                                         sendPlaySetMsg.DispCH = tmpRec.ChNo;
                                         // The start time is cut to whole minutes. For example,
                                         // 10:15:42 becomes 10:15:00.
-                                        DateTime PlayTime = Ppanel.getProcTime(1);
+                                        DateTime PlayTime = Ppanel.getProcTime((int)TabIndexes.SYNC);
                                         if (PlayTime.Second != 0)
                                         {
                                             PlayTime = PlayTime.AddSeconds(PlayTime.Second * -1);
@@ -725,7 +724,7 @@ namespace ASM970.control.GUI.MainWindow
                                         m_mpu.DVRPlaySyncControl(0, "1111111111111111");
                                         OutputLog.OutputLog("[MPU_CALL]DVRPlaySyncControl(0, 1111111111111111)", LogLevel.Info);
 
-                                        monlist = Ppanel.getSelectedMonID(1);
+                                        monlist = Ppanel.getSelectedMonID((int)TabIndexes.SYNC);
                                         foreach (int nCh in monlist)
                                         {
                                             Ppanel.setPlayStatus(nCh, PlayStatus.WAITINGLIVE);
@@ -740,7 +739,7 @@ namespace ASM970.control.GUI.MainWindow
                                              m_mpu.DVRPlaySyncControl(0, "1111111111111111");
                                              OutputLog.OutputLog("[MPU_CALL]DVRPlaySyncControl(0, 1111111111111111)", LogLevel.Info);
 
-                                             monlist = Ppanel.getSelectedMonID(1);
+                                             monlist = Ppanel.getSelectedMonID((int)TabIndexes.SYNC);
                                              foreach (int nCh in monlist)
                                              {
                                                  Ppanel.setPlayStatus(nCh, PlayStatus.WAITINGLIVE);
@@ -758,7 +757,7 @@ namespace ASM970.control.GUI.MainWindow
                             if (eventMsg.PlayTimeNotice != null)
                             {
                                 monlist = Ppanel.getSelectedMonID(eventMsg.PlayTimeNotice.SyncMode); // PlaybackType
-                                if (eventMsg.PlayTimeNotice.SyncMode == 0)
+                                if (eventMsg.PlayTimeNotice.SyncMode == (int)TabIndexes.INSTANT)
                                 {
                                     // With no selected channel in single mode, only the timeline
                                     // is redrawn with the reported time.
@@ -769,7 +768,7 @@ namespace ASM970.control.GUI.MainWindow
                                             case (int)PLAY_MODE.STOP:
                                             // Mode 2 locks the slider the same way as STOP.
                                             case 2:
-                                                Ppanel.opeSliderLock(Ppanel.PLAYSTATUS_STOP, 0);
+                                                Ppanel.opeSliderLock(Ppanel.PLAYSTATUS_STOP, (int)TabIndexes.INSTANT);
                                                 break;
 
                                             case (int)PLAY_MODE.PLAY:
@@ -787,14 +786,14 @@ namespace ASM970.control.GUI.MainWindow
                                     {
                                         if (this.Dispatcher.CheckAccess())
                                         {
-                                            Ppanel_onTLRenew(0, eventMsg.PlayTimeNotice.PlayDateTime);
+                                            Ppanel_onTLRenew((int)TabIndexes.INSTANT, eventMsg.PlayTimeNotice.PlayDateTime);
                                         }
                                         else
                                         {
                                             this.Dispatcher.Invoke(
                                               new System.Action(() =>
                                               {
-                                                  Ppanel_onTLRenew(0, eventMsg.PlayTimeNotice.PlayDateTime);
+                                                  Ppanel_onTLRenew((int)TabIndexes.INSTANT, eventMsg.PlayTimeNotice.PlayDateTime);
                                               }));
                                         }
                                     }
@@ -807,7 +806,7 @@ namespace ASM970.control.GUI.MainWindow
                                         // slider; only a SYNC report moves the time.
                                         case (int)PLAY_MODE.STOP:
                                         case (int)PLAY_MODE.PLAY:
-                                            Ppanel.opeSliderLock((int)Ppanel.PLAYSTATUS_STOP, 1);
+                                            Ppanel.opeSliderLock(Ppanel.PLAYSTATUS_STOP, (int)TabIndexes.SYNC);
                                             break;
 
                                         case (int)PLAY_MODE.SYNC:
@@ -859,7 +858,7 @@ namespace ASM970.control.GUI.MainWindow
                                 m_mpu.DVRPlaySyncControl(0, "1111111111111111");
                                 OutputLog.OutputLog("[MPU_CALL]DVRPlaySyncControl(0, 1111111111111111)", LogLevel.Info);
                                 //アイコンを「ライブ状態」と設定
-                                monlist = Ppanel.getSelectedMonID(1);
+                                monlist = Ppanel.getSelectedMonID((int)TabIndexes.SYNC);
                                 foreach (int nCh in monlist)
                                 {
                                     Ppanel.setPlayStatus(nCh, PlayStatus.WAITINGLIVE);
@@ -879,7 +878,7 @@ namespace ASM970.control.GUI.MainWindow
                                        m_mpu.DVRPlaySyncControl(0, "1111111111111111");
                                        OutputLog.OutputLog("[MPU_CALL]DVRPlaySyncControl(0, 1111111111111111)", LogLevel.Info);
                                        //アイコンを「ライブ状態」と設定
-                                       monlist = Ppanel.getSelectedMonID(1);
+                                       monlist = Ppanel.getSelectedMonID((int)TabIndexes.SYNC);
                                        foreach (int nCh in monlist)
                                        {
                                            Ppanel.setPlayStatus(nCh, PlayStatus.WAITINGLIVE);
@@ -977,7 +976,7 @@ namespace ASM970.control.GUI.MainWindow
                                                    " EndPosition x:" + EndPosX.ToString() + " y:" + EndPosY.ToString(), LogLevel.Info);
                                 if (this.Dispatcher.CheckAccess())
                                 {
-                                    m_mpu.CameraDragZoom(StartPosX, StartPosY, EndPosX, EndPosY, (short)640);
+                                    m_mpu.CameraDragZoom(StartPosX, StartPosY, EndPosX, EndPosY, 640);
                                     OutputLog.OutputLog("[MPU_CALL]CameraDragZoom StartPosX:[" + StartPosX.ToString() + "] StartPosY:[" + StartPosY.ToString() +
                                                 "] EndPosX:[" + EndPosX.ToString() + "] EndPosY:[" + EndPosY.ToString() + "] Resolution[640]", LogLevel.Info);
                                 }
@@ -986,7 +985,7 @@ namespace ASM970.control.GUI.MainWindow
                                     this.Dispatcher.Invoke(
                                       new System.Action(() =>
                                       {
-                                          m_mpu.CameraDragZoom(StartPosX, StartPosY, EndPosX, EndPosY, (short)640);
+                                          m_mpu.CameraDragZoom(StartPosX, StartPosY, EndPosX, EndPosY, 640);
                                           OutputLog.OutputLog("[MPU_CALL]CameraDragZoom StartPosX:[" + StartPosX.ToString() + "] StartPosY:[" + StartPosY.ToString() +
                                                 "] EndPosX:[" + EndPosX.ToString() + "] EndPosY:[" + EndPosY.ToString() + "] Resolution[640]", LogLevel.Info);
                                       }));
@@ -1001,7 +1000,7 @@ namespace ASM970.control.GUI.MainWindow
                         case 22://ASM970MonitorからEND通知を受信した際の処理分け
                             if (IsVisible == true && String.IsNullOrEmpty(ls.eventType))
                             {
-                                if (m_DownloadOccer != 0)//映像エクスポートダウンロード中
+                                if (m_DownloadOccer != (int)DownloadOccer.None)//映像エクスポートダウンロード中
                                 {
                                     if (this.Dispatcher.CheckAccess())
                                     {
@@ -1083,11 +1082,9 @@ namespace ASM970.control.GUI.MainWindow
                             if (eventMsg.GetHealthStatusReq != null)
                             {
                                 _HlsIPAPortList.Clear();
-                                foreach (string _IP in eventMsg.GetHealthStatusReq.IPAPortList)
+                                foreach (string ipaPort in eventMsg.GetHealthStatusReq.IPAPortList)
                                 {
-                                    string _tempIP = _IP;
-                                    _HlsIPAPortList.Add(_tempIP);
-                                    _tempIP = null;
+                                    _HlsIPAPortList.Add(ipaPort);
                                 }
 
                                 eventMsg.GetHealthStatusReq.IPAPortList.Clear();
@@ -1115,10 +1112,10 @@ namespace ASM970.control.GUI.MainWindow
                                 {
                                     Int16 monId = (Int16)eventMsg.MonViewNum;
                                     // Int16 addition; a sum above 32767 would wrap.
-                                    monId += (Int16)homeMonitorID[MonSelNum];
+                                    monId += homeMonitorID[MonSelNum];
                                     if (monId == this.nowSelectedMonitorID)
                                     {
-                                        m_mpu.DVRPlayControl(0, 0);
+                                        m_mpu.DVRPlayControl(PLAYCTL_STOP, 0);
                                         Ppanel.setPlayStatus(monId, PlayStatus.WAITINGLIVE);
                                         OutputLog.OutputLog("[MPU_CALL]DVRPlayControl Stop monId=" + monId, LogLevel.Info);
                                     }
@@ -1129,10 +1126,10 @@ namespace ASM970.control.GUI.MainWindow
                                       new System.Action(() =>
                                       {
                                           Int16 monId = (Int16)eventMsg.MonViewNum;
-                                          monId += (Int16)homeMonitorID[MonSelNum];
+                                          monId += homeMonitorID[MonSelNum];
                                           if (monId == this.nowSelectedMonitorID)
                                           {
-                                              m_mpu.DVRPlayControl(0, 0);
+                                              m_mpu.DVRPlayControl(PLAYCTL_STOP, 0);
                                               Ppanel.setPlayStatus(monId, PlayStatus.WAITINGLIVE);
                                               OutputLog.OutputLog("[MPU_CALL]DVRPlayControl Stop monId=" + monId, LogLevel.Info);
                                           }
@@ -1149,10 +1146,10 @@ namespace ASM970.control.GUI.MainWindow
                                 if (this.Dispatcher.CheckAccess())
                                 {
                                     Int16 monId = (Int16)eventMsg.MonViewNum;
-                                    monId += (Int16)homeMonitorID[MonSelNum];
+                                    monId += homeMonitorID[MonSelNum];
                                     if (monId == this.nowSelectedMonitorID)
                                     {
-                                        m_mpu.DVRPlayControl(2, 0);
+                                        m_mpu.DVRPlayControl(PLAYCTL_PLAY, 0);
                                         Ppanel.setPlayStatus(monId, PlayStatus.PLAY);
                                         OutputLog.OutputLog("[MPU_CALL]DVRPlayControl Start monId=" + monId, LogLevel.Info);
                                     }
@@ -1163,10 +1160,10 @@ namespace ASM970.control.GUI.MainWindow
                                       new System.Action(() =>
                                       {
                                           Int16 monId = (Int16)eventMsg.MonViewNum;
-                                          monId += (Int16)homeMonitorID[MonSelNum];
+                                          monId += homeMonitorID[MonSelNum];
                                           if (monId == this.nowSelectedMonitorID)
                                           {
-                                              m_mpu.DVRPlayControl(2, 0);
+                                              m_mpu.DVRPlayControl(PLAYCTL_PLAY, 0);
                                               Ppanel.setPlayStatus(monId, PlayStatus.PLAY);
                                               OutputLog.OutputLog("[MPU_CALL]DVRPlayControl Start monId=" + monId, LogLevel.Info);
                                           }
@@ -1459,8 +1456,7 @@ namespace ASM970.control.GUI.MainWindow
                             if (eventMsg.ErrorNotice.ErrorCode == (Int32)ErrorDetail.MONITOR_INIT_ERROR)//monitorの作成に失敗の場合
                             {
                                 //念のために、個体に「ASM970Monitor」プロセスの削除を実施する
-                                string tmpProcessName = Path.GetFileNameWithoutExtension(STR_ASM970MONITOR);
-                                opeKillProcess(tmpProcessName);
+                                opeKillProcess(Path.GetFileNameWithoutExtension(STR_ASM970MONITOR));
 
                                 controlUITimer.Tag = -2;
                                 controlUITimer.Start();

@@ -23,9 +23,9 @@ namespace ASM970.control.GUI.MainWindow
         {
             OutputLog.OutputLog("[CALL]opePBShow", LogLevel.INFO);
 
-            // Mode 2 is set before any check, so the panel mode changes even when the menu does
-            // not open.
-            ShowCTMode(2);
+            // The playback panel mode is set before any check, so the panel mode changes even when the
+            // menu does not open.
+            ShowCTMode((int)PANEL_SETUP.CAMERA_LIST);
 
             // 録画中DVRが存在する場合
             if (this.m_Ipanel.RecID != -1)
@@ -40,15 +40,14 @@ namespace ASM970.control.GUI.MainWindow
             // With no camera selected (-1) the menu is never opened.
             if (cameraID != -1)
             {
-                ResultDat result = new ResultDat();
                 // 端末情報取得
-                result = this.m_XMLs.getStructureList(5, 0, (int)deviceid);
+                ResultDat result = this.m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, deviceid);
                 // Structure list 5 holds terminals and their video channels; when it cannot be
                 // read, nothing is opened.
                 if (result.ErrorCode != -1)
                 {
-                    XElement AlmSensor = XElement.Parse(result.XmlData);
-                    var query = from n in AlmSensor.Descendants("VideoChnl")
+                    XElement recorderXml = XElement.Parse(result.XmlData);
+                    var query = from n in recorderXml.Descendants("VideoChnl")
                                 where ((string)n.Attribute("CameraLID")) == cameraID.ToString()
                                 select n;
                     // CameraLIDが一致する端末のSWTypeが4以外の場合
@@ -58,19 +57,18 @@ namespace ASM970.control.GUI.MainWindow
                         return;
                     }
                     // ストラクチャリストでIPA(継承状態IP)が定義されていない場合
-                    ResultDat r1 = new ResultDat();
                     // Structure list 4 is read for the camera's IPA (inherited-state IP)
                     // attribute.
-                    r1 = this.m_XMLs.getStructureList(4, 0, (int)deviceid);
-                    if (r1.ErrorCode != -1)
+                    ResultDat cameraResult = this.m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, deviceid);
+                    if (cameraResult.ErrorCode != -1)
                     {
-                        XElement xml1 = XElement.Parse(r1.XmlData);
-                        var query1 = from n in xml1.Descendants("Camera")
+                        XElement cameraXml = XElement.Parse(cameraResult.XmlData);
+                        var cameraQuery = from n in cameraXml.Descendants("Camera")
                                      where((string)n.Attribute("LogicalID"))==cameraID.ToString()
                                      select n;
-                        if (0 != query1.Count())
+                        if (0 != cameraQuery.Count())
                         {
-                            string sIPA = (string)query1.First().Attribute("IPA");
+                            string sIPA = (string)cameraQuery.First().Attribute("IPA");
 
                             // The menu opens when IPA is missing or empty, or equals
                             // NO_BACKUP_IPA; any other IPA value leaves the menu closed.
@@ -101,7 +99,7 @@ namespace ASM970.control.GUI.MainWindow
         private void m_Ipanel_onCameraClick(object sender, RoutedEventArgs e)
         {
             OutputLog.OutputLog("[EVENT]m_Ipanel_onCameraClick", LogLevel.INFO);
-            ShowCTMode(0);
+            ShowCTMode((int)PANEL_SETUP.SEARCH);
         }
 
         /// <summary>
@@ -163,9 +161,7 @@ namespace ASM970.control.GUI.MainWindow
                 // Reading this property also brings an already running converter window to the
                 // front, so a second click focuses the existing instance instead of starting
                 // another.
-                bool blnIsProcessExists = this.opeCheckProcessNdImageConverter;
-
-                if (!blnIsProcessExists)
+                if (!this.opeCheckProcessNdImageConverter)
                 {
                     try
                     {

@@ -209,7 +209,7 @@ namespace ASM970.control.GUI.MainWindow
         int m_PlayControlData = 0;
 
         /// <summary>
-        /// 検索画面選択중かどうかを表す
+        /// 検索画面選択中かどうかを表す
         /// </summary>
         private Boolean isSearchWindow = false;
         /// <summary>
@@ -295,7 +295,7 @@ namespace ASM970.control.GUI.MainWindow
         private string m_model;
 
         /// <summary>
-        /// 現在使用していないフィールド
+        /// 再生日時の夏時間補正の指定（1:夏時間として1時間戻す。playGotoDate で使った後0に戻す）
         /// </summary>
         int dst_Select = 0;
 
@@ -316,15 +316,11 @@ namespace ASM970.control.GUI.MainWindow
         /// </summary>
         Boolean flgStartMonSelect = false;
         /// <summary>
-        /// V-ReqダイアログのYes・No選択項目でどのMonitor選択プロセスへ進むか判定するためのフラグ
+        /// 各モニタウィンドウのホームモニタID（-1:未設定）
         /// </summary>
         short[] homeMonitorID;
         /// <summary>
-        /// 指定されたモニタをV-ReqしたときにそのモニタをV-Reqするかどうかを決定するためのフラグ。
-        /// str[0]:基本的にorgMonitorIDが格納される。一対多・多対一において、V-Reqしようとしたモニタがすでに他ステーションにV-Reqされていた場合のみ、
-        ///        確認メッセージを表示。いいえを押したときはV-Reqされて時のモニタIDをV-Reqし、はいを押したとき、orgMonitorIDをV-Reqする。
-        /// str[1]:2度目のMonitorIDのV-Req時、Yes,Noの確認ダイアログでYesを選択したとき、このMonitorIDをV-Reqする。
-        /// str[2];一対多・多対一において、V-Reqしようとしたモニタがすでに他ステーションにV-Reqされていた場合、orgMonitorID以外のMonitorID格納される。
+        /// 起動時のモニタ選択で、1巡目に選択した画面数（ViewDiv に達すると2巡目へ）
         /// </summary>
         short SelectMonFirst;
         /// <summary>
@@ -580,8 +576,6 @@ namespace ASM970.control.GUI.MainWindow
                 // this call. SetupEvent, which wires them, must stay after it.
                 InitializeComponent();
 
-                Assembly ass = System.Reflection.Assembly.GetExecutingAssembly();
-                Version ver = ass.GetName().Version;
                 this.Title = Properties.Resources.msg1100;
 
                 // Built here but not started. The interval is WAIT_TIME, 500 ms per tick.
