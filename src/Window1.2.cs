@@ -50,17 +50,17 @@ namespace ASM970.control.GUI.MainWindow
             // StartSearch. Otherwise the per-unit batching below is used.
             if (m_XMLs.GlobalCamNumbering.Equals("1"))
             {
-                // This defaults to 1 when the first entry is not a globalAlarmid. In that case the
+                // This defaults to 1 when the first entry is null. In that case the
                 // alarm-info XML is not set and the search still goes to unit 1.
                 int unit_id = 1;
                 if (arg.alarmid.Count > 0)
                 {
-                    ASM970.control.GUI.SPanel.globalAlarmid item = arg.alarmid[0] as globalAlarmid;
+                    ASM970.control.GUI.SPanel.globalAlarmid item = arg.alarmid[0];
                     if (item != null)
                     {
-                        unit_id = (item as globalAlarmid).unit_id;
+                        unit_id = item.unit_id;
 
-                        ResultDat unit_res = m_XMLs.getStructureList(7, 0, unit_id);
+                        ResultDat unit_res = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, 0, unit_id);
                         alarmlog.SetAlarmInfoXml(unit_res);
                     }
                 }
@@ -68,7 +68,7 @@ namespace ASM970.control.GUI.MainWindow
                 // The servers are looked up for the alarms' unit, in the structure list fetched
                 // for m_XMLs.UnitID.
                 short UnitID = (short)unit_id;
-                ResultDat param = m_XMLs.getStructureList(0, 0, m_XMLs.UnitID);
+                ResultDat param = m_XMLs.getStructureList((int)ClsConstXML.XmlStructurType.UnitStructure, 0, m_XMLs.UnitID);
                 if (param.ErrorCode != -1)
                 {
                     XElement xe = XElement.Parse(param.XmlData);
@@ -119,7 +119,7 @@ namespace ASM970.control.GUI.MainWindow
                 System.Collections.ArrayList unit_id_list = new System.Collections.ArrayList();
                 System.Collections.ArrayList alrmList     = new System.Collections.ArrayList();
 
-                ASM970.control.GUI.SPanel.globalAlarmid item = arg.alarmid[0] as globalAlarmid;
+                ASM970.control.GUI.SPanel.globalAlarmid item = arg.alarmid[0];
                 if (item != null)
                 {
                     int unit_id = item.unit_id;
@@ -136,8 +136,8 @@ namespace ASM970.control.GUI.MainWindow
                         if (unit_id_list.IndexOf(al.unit_id) == -1)
                         {
                             //次のメーカーの動画取得単位に変わった時点で、アラームリストを投げる
-                            ResultDat unit_res = m_XMLs.getStructureList(7, 0, unit_id);
-                            ResultDat param = m_XMLs.getStructureList(0, 0, m_XMLs.UnitID);
+                            ResultDat unit_res = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, 0, unit_id);
+                            ResultDat param = m_XMLs.getStructureList((int)ClsConstXML.XmlStructurType.UnitStructure, 0, m_XMLs.UnitID);
                             if (param.ErrorCode != -1)
                             {
                                 XElement xe = XElement.Parse(param.XmlData);
@@ -171,8 +171,8 @@ namespace ASM970.control.GUI.MainWindow
                     // flushes.
                     if (alrmList.Count > 0)
                     {
-                        ResultDat unit_res = m_XMLs.getStructureList(7, 0, unit_id);
-                        ResultDat param = m_XMLs.getStructureList(0, 0, m_XMLs.UnitID);
+                        ResultDat unit_res = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, 0, unit_id);
+                        ResultDat param = m_XMLs.getStructureList((int)ClsConstXML.XmlStructurType.UnitStructure, 0, m_XMLs.UnitID);
                         if (param.ErrorCode != -1)
                         {
                             XElement xe = XElement.Parse(param.XmlData);
@@ -270,8 +270,7 @@ namespace ASM970.control.GUI.MainWindow
             string[] IP = new string[2];
             IP[0] = m_XMLs.MainIPA;
             IP[1] = m_XMLs.BackUpIPA;
-            int UnitID = m_XMLs.UnitID;
-            opelogSearch.SetSearchParam(IP,UnitID,arg.opetypelist,arg.operatorlist,arg.clientlist);
+            opelogSearch.SetSearchParam(IP,m_XMLs.UnitID,arg.opetypelist,arg.operatorlist,arg.clientlist);
 
             MsgDisplay(Properties.Resources.msg4146);
 
@@ -329,7 +328,7 @@ namespace ASM970.control.GUI.MainWindow
                 string[] separater = new string[]{Environment.NewLine};
                 // Results are counted one per non-empty line. Blank lines are not counted because
                 // of RemoveEmptyEntries. For example, "a\r\nb\r\n" counts 2.
-                string[] resEmb = arg.Result.Split(separater, StringSplitOptions.RemoveEmptyEntries);
+                string[] resLines = arg.Result.Split(separater, StringSplitOptions.RemoveEmptyEntries);
                 SRpanel.AddItemOfResultData(arg.Result);
                 
                 Spanel.IsNowSearching = false;
@@ -346,21 +345,21 @@ namespace ASM970.control.GUI.MainWindow
                         Properties.Resources.msg4056 + " " + tmpErrStr + " "+  Properties.Resources.msg4058);
                 }
 
-                if (resEmb.Count() <= 0)
+                if (resLines.Count() <= 0)
                 {
                     MsgDisplay(Properties.Resources.msg4050);
                     return;
                 }
                 else
                 {
-                    if (resEmb.Count() >= 1000)
+                    if (resLines.Count() >= 1000)
                     {
                         ShowDialogMSG(Lib.Common.iconSelect.Warning, null, Properties.Resources.msg5062, null, Properties.Resources.msg5021);
                         MsgDisplay(Properties.Resources.msg4048);
                     }
                     else
                     {
-                        MsgDisplay(Properties.Resources.msg4046 + resEmb.Count().ToString() + Properties.Resources.msg4047);
+                        MsgDisplay(Properties.Resources.msg4046 + resLines.Count().ToString() + Properties.Resources.msg4047);
                     }
                 }
             };
@@ -451,7 +450,7 @@ namespace ASM970.control.GUI.MainWindow
             {
                 // EndReason is switched on as an int. Values outside 1 to 8 show nothing, and
                 // reasons 4 and 7 share the same message text.
-                switch ((int)item.EndReason)
+                switch (item.EndReason)
                 {
                     case 1:
                         ShowDialogMSG(Lib.Common.iconSelect.Warning, null,
@@ -552,20 +551,20 @@ namespace ASM970.control.GUI.MainWindow
             // The sender carries a bool. True means a download is running: the state is set to 2
             // and download is disabled on Rpanel and falm. False sets the state to 0 and enables
             // them again.
-            bool item = (bool)sender;
-            if (item)
+            bool flgDL = (bool)sender;
+            if (flgDL)
             {
-                m_DownloadOccer = 2;
+                m_DownloadOccer = (int)DownloadOccer.Search;
             }
             else
             {
-                m_DownloadOccer = 0;
+                m_DownloadOccer = (int)DownloadOccer.None;
             }
-            Rpanel.setChangeDownloadEnable(!item);
+            Rpanel.setChangeDownloadEnable(!flgDL);
             // falm may not exist, so only Rpanel is always updated.
             if(falm != null)
             {
-                falm.setDownloadEnable(!item);
+                falm.setDownloadEnable(!flgDL);
             }
         }
 
@@ -592,10 +591,10 @@ namespace ASM970.control.GUI.MainWindow
                 // camNo is zero-padded to 7 digits so it can be compared with the info panel's
                 // camera number text. For example, 123 becomes "0000123".
                 string camNo = camID.ToString("D7");
-                // A selected alarm is sent AlarmControl(4) before the camera or playback selection
+                // A selected alarm is sent AlarmControl(AlarmDisplayCancel) before the camera or playback selection
                 // changes.
                 if(Rpanel.selectedAlmID() != 0)
-                     ((SX850Lib.ICOSX850Disp3)m_mpu).AlarmControl(4);
+                     ((SX850Lib.ICOSX850Disp3)m_mpu).AlarmControl((short)ASM970.Lib.Alarm.CmdEvent.AlarmDisplayCancel);
                 switch (e.clickType)
                 {
                     case 0://result click
@@ -638,7 +637,7 @@ namespace ASM970.control.GUI.MainWindow
                             // passed with the five-digit ID.
                             if (camNo != m_Ipanel.getCameraNumberText)
                             {
-                                m_DVRSelectFor = 2;
+                                m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST;
                                 if (m_XMLs.isGlobal)
                                 {
                                         ((SX850Lib.ICOSX850Disp3)m_mpu).CameraSelect(0, 0, camID);
@@ -677,7 +676,7 @@ namespace ASM970.control.GUI.MainWindow
 
         private void SRpanel_onProhibit(object sender, EventArgs e)
         {
-            m_Ipanel.ServerStatus = 4;
+            m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
 
         }
         private void SRpanel_onCloseWindow(object sender,EventArgs e)
@@ -699,7 +698,7 @@ namespace ASM970.control.GUI.MainWindow
             // All three result panels are hidden together, whichever one asked to close.
             if (IsOpenSPanel)
             {
-                ShowCTMode(5);                
+                ShowCTMode((int)PANEL_SETUP.S_CLOSE);                
                 SRpanel.VisibleChangeResultWindow(false);
                 ARpanel.VisibleChangeResultWindow(false);
                 ORpanel.VisibleChangeResultWindow(false);
@@ -724,7 +723,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             if (IsOpenSPanel)
             {
-                ShowCTMode(5);
+                ShowCTMode((int)PANEL_SETUP.S_CLOSE);
                 SRpanel.VisibleChangeResultWindow(false);
                 ARpanel.VisibleChangeResultWindow(false);
                 ORpanel.VisibleChangeResultWindow(false);
@@ -749,7 +748,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             if (IsOpenSPanel)
             {
-                ShowCTMode(5);
+                ShowCTMode((int)PANEL_SETUP.S_CLOSE);
                 SRpanel.VisibleChangeResultWindow(false);
                 ARpanel.VisibleChangeResultWindow(false);
                 ORpanel.VisibleChangeResultWindow(false);

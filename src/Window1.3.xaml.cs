@@ -23,7 +23,6 @@ using ASM970.Lib.WriteLog;
 using System.Xml.Linq;
 using ASM970.Lib.XML;
 using ASM970.control.GUI.PBPanel;
-using ASM970.control.GUI.MainWindow;
 using ASM970.control.GUI.CPanel;
 using ASM970.Lib.libimapi2;
 using ASM970.Lib.ResolveHost;
@@ -125,7 +124,7 @@ namespace ASM970.control.GUI.MainWindow
                 // minute, and the log line below matches it with ":00".
                 m_mpu.DVRPlayTime(short.Parse(dtTime.Year.ToString()), short.Parse(dtTime.Month.ToString()),
                                   short.Parse(dtTime.Day.ToString()), short.Parse(dtTime.Hour.ToString()),
-                                  short.Parse(dtTime.Minute.ToString()), short.Parse(0.ToString()));
+                                  short.Parse(dtTime.Minute.ToString()), 0);
                 OutputLog.OutputLog("[MPU_CALL]m_mpu.DVRPlayTime[" + dtTime.Year.ToString() + "/" + dtTime.Month.ToString() + "/" + dtTime.Day.ToString() + " " + dtTime.Hour.ToString() + ":" + dtTime.Minute.ToString() + ":00]", LogLevel.DEBUGLOG);
                 if (m_Ipanel.MonitorNumber != m_Ipanel.DEFAULT_MON_NUM)
                 {
@@ -156,7 +155,7 @@ namespace ASM970.control.GUI.MainWindow
                 // m_DVRSelectFor/m_PlayControlCode/m_PlayControlData to be sent once the selection
                 // completes. Otherwise it goes straight to the currently selected DVR.
                 if ( cameraIDCheck() == true ) {
-                    m_DVRSelectFor = 3;
+                    m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_DT;
                     // Control code 0x01 is manual record start. The stop handler uses 0x00 in the
                     // same slot.
                     m_PlayControlCode = 0x01;
@@ -185,7 +184,7 @@ namespace ASM970.control.GUI.MainWindow
                 // This follows the same deferred-or-direct rule as manual start, with control code
                 // 0x00.
                 if ( cameraIDCheck() == true ) {
-                    m_DVRSelectFor = 3;
+                    m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_DT;
                     m_PlayControlCode = 0x00;
                     m_PlayControlData = 0x00;
                 } else {
@@ -247,11 +246,11 @@ namespace ASM970.control.GUI.MainWindow
             int recorderID;
             int cameraID;
             OutputLog.OutputLog("[EVENT]Ppanel_onTLRenew mode[" + syncmode.ToString() + "] targetDay[" + TargetDay.ToString() + "]", LogLevel.DEBUGLOG);
-            if (syncmode == 0)
+            if (syncmode == (int)TabIndexes.INSTANT)
             {
                 // Clears the label first, so that every early return below leaves the timeline
                 // with no stale name.
-                Ppanel.setUpdateStringObj(0, 0, null, 0, 0, null);  // カメラ名、時間文字列の更新
+                Ppanel.setUpdateStringObj(0, 0, null, 0, (int)TabIndexes.INSTANT, null);  // カメラ名、時間文字列の更新
                 int myMon = -1;
                 if (!int.TryParse(m_Ipanel.MonitorNumber, out myMon))
                 {
@@ -292,7 +291,7 @@ namespace ASM970.control.GUI.MainWindow
                             return;
                         }
                         ResultDat myResult = new ResultDat();
-                        myResult = m_XMLs.getStructureList(5, 0, (int)myUitID);
+                        myResult = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, (int)myUitID);
                         // When the recorder list cannot be read, this falls through without a
                         // label and goes on to the reload at the end of mode 0.
                         if (myResult.ErrorCode != -1)
@@ -314,7 +313,7 @@ namespace ASM970.control.GUI.MainWindow
                             }
                             // The recorder label is shown with msg1419, and the method returns
                             // here, so no recording data is reloaded in this case.
-                            Ppanel.setUpdateStringObjRec(myMon, paramId, recorderName, 1, 0,
+                            Ppanel.setUpdateStringObjRec(myMon, paramId, recorderName, 1, (int)TabIndexes.INSTANT,
                                                          Properties.Resources.msg1419);
                             return;
                         }
@@ -336,7 +335,7 @@ namespace ASM970.control.GUI.MainWindow
                         ResultDat myResult = new ResultDat();
                         // The XML lookup uses the raw cameraID, because the configuration stores
                         // per-unit logical IDs.
-                        myResult = m_XMLs.getStructureList(4, 0, (int)myUitID);
+                        myResult = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, (int)myUitID);
                         if (myResult.ErrorCode != -1)
                         {
                             XElement myElements = XElement.Parse(myResult.XmlData);
@@ -354,7 +353,7 @@ namespace ASM970.control.GUI.MainWindow
                             }
                         }
                         ResultDat myResult2 = new ResultDat();
-                        myResult2 = m_XMLs.getStructureList(5, 0, (int)myUitID);
+                        myResult2 = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, (int)myUitID);
                         if (myResult2.ErrorCode != -1)
                         {
                             XElement myElements = XElement.Parse(myResult2.XmlData);
@@ -383,7 +382,7 @@ namespace ASM970.control.GUI.MainWindow
                                         !model.Contains(RecorderTypeName[(int)RecorderType.Azone_RecBoard]) &&
                                         !model.Contains(RecorderTypeName[(int)RecorderType.Azone_RecBoard850R]))
                                     {
-                                        Ppanel.setUpdateStringObj(myMon, myCamera, cameraName, 1, 0,
+                                        Ppanel.setUpdateStringObj(myMon, myCamera, cameraName, 1, (int)TabIndexes.INSTANT,
                                                                   Properties.Resources.msg1419);
                                         // Returning here skips the timeline reload for this
                                         // camera.
@@ -392,13 +391,13 @@ namespace ASM970.control.GUI.MainWindow
                                 }
                                 else
                                 {
-                                    Ppanel.setUpdateStringObj(myMon, myCamera, cameraName, 1, 0,
+                                    Ppanel.setUpdateStringObj(myMon, myCamera, cameraName, 1, (int)TabIndexes.INSTANT,
                                                               Properties.Resources.msg1419);
                                     return;
                                 }
                             }
 
-                            Ppanel.setUpdateStringObj(myMon, myCamera, cameraName, 1, 0, string.Empty);
+                            Ppanel.setUpdateStringObj(myMon, myCamera, cameraName, 1, (int)TabIndexes.INSTANT, string.Empty);
                         }
                     }
                 }
@@ -421,7 +420,7 @@ namespace ASM970.control.GUI.MainWindow
                             return;
                         }
                         ResultDat myResult = new ResultDat();
-                        myResult = m_XMLs.getStructureList(5, 0, (int)myUitID);
+                        myResult = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, (int)myUitID);
                         // When the recorder list cannot be read, the method returns before the
                         // reload.
                         if (myResult.ErrorCode != -1)
@@ -440,7 +439,7 @@ namespace ASM970.control.GUI.MainWindow
                                 }
                             }
 
-                            Ppanel.setUpdateStringObjRec(myMon, paramId, recorderName, 1, 0,
+                            Ppanel.setUpdateStringObjRec(myMon, paramId, recorderName, 1, (int)TabIndexes.INSTANT,
                                                          Properties.Resources.msg1718);
                         }
                         else
@@ -458,7 +457,7 @@ namespace ASM970.control.GUI.MainWindow
                         // ﾕﾆｯﾄ番号を搭載しても台数の重複が無ければ重複ﾏｰｸは付けない様にするのでここで
                         // ﾕﾆｯﾄ番号を+する事はしない。
                         ResultDat myResult = new ResultDat();
-                        myResult = m_XMLs.getStructureList(4, 0, (int)myUitID);
+                        myResult = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, (int)myUitID);
                         if (myResult.ErrorCode != -1)
                         {
                             XElement myElements = XElement.Parse(myResult.XmlData);
@@ -478,13 +477,13 @@ namespace ASM970.control.GUI.MainWindow
 
                         // Here the label suffix is msg1718 instead of msg1419, and execution
                         // continues into the reload.
-                        Ppanel.setUpdateStringObj(int.Parse(m_Ipanel.MonitorNumber, CultureInfo.InvariantCulture), myCamera, cameraName, 1, 0,
+                        Ppanel.setUpdateStringObj(int.Parse(m_Ipanel.MonitorNumber, CultureInfo.InvariantCulture), myCamera, cameraName, 1, (int)TabIndexes.INSTANT,
                                                   Properties.Resources.msg1718);
                     }
                 }
-                Ppanel_onTLReload(0, TargetDay);
+                Ppanel_onTLReload((int)TabIndexes.INSTANT, TargetDay);
             }
-            else if (syncmode == 1)
+            else if (syncmode == (int)TabIndexes.SYNC)
             {
                 // Mode 1 only sends function 17 on the first connection. When cc[0] is null
                 // nothing is refreshed.
@@ -531,7 +530,7 @@ namespace ASM970.control.GUI.MainWindow
             IEnumerable<XElement> children;
             Dictionary<int, List<string>> lReqMaily = new Dictionary<int, List<string>>();
             DataTable dt = Lpanel.getCameraDataTable;
-            ResultDat myResult = m_XMLs.getStructureList(0, 0, (int)m_XMLs.UnitID);
+            ResultDat myResult = m_XMLs.getStructureList((int)ClsConstXML.XmlStructurType.UnitStructure, 0, (int)m_XMLs.UnitID);
             XElement xElements = XElement.Parse(myResult.XmlData);
             List<string> cams = new List<string>();
             Dictionary<int, int> AlmtoCamDic = new Dictionary<int, int>();
@@ -563,8 +562,7 @@ namespace ASM970.control.GUI.MainWindow
                 {
                     // Without global numbering the combined ID is split. Example: 200005 gives
                     // unit 2 and camera 5.
-                    int unitID = CamIDBuf / 100000;
-                    myUnit = int.Parse(unitID.ToString());
+                    myUnit = CamIDBuf / 100000;
                     CamIDBuf = CamIDBuf % 100000;
                 }
                 children = from n in xElements.Descendants("Unit")
@@ -578,7 +576,7 @@ namespace ASM970.control.GUI.MainWindow
                         // the same unit reuse the entry.
                         lReqMaily.Add(myUnit, new List<string>() { (string)children.First().Attribute("MainIPA"), (string)children.First().Attribute("BackupIPA") });
                     }
-                    ResultDat almList = m_XMLs.getStructureList(7, 0, myUnit);
+                    ResultDat almList = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, 0, myUnit);
                     if (almList.ErrorCode != -1)
                     {
                         XElement xAlmElements = XElement.Parse(almList.XmlData);
@@ -592,12 +590,12 @@ namespace ASM970.control.GUI.MainWindow
                                                      select n;
                         foreach (XElement alm in alms)
                         {
-                            int recocrde_logid = (int)alm.Attribute("LogicalID");
-                            if (!AlmtoCamDic.ContainsKey(recocrde_logid))
+                            int alarm_logid = (int)alm.Attribute("LogicalID");
+                            if (!AlmtoCamDic.ContainsKey(alarm_logid))
                             {
-                                AlmtoCamDic.Add(recocrde_logid, CamIDBuf);
+                                AlmtoCamDic.Add(alarm_logid, CamIDBuf);
                             }
-                            cams.Add("'" + recocrde_logid.ToString() + "'");
+                            cams.Add("'" + alarm_logid.ToString() + "'");
                         }
                     }
                 }
@@ -706,7 +704,7 @@ namespace ASM970.control.GUI.MainWindow
                 int myMon;
                 int myCh = 0;
                 int myMonWinNum = 0;
-                if (syncmode == 0)
+                if (syncmode == (int)TabIndexes.INSTANT)
                 {
                     if (int.TryParse(m_Ipanel.MonitorNumber, out myMon))
                     {   // 五十音再生画面から時計制御不可状態に再生画面行き直しケース

@@ -9,9 +9,9 @@ namespace ASM970.control.GUI.MainWindow
     {
         #region CU950リモコン処理
 
-        /// <summary>[EVENT]g_cu950 KeyUpEX Event</summary>
+        /// <summary>[EVENT]m_cu950 KeyUpEX Event</summary>
         /// <param name="sender">[---]Event source object</param>
-        /// <param name="e">[---]cu950KeyEvantArgs</param>
+        /// <param name="e">[---]Cu950KeyEventArgs</param>
         private void m_cu950_KeyUpEX(object sender, ASM970.Lib.Cu950.Cu950KeyEventArgs e)
         {
             // Each key release sends one CameraControl call on the UI thread. Wide and telephoto

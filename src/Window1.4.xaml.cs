@@ -78,7 +78,7 @@ namespace ASM970.control.GUI.MainWindow
                     // Alarm state 3 routes the command through AlarmCameraControl instead of
                     // CameraControl. Any other state, or no selected alarm at all (m_selectAlarmID
                     // == 0), uses the plain CameraControl path.
-                    if (Rpanel.seachAlmState(m_selectAlarmID) == 3)
+                    if (Rpanel.seachAlmState(m_selectAlarmID) == (int)ASM970.Lib.Alarm.AlarmStatus.Executed)
                     {
                         System.Action work = () => { m_mpu.AlarmCameraControl(0, 0, 0, arg.Focus, arg.Zoom, arg.iris); };
                         // Dispatcher.Invoke is synchronous, so the log line below is written only
@@ -145,7 +145,7 @@ namespace ASM970.control.GUI.MainWindow
                     OutputLog.OutputLog("[CALL]CameraControl [CType:0][tilt:" + arg.Tilt.ToString() + "][pan:" + arg.Pan.ToString() + "][focus:1000][zoom:1000][iris:0]", ASM970.Lib.WriteLog.LogLevel.Information);
                     return;
                 }else{
-                    if (Rpanel.seachAlmState(almid) == 3)
+                    if (Rpanel.seachAlmState(almid) == (int)ASM970.Lib.Alarm.AlarmStatus.Executed)
                     {
 
                         if (this.Dispatcher.CheckAccess())
@@ -444,7 +444,7 @@ namespace ASM970.control.GUI.MainWindow
             else
             {
                 //メッセージ表示---エリアの編集許可なし
-                m_Ipanel.ServerStatus = 4;
+                m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
             }
         }
 
@@ -488,8 +488,8 @@ namespace ASM970.control.GUI.MainWindow
             {
                 OutputLog.OutputLog("[EVENT]Lpanel_onMonitorSelect", ASM970.Lib.WriteLog.LogLevel.Information);
 
-                int col = 0;
-                int row = 0;
+                int monPos = 0;
+                int monWinNum = 0;
 
                 MonitorItem mt_item = sender as MonitorItem;
                 if (mt_item != null)
@@ -509,10 +509,10 @@ namespace ASM970.control.GUI.MainWindow
                     current_group = grp_id;
                     current_monid = mon_id;
 
-                    // The window number is taken as the monitor's home row plus one, so it is
-                    // 1-based. col is fetched but not used here.
-                    GetHomeMonitorPosition(short.Parse(mon_id), ref col, ref row);
-                    SelectMonitorWindowNumber = row + 1;
+                    // The window number is the monitor's home window number plus one, so it is
+                    // 1-based. monPos is fetched but not used here.
+                    GetHomeMonitorPosition(short.Parse(mon_id), ref monPos, ref monWinNum);
+                    SelectMonitorWindowNumber = monWinNum + 1;
 
                     m_mpu.MonitorSelect(0, short.Parse(mon_id));
                     OutputLog.OutputLog("[MPU_CALL]MonitorSelect [SelectMode:0][MonitorID:" + mon_id + "]", ASM970.Lib.WriteLog.LogLevel.Information);
@@ -773,7 +773,7 @@ namespace ASM970.control.GUI.MainWindow
                                 {
                                     Mpanel.opeIconStaChgIO(alm.AlarmID, staFlg);
                                 }
-                                else if (alm.srcDevType == 0
+                                else if (alm.srcDevType == (int)ASM970.Lib.Alarm.DevCmd.CAM
                                     && alm.srcType != 6)
                                 {
                                     Mpanel.opeIconStChg(alm.AlarmSrcID, staFlg);
@@ -811,7 +811,7 @@ namespace ASM970.control.GUI.MainWindow
                                     {
                                         Mpanel.opeIconStaChgIO(alm.AlarmID, staFlg);
                                     }
-                                    else if (alm.srcDevType == 0
+                                    else if (alm.srcDevType == (int)ASM970.Lib.Alarm.DevCmd.CAM
                                         && alm.srcType != 6)
                                     {
                                         Mpanel.opeIconStChg(alm.AlarmSrcID, staFlg);

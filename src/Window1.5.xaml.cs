@@ -99,7 +99,7 @@ namespace ASM970.control.GUI.MainWindow
                         {
                             Mpanel.opeIconStaChgIO(almst.AlarmID, stWk);
                         }
-                        else if (almst.srcDevType == 0 && almst.srcType != 6)
+                        else if (almst.srcDevType == (int)DevCmd.CAM && almst.srcType != 6)
                         {
                             Mpanel.opeIconStChg(almst.AlarmSrcID, stWk);
                         }
@@ -279,7 +279,7 @@ namespace ASM970.control.GUI.MainWindow
         /// アラーム再生動作
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="cla"></param>
+        /// <param name="arg"></param>
         private void Rpanel_AlmPlayBtnClick(object sender, PBPanel.PlayCtlElemEventArg arg)
         {
             // Play requests are ignored while the error state is set.
@@ -316,9 +316,9 @@ namespace ASM970.control.GUI.MainWindow
                                 //Global番号対応ＭＰＵは Ucid=00 で非呼出し 
                                 if (cmrid != lSelPly.camID)
                                 {
-                                    // m_DVRSelectFor = 2 marks that this camera selection came
-                                    // from the alarm list.
-                                    m_DVRSelectFor = 2; //選択 Alarm
+                                    // SEND_TIME_ST makes the camera-selected notice jump to lSelPly.playTime
+                                    // once the selection completes.
+                                    m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST; //選択 Alarm
                                     m_mpu.CameraSelect(0, 0, (short)lSelPly.camID);
                                     OutputLog.OutputLog("[MPU-CALL]CameraSelect UnitID[00] CameraID [" + lSelPly.camID.ToString("D5") + "]", WriteLog.LogLevel.DEBUG);
                                 }
@@ -334,15 +334,15 @@ namespace ASM970.control.GUI.MainWindow
                                 // and camera, no selection is sent and only the time bar moves.
                                 if (Ucid != m_XMLs.UnitID)
                                 {
-                                    m_DVRSelectFor = 2;     // 選択 Alarm
-                                    m_mpu.CameraSelect(0, (short)m_XMLs.UnitID, (short)lSelPly.camID);
+                                    m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST;     // 選択 Alarm
+                                    m_mpu.CameraSelect(0, m_XMLs.UnitID, (short)lSelPly.camID);
                                     OutputLog.OutputLog("[MPU-CALL]CameraSelect UnitID[" + m_XMLs.UnitID.ToString("D2") + "] CameraID [" + lSelPly.camID.ToString("D5") + "]", WriteLog.LogLevel.DEBUG);
                                 }
                                 else
                                     if (cmrid != lSelPly.camID)
                                     {
-                                        m_DVRSelectFor = 2;     // 選択 Alarm
-                                         m_mpu.CameraSelect(0, (short)Ucid, (short)lSelPly.camID);
+                                        m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST;     // 選択 Alarm
+                                         m_mpu.CameraSelect(0, Ucid, (short)lSelPly.camID);
                                         OutputLog.OutputLog("[MPU-CALL]CameraSelect UnitID[" + Ucid.ToString("D2") + "] CameraID [" + lSelPly.camID.ToString("D5") + "]", WriteLog.LogLevel.DEBUG);
                                     }
                                     else
@@ -446,8 +446,8 @@ namespace ASM970.control.GUI.MainWindow
                     {
                         // AllReset is sent as system request 1 and does not depend on the clicked
                         // item.
-                        iRet = m_mpu.SystemRequest((Int16)1);
-                        OutputLog.OutputLog("[MPU_CALL]SystemRequest [RequestType:" + ((Int16)1).ToString() + "]", WriteLog.LogLevel.DEBUG);
+                        iRet = m_mpu.SystemRequest(1);
+                        OutputLog.OutputLog("[MPU_CALL]SystemRequest [RequestType:1]", WriteLog.LogLevel.DEBUG);
 
                         // Failures while writing the operation log are swallowed so logging can
                         // never block an alarm command. The same applies throughout this handler.
@@ -709,7 +709,7 @@ namespace ASM970.control.GUI.MainWindow
                     // unit. On the same unit, a selection is sent only when the camera differs.
                     if (wUID != m_XMLs.UnitID)
                     {
-                        m_mpu.CameraSelect(0, (short)m_XMLs.UnitID, (short)ali.SrcLID);
+                        m_mpu.CameraSelect(0, m_XMLs.UnitID, (short)ali.SrcLID);
                         OutputLog.OutputLog("[MPU-CALL]CameraSelect UnitID[" + m_XMLs.UnitID.ToString("D2") + "] CameraID [" + ali.SrcLID.ToString("D5") + "]", WriteLog.LogLevel.DEBUG);
                     }
                     else if (wPID != ali.SrcLID)

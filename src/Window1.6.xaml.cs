@@ -28,7 +28,6 @@ using ASM970.Lib.EvApi;
 using ASM970.control.GUI.WriteLog;
 using ASM970.Lib.VIApi;
 using ASM970.Lib.Alarm;
-using ASM970.Lib.WriteLog;
 using ASM970.Lib.OperationLog;
 using ASM970.control.GUI.FMPanel.FaceMatching;
 using ASM970.control.GUI.FMPanel.FaceMatching.UserControls;
@@ -109,7 +108,7 @@ namespace ASM970.control.GUI.MainWindow
                         else
                         {//【IO系 or赤外線センサ以外】に関する処理
 
-                            if (asta.srcDevType == 0 && asta.srcType != 6)//類似カメラは除外
+                            if (asta.srcDevType == (int)DevCmd.CAM && asta.srcType != 6)//類似カメラは除外
                             {
 
                                 Mpanel.opeIconStChg(asta.AlarmSrcID, level);
@@ -172,7 +171,7 @@ namespace ASM970.control.GUI.MainWindow
                     else
                     {//【IO系 or赤外線センサ以外】に関する処理
 
-                        if (asta.srcDevType == 0 && asta.srcType != 6)//類似カメラは除外
+                        if (asta.srcDevType == (int)DevCmd.CAM && asta.srcType != 6)//類似カメラは除外
                         {
 
                             Mpanel.opeIconStChg(asta.AlarmSrcID, level);
@@ -301,14 +300,14 @@ namespace ASM970.control.GUI.MainWindow
                 case "SuspendAllSelect":
                     // Request type 2 releases all suspended alarms and type 3 suspends them all.
                     // Any other message asks the MPU for the current alarm status instead.
-                    sret = m_mpu.SystemRequest((short)2);
+                    sret = m_mpu.SystemRequest(2);
                     myRequestType = 2;
                     OutputLog.OutputLog("[MPU_CALL]SystemRequest [RequestType:" + myRequestType.ToString() + "]", ASM970.Lib.WriteLog.LogLevel.DBG);
                     break;
 
                 //一括サスペンド
                 case "SuspendAllDisAlarm":
-                    sret = m_mpu.SystemRequest((short)3);
+                    sret = m_mpu.SystemRequest(3);
                     myRequestType = 3;
                     OutputLog.OutputLog("[MPU_CALL]SystemRequest [RequestType:" + myRequestType.ToString() + "]", ASM970.Lib.WriteLog.LogLevel.DBG);
                     break;
@@ -497,16 +496,16 @@ namespace ASM970.control.GUI.MainWindow
                     //カメラTree数を再構成する
                     Lpanel.ScreenRebuild_CameraTreePanel(this.m_ASM970SysData.CameraTree);
                     //見えるようモニタを設定する
-                    int tmpMonNum;
+                    int tmpCameraID;
                     int tmpCamRecID;
-                    short tmpAreanum;
-                    tmpMonNum = 0;
-                    // The current camera record and its area and monitor are captured after the
+                    short tmpCameraUnitID;
+                    tmpCameraID = 0;
+                    // The current recorder ID and the camera's unit and number are captured after the
                     // tree is rebuilt. The selected camera item is then made visible again in the
                     // new tree.
                     tmpCamRecID = m_Ipanel.RecID;
-                    m_Ipanel.getCameraNumber(out tmpAreanum, out tmpMonNum);
-                    Lpanel.setCamItemVisibility(tmpMonNum, tmpCamRecID, tmpAreanum, true);
+                    m_Ipanel.getCameraNumber(out tmpCameraUnitID, out tmpCameraID);
+                    Lpanel.setCamItemVisibility(tmpCameraID, tmpCamRecID, tmpCameraUnitID, true);
                     break;
 
                 case "FtpInterval":
@@ -772,7 +771,7 @@ namespace ASM970.control.GUI.MainWindow
                 // and switching mode a second time.
                 if (IsOpenSPanel)
                 {
-                    ShowCTMode(5);
+                    ShowCTMode((int)PANEL_SETUP.S_CLOSE);
                     SRpanel.VisibleChangeResultWindow(false);
                     ARpanel.VisibleChangeResultWindow(false); // 2015.5 Ver6.1  iPv4Win3A ADD US-~
                     ORpanel.VisibleChangeResultWindow(false); // 2015.5 Ver6.1  iPv4Win3A ADD US-~
