@@ -202,7 +202,7 @@ namespace ASM970.control.GUI.MainWindow
                     case 37:
                         // For a playback error, every monitor selected for playback is marked as
                         // failed.
-                        int[] selectedMonitorIDs = Ppanel.getSelectedMonID(1);
+                        int[] selectedMonitorIDs = Ppanel.getSelectedMonID((int)TabIndexes.SYNC);
                         if (selectedMonitorIDs.Length == 0)
                         {
                             // An empty selection returns from the whole handler, so ServerStatus,
@@ -289,43 +289,43 @@ namespace ASM970.control.GUI.MainWindow
                 case 1046:
                 case 1068:
                 case 1086:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     break;
                 case 27:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4524;
                     break;
                 case 32:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4527;
                     break;
                 case 33:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4528;
                     break;
                 case 55:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4530;
                     break;
                 case 59:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4531;
                     break;
                 case 265:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4534;
                     break;
                 case 266:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4535;
                     break;
                 case 270:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     message = Properties.Resources.msg4537;
                     break;
                 case 26:
                     {
-                        m_Ipanel.ServerStatus = 4;
+                        m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                         message = Properties.Resources.msg4539;
                         int monitorPos = -1;
                         int monitorWindowNumber = 0;
@@ -353,7 +353,7 @@ namespace ASM970.control.GUI.MainWindow
                     message = Properties.Resources.msg4540;
                     break;
                 case 29:
-                    m_Ipanel.ServerStatus = 4;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
                     _fConnectMPU = false;
                     // The background log-on is started only when no event type is pending.
                     if (string.IsNullOrEmpty(ls.eventType))
@@ -413,43 +413,43 @@ namespace ASM970.control.GUI.MainWindow
                     break;
 
                 case 5:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4552;
                     break;
                 case 9:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4544;
                     break;
                 case 60:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4545;
                     break;
                 case 63:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4548;
                     break;
                 case 271:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4549;
                     break;
                 case 272:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4550;
                     break;
                 case 1028:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4552;
                     break;
                 case 1060:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4555;
                     break;
                 case 1089:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     message = Properties.Resources.msg4556;
                     break;
                 default:
-                    m_Ipanel.ServerStatus = 3;
+                    m_Ipanel.ServerStatus = (int)ServerStatusList.INVALID;
                     break;
             }
 
@@ -615,8 +615,8 @@ namespace ASM970.control.GUI.MainWindow
                     m_Ipanel.getCameraNumber(out unitID, out cameraID);
                     if (cameraID != lSelPly.camID)
                     {
-                        // m_DVRSelectFor 2 marks this camera select as coming from alarm playback.
-                        m_DVRSelectFor = 2;
+                        // SEND_TIME_ST makes the camera-select notice jump to the stored alarm time.
+                        m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST;
                         if (m_XMLs.isGlobal)
                         {
                             m_mpu.CameraSelect(0, 0, lSelPly.camID);
@@ -631,9 +631,9 @@ namespace ASM970.control.GUI.MainWindow
                     return;
                 }
 
-                // Only alarms with a time text, SrcDevType 0, a SrcType other than 6, and a camera
+                // Only alarms with a time text, SrcDevType CAM, a SrcType other than 6, and a camera
                 // that passes Rpanel's check are set up for playback.
-                if (!string.IsNullOrEmpty(item.Dt_Text) && item.SrcDevType == 0 && item.SrcType != 6 && Rpanel.opeAlarmCamCheck(item.SrcLID))
+                if (!string.IsNullOrEmpty(item.Dt_Text) && item.SrcDevType == (int)DevCmd.CAM && item.SrcType != 6 && Rpanel.opeAlarmCamCheck(item.SrcLID))
                 {
                     lSelPly.camID = item.SrcLID;
                     S_UnitID = 0;

@@ -30,7 +30,7 @@ namespace ASM970.control.GUI.MainWindow
         private const string SERVER_KEY = "SOFTWARE\\Lorvolin\\ASM970\\Server";
         /// <summary>接続待ちの確認間隔（ミリ秒）</summary>
         private const int LOGIN_CHECK_INTERVAL = 100;
-        /// <summary>CamSwitch の種別：魚眼の表示モード（最初からある種別 0, 1, 6～9, 16, 25 と VSControlType の 10～12 以外）</summary>
+        /// <summary>CamSwitch の種別：魚眼の表示モード（ほかの CamSwitch の種別 0, 1, 6～9, 16, 25 と VSControlType の 10～12 以外）</summary>
         private const int CAMSWITCH_FISHEYE_VIEW = 2;
         /// <summary>CamSwitch の種別：録画中の電話切替</summary>
         private const int CAMSWITCH_REC_TEL = 3;

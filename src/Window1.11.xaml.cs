@@ -233,8 +233,8 @@ namespace ASM970.control.GUI.MainWindow
         /// </summary>
         public void LogOnCheckTimerRun(COSYS_STATUS3 SysStatus)
         {
-            // check stays false until the callback sees that all clients have started.
-            check = false;
+            // allMonitorsStarted stays false until the callback sees that all clients have started.
+            allMonitorsStarted = false;
             
             SysStatus_MonSel = new COSYS_STATUS3();
             SysStatus_MonSel.MonitorID       = SysStatus.MonitorID;             
@@ -279,7 +279,7 @@ namespace ASM970.control.GUI.MainWindow
                 // The flag is set before the timer is stopped, so a tick running at the same time
                 // sees it and skips the replay.
                 retryCount = 1;
-                check = true;
+                allMonitorsStarted = true;
                 LogOnCheckTimerStop();
 
                 // This runs after the timer is stopped, so the replay does not overlap further
@@ -527,7 +527,7 @@ namespace ASM970.control.GUI.MainWindow
             else
             {
                 // 他スレッドのオブジェクトにアクセスする場合、UI Threadで行わなければならない
-                return (int)this.Dispatcher.Invoke(new Func<int>(() => GetAreaNumber()));
+                return this.Dispatcher.Invoke(new Func<int>(() => GetAreaNumber()));
             }
         }
 

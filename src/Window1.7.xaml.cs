@@ -45,7 +45,7 @@ namespace ASM970.control.GUI.MainWindow
             int MonitorSearchNumber = SourceMonitorNumber - 1;
             // Clears the image zone before any pane is redrawn, so a channel skipped below keeps
             // no stale title.
-            Ppanel.setUpdateStringObj(0, 0, null, 0, 1, ""); //画像ゾーン他情報クリア
+            Ppanel.setUpdateStringObj(0, 0, null, 0, (int)TabIndexes.SYNC, ""); //画像ゾーン他情報クリア
 
             ArrayList window_array = new ArrayList();
             short chnl;
@@ -103,15 +103,15 @@ namespace ASM970.control.GUI.MainWindow
                     break;
             }
             StringCollection ssv = new StringCollection();                            //SSV取得ColumnID
-            foreach (short tmpn in window_array)                                     //指定したFunction[GetVideoStatus]のEventArgsデータからデータを取得し、描画する共通メソッド
+            foreach (short paneIndex in window_array)                                     //指定したFunction[GetVideoStatus]のEventArgsデータからデータを取得し、描画する共通メソッド
             {
-                // Cache columns read here are 0 for the monitor channel, 1 for the turret, 2 for
-                // the camera, 3 for the recorder's turret and 4 for the recorder. A value of -1
+                // Cache columns read here are 0 for the monitor channel, 1 for the camera's unit, 2 for
+                // the camera, 3 for the recorder's unit and 4 for the recorder. A value of -1
                 // means none.
-                int MonitorCh = MonCamDvrStatusCache[MonitorSearchNumber, tmpn, 0];
-                int TurretID = MonCamDvrStatusCache[MonitorSearchNumber, tmpn, 1];
-                int CameraID = MonCamDvrStatusCache[MonitorSearchNumber, tmpn, 2];
-                int RecorderID = MonCamDvrStatusCache[MonitorSearchNumber, tmpn, 4];
+                int MonitorCh = MonCamDvrStatusCache[MonitorSearchNumber, paneIndex, (int)StatusCacheOffset.StatusCacheOffset_MonitorID];
+                int UnitID = MonCamDvrStatusCache[MonitorSearchNumber, paneIndex, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID];
+                int CameraID = MonCamDvrStatusCache[MonitorSearchNumber, paneIndex, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID];
+                int RecorderID = MonCamDvrStatusCache[MonitorSearchNumber, paneIndex, (int)StatusCacheOffset.StatusCacheOffset_RecLogicalID];
                 string CameraTitle = string.Empty;
                 string RecorderTitle = null;
                 bool flgNoSignal = false;
@@ -120,26 +120,25 @@ namespace ASM970.control.GUI.MainWindow
                 if (CameraID == -1)  //カメラが存在しない場合
                 {
                     if (RecorderID == -1) continue; //どちらも無い場合は無視
-                    TurretID = MonCamDvrStatusCache[MonitorSearchNumber, tmpn, 3];
-                    // A recorder-only pane is keyed by turret * 100000 + recorder. For example,
-                    // turret 2 and recorder 15 give 200015. Such a pane is always shown as no
+                    UnitID = MonCamDvrStatusCache[MonitorSearchNumber, paneIndex, (int)StatusCacheOffset.StatusCacheOffset_RecUnitID];
+                    // A recorder-only pane is keyed by unit * 100000 + recorder. For example,
+                    // unit 2 and recorder 15 give 200015. Such a pane is always shown as no
                     // signal.
-                    digitalLID = TurretID * 100000 + RecorderID;
+                    digitalLID = UnitID * 100000 + RecorderID;
                     flgNoSignal = true;
                 }
                 else //カメラが存在する場合
                 {
                     ssvLID = CameraID;
-                    // Camera IDs are made unique across turrets the same way, except in global
-                    // mode or for turret 0, where the bare CameraID is used.
-                    if (!m_XMLs.isGlobal && TurretID != 0)
+                    // Camera IDs are made unique across units the same way, except in global
+                    // mode or for unit 0, where the bare CameraID is used.
+                    if (!m_XMLs.isGlobal && UnitID != 0)
                     {
-                        ssvLID = ssvLID + (TurretID * 100000);
+                        ssvLID = ssvLID + (UnitID * 100000);
                     }
                 }
 
-                ResultDat MsgDat = new ResultDat();
-                MsgDat = m_XMLs.getStructureList(5, 0, TurretID); //5
+                ResultDat MsgDat = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, UnitID);
                 // On an error code of -1 both titles stay at their defaults. The pane is still
                 // drawn with flgNoSignal as set above.
                 if (MsgDat.ErrorCode != -1)
@@ -152,22 +151,22 @@ namespace ASM970.control.GUI.MainWindow
                             Where(n => (string)n.Attribute("CameraLID") == CameraID.ToString());
                         if (Channel.Count() > 0)
                         {
-                            XElement ParentDvr = Channel.First();
+                            XElement ChannelElement = Channel.First();
                             // A camera whose parent recorder is not SWType "4" is marked no
                             // signal. If it is type 4 and the model, or a missing Model, matches
                             // none of the listed recorder names, it is also marked no signal. A
                             // channel missing from the list entirely is marked no signal too.
-                            if ((string)ParentDvr.Parent.Attribute("SWType") == "4") //フォーマットバージョン1.18以下のデータについては、Modelが欠落している場合があるのでSWTypeを確認する。
+                            if ((string)ChannelElement.Parent.Attribute("SWType") == "4") //フォーマットバージョン1.18以下のデータについては、Modelが欠落している場合があるのでSWTypeを確認する。
                             {
                                 string model = (string)(Channel.First().Parent.Attribute("Model")) ?? string.Empty;
-                                if (!(model.Contains(RecorderTypeName[0])) && //DR1-NS
-                                    !(model.Contains(RecorderTypeName[1])) && //DR3
-                                    !(model.Contains(RecorderTypeName[2])) && //DR4
-                                    !(model.Contains(RecorderTypeName[3])) && //DRMini
-                                    !(model.Contains(RecorderTypeName[4])) && //NVR3000
-                                    !(model.Contains(RecorderTypeName[5])) && //NVR4000
-                                    !(model.Contains(RecorderTypeName[6])) && //NVR3100
-                                    !(model.Contains(RecorderTypeName[7]))) //NVR5000XR 
+                                if (!(model.Contains(RecorderTypeName[(int)RecorderType.DX850])) && //DR1-NS
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.DX850_0])) && //DR3
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.DX850R])) && //DR4
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.DX850R_0])) && //DRMini
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.DX850R_ASM])) && //NVR3000
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.DX850R_0_ASM])) && //NVR4000
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.Azone_RecBoard])) && //NVR3100
+                                    !(model.Contains(RecorderTypeName[(int)RecorderType.Azone_RecBoard850R]))) //NVR5000XR 
                                 {
                                     flgNoSignal = true;
                                 }
@@ -182,13 +181,13 @@ namespace ASM970.control.GUI.MainWindow
                             flgNoSignal = true;
                         }
                         MsgDat = null;
-                        MsgDat = m_XMLs.getStructureList(4, 0, TurretID); //4
+                        MsgDat = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, UnitID);
                         if (MsgDat.ErrorCode != -1)
                         {
-                            XElement ParentDvr2 = XElement.Parse(MsgDat.XmlData);
-                            var Camera = ParentDvr2.Descendants("Camera");
-                            // The camera title comes from a separate structure list (type 4) from
-                            // the one used for the signal check (type 5).
+                            XElement CameraStructure = XElement.Parse(MsgDat.XmlData);
+                            var Camera = CameraStructure.Descendants("Camera");
+                            // The camera title comes from a separate structure list (STRUCTURE_EN_3)
+                            // from the one used for the signal check (STRUCTURE_EN_2).
                             Camera = Camera.Where(n => (string)n.Attribute("LogicalID") == CameraID.ToString());
                             if (Camera.Count() > 0)
                             {
@@ -225,16 +224,16 @@ namespace ASM970.control.GUI.MainWindow
                     {
                         // A no-signal camera is keyed by ssvLID and a recorder-only pane by
                         // digitalLID. Both get the no-signal message text.
-                        Ppanel.setUpdateStringObj(MonitorCh, ssvLID, CameraTitle, 1, 1, ASM970.control.GUI.MainWindow.Properties.Resources.msg1419);
+                        Ppanel.setUpdateStringObj(MonitorCh, ssvLID, CameraTitle, 1, (int)TabIndexes.SYNC, ASM970.control.GUI.MainWindow.Properties.Resources.msg1419);
                     }
                     else
                     {
-                        Ppanel.setUpdateStringObjRec(MonitorCh, digitalLID, RecorderTitle, 1, 1, ASM970.control.GUI.MainWindow.Properties.Resources.msg1419);
+                        Ppanel.setUpdateStringObjRec(MonitorCh, digitalLID, RecorderTitle, 1, (int)TabIndexes.SYNC, ASM970.control.GUI.MainWindow.Properties.Resources.msg1419);
                     }
                 }
                 else
                 {
-                    Ppanel.setUpdateStringObj(MonitorCh, ssvLID, CameraTitle, 1, 1, string.Empty);//無信号であることを明示したTextを空白にする
+                    Ppanel.setUpdateStringObj(MonitorCh, ssvLID, CameraTitle, 1, (int)TabIndexes.SYNC, string.Empty);//無信号であることを明示したTextを空白にする
                     // Only panes with signal are collected, quoted and formatted with
                     // CAMERA_ID_FORMAT, for SSV lookup.
                     ssv.Add("'" + ssvLID.ToString(CAMERA_ID_FORMAT) + "'");
@@ -243,9 +242,9 @@ namespace ASM970.control.GUI.MainWindow
             }
             // The timeline is redrawn once, after all panes are updated, starting from the
             // earliest time reported by the panel.
-            DateTime merge_min_date = Ppanel.getProcTime(1);
-            Ppanel.TLReDraw(merge_min_date, 1);
-            Ppanel_onTLReload(1, merge_min_date);
+            DateTime merge_min_date = Ppanel.getProcTime((int)TabIndexes.SYNC);
+            Ppanel.TLReDraw(merge_min_date, (int)TabIndexes.SYNC);
+            Ppanel_onTLReload((int)TabIndexes.SYNC, merge_min_date);
 
             window_array.Clear();
             window_array = null;
@@ -308,8 +307,7 @@ namespace ASM970.control.GUI.MainWindow
                         {
                             // Retries with the current interval until the map view switches. After
                             // that, isMap stops any further attempts.
-                            bool DiverseFlag = Mpanel.MapViewChgFromMapID(m_Local_Default_MapID);
-                            if (DiverseFlag)
+                            if (Mpanel.MapViewChgFromMapID(m_Local_Default_MapID))
                             {
                                 isMap = true;
                                 return;
@@ -349,7 +347,7 @@ namespace ASM970.control.GUI.MainWindow
             short mon_id = Lpanel.HomeMonitorId(MonCh, SelectMonitorWindowNumber);
             // Nothing is selected when the home monitor lookup returns -1 or the console is in an
             // error state.
-            if (mon_id != (short)-1 && !flgErrorState)
+            if (mon_id != -1 && !flgErrorState)
             {
                 if (m_ASM970SysData.MonitorTree == 0)
                 {

@@ -53,9 +53,9 @@ namespace ASM970.control.GUI.MainWindow
         /// </summary>
         private void m_mpu_SystemStatus(COSYS_STATUS3 SysStatus)
         {
-            // Both indexes start at 0 on every call. When GetHomeMonitorPosition fails, or its
-            // result is ignored as in 0x00000011, home window 0 and area 0 are used.
-            int IndexAreaID = 0;
+            // Both indexes start at 0 on every call. When GetHomeMonitorPosition finds no home
+            // window, IndexHome stays 0, and the 0x0000000C branch below still uses it.
+            int IndexMonitorPos = 0;
             int IndexHome = 0;
             OutputLog.OutputLog("[CALL]m_mpu_SystemStatus e.sysStatus.RequestType [" + SysStatus.RequestType.ToString("X") + "]", LogLevel.LOG_LV3);
 
@@ -91,29 +91,28 @@ namespace ASM970.control.GUI.MainWindow
                 case 0x00000002:
                     // Only the low five decimal digits of the alarm ID are used. For example,
                     // 1200345 % 100000 = 345. A negative ID stays negative under C# remainder.
-                    int tmpAlarmID = SysStatus.AlarmID % 100000;
-                    opeAlarmSelect(tmpAlarmID);
+                    opeAlarmSelect(SysStatus.AlarmID % 100000);
                     break;
                 #endregion
                 #region 0x00000006　(MPU)カメラ選択通知
                 case 0x00000006:
-                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome))
+                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexMonitorPos, ref IndexHome))
                     {
                         // The cache keeps the last monitor, camera and recorder per home window
-                        // and area. It is written only when the monitor resolves to a home
-                        // position.
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 0] = SysStatus.MonitorID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 1] = SysStatus.CameraUnitID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 2] = SysStatus.CameraID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 3] = SysStatus.DVRUnitID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 4] = SysStatus.DVRID;
+                        // and monitor position. It is written only when the monitor resolves to a
+                        // home position.
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_MonitorID] = SysStatus.MonitorID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID] = SysStatus.CameraUnitID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID] = SysStatus.CameraID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecUnitID] = SysStatus.DVRUnitID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecLogicalID] = SysStatus.DVRID;
                     }
 
-                    // A CamConnectState of 0 is shown as ServerStatus 1. Any other value resets
-                    // the status to 0.
+                    // A CamConnectState of 0 is shown as ServerStatus CAMERA_BUSY. Any other value
+                    // resets the status to NORMAL.
                     if (SysStatus.CamConnectState == 0)
-                        m_Ipanel.ServerStatus = 1;
-                    else m_Ipanel.ServerStatus = 0;
+                        m_Ipanel.ServerStatus = (int)ServerStatusList.CAMERA_BUSY;
+                    else m_Ipanel.ServerStatus = (int)ServerStatusList.NORMAL;
 
                     C_CameraID = SysStatus.CameraID;
                     m_Ipanel.setCameraNumber(SysStatus.CameraUnitID, SysStatus.CameraID);
@@ -133,7 +132,7 @@ namespace ASM970.control.GUI.MainWindow
                         Lpanel.setCamItemVisibility(SysStatus.CameraID, SysStatus.DVRID, SysStatus.CameraUnitID, false);
 
                     Lpanel.setCameraSelected();
-                    Cpanel.SetPresetComboBox((int)(SysStatus.CameraUnitID), (int)SysStatus.CameraID, m_Ipanel.CameraBusy);
+                    Cpanel.SetPresetComboBox((int)(SysStatus.CameraUnitID), SysStatus.CameraID, m_Ipanel.CameraBusy);
                     //====================================
                     if (m_DVRSelectFor == (int)GetCamSendData.SEND_TIME_ST)
                     {
@@ -185,7 +184,7 @@ namespace ASM970.control.GUI.MainWindow
                                 int LoginServerSave = 0;
                                 if (m_XMLs.BackUpIPA == m_mpu.IPRemoteAddress) LoginServerSave = 1;
                                 ClsRegAccess ra = new ClsRegAccess();
-                                ra.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Server",
+                                ra.setRegData(SERVER_KEY,
                                     "Login Server", LoginServerSave);
                                 ra = null;
 
@@ -241,24 +240,24 @@ namespace ASM970.control.GUI.MainWindow
                     // starts the logon check timer, and only when no timer exists yet.
                     if (StartMonitorCount == CCNumber)
                     {
-                        if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome))
+                        if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexMonitorPos, ref IndexHome))
                         {
-                            MonCamDvrStatusCache[IndexHome, IndexAreaID, 0] = SysStatus.MonitorID;
-                            MonCamDvrStatusCache[IndexHome, IndexAreaID, 1] = SysStatus.CameraUnitID;
-                            MonCamDvrStatusCache[IndexHome, IndexAreaID, 2] = SysStatus.CameraID;
-                            MonCamDvrStatusCache[IndexHome, IndexAreaID, 3] = SysStatus.DVRUnitID;
-                            MonCamDvrStatusCache[IndexHome, IndexAreaID, 4] = SysStatus.DVRID;
+                            MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_MonitorID] = SysStatus.MonitorID;
+                            MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID] = SysStatus.CameraUnitID;
+                            MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID] = SysStatus.CameraID;
+                            MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecUnitID] = SysStatus.DVRUnitID;
+                            MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecLogicalID] = SysStatus.DVRID;
                         }
 
-                        // Here camera state wins over monitor state. ServerStatus becomes 2 for a
-                        // monitor in state 0, but is then overwritten with 1 when the camera is
-                        // connected and valid.
+                        // Here camera state wins over monitor state. ServerStatus becomes
+                        // MONITOR_BUSY for a monitor in state 0, but is then overwritten with
+                        // CAMERA_BUSY when the camera is connected and valid.
                         if (SysStatus.MonitorState == 0)
-                            m_Ipanel.ServerStatus = 2;
-                        else m_Ipanel.ServerStatus = 0;
+                            m_Ipanel.ServerStatus = (int)ServerStatusList.MONITOR_BUSY;
+                        else m_Ipanel.ServerStatus = (int)ServerStatusList.NORMAL;
 
                         if (SysStatus.CamConnectState == 0 && SysStatus.CameraID != -1)
-                            m_Ipanel.ServerStatus = 1;
+                            m_Ipanel.ServerStatus = (int)ServerStatusList.CAMERA_BUSY;
 
                         //モニター選択確定モードならここでロックON/Freeを送信する
                         if ((IsDClicked) && (!flgErrorState))
@@ -511,7 +510,7 @@ namespace ASM970.control.GUI.MainWindow
                     Rpanel.ScreenBuild_GroupPrePanel((int)SysStatus.AreaNumber);
                     // The deselect notice is sent only when the monitor is found in a home
                     // monitor window.
-                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome) && cc[IndexHome] != null)
+                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexMonitorPos, ref IndexHome) && cc[IndexHome] != null)
                     {
                         EventObj evnobj = new EventObj();
                         evnobj.FunctionNo = 7;
@@ -525,13 +524,13 @@ namespace ASM970.control.GUI.MainWindow
                 #endregion
                 #region 0x00000022　(MPU)録画機選択通知
                 case 0x00000022:
-                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome))
+                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexMonitorPos, ref IndexHome))
                     {
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 0] = SysStatus.MonitorID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 1] = SysStatus.CameraUnitID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 2] = SysStatus.CameraID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 3] = SysStatus.DVRUnitID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 4] = SysStatus.DVRID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_MonitorID] = SysStatus.MonitorID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID] = SysStatus.CameraUnitID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID] = SysStatus.CameraID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecUnitID] = SysStatus.DVRUnitID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecLogicalID] = SysStatus.DVRID;
                     }
 
                     // A DVR action stored earlier is executed once the control unit confirms the
@@ -615,7 +614,7 @@ namespace ASM970.control.GUI.MainWindow
                 case 0x00000023:
                     // Only the first selected monitor's status decides. If it is WAITING, every
                     // selected monitor is set to PASUE and a single sync command is sent.
-                    int[] playMonitorID = Ppanel.getSelectedMonID(1);
+                    int[] playMonitorID = Ppanel.getSelectedMonID((int)TabIndexes.SYNC);
                     if (playMonitorID.Length > 0)
                     {
                         PlayStatus state = Ppanel.getPlayStatus(playMonitorID[0]);
@@ -625,7 +624,7 @@ namespace ASM970.control.GUI.MainWindow
                             {
                                 Ppanel.setPlayStatus(playMonitorID2, PlayStatus.PASUE);
                             }
-                            m_mpu.DVRPlaySyncControl((short)0, "1111111111111111");
+                            m_mpu.DVRPlaySyncControl(0, "1111111111111111");
                             OutputLog.OutputLog("[MPU_CALL]DVRPlaySyncControl(0, 1111111111111111)", LogLevel.LOG_LV3);
                         }
                     }
@@ -658,13 +657,13 @@ namespace ASM970.control.GUI.MainWindow
                         Lpanel.setCamItemVisibility(SysStatus.CameraID, SysStatus.DVRID, SysStatus.DVRUnitID, false);
                     }
 
-                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexAreaID, ref IndexHome))
+                    if (GetHomeMonitorPosition(SysStatus.MonitorID, ref IndexMonitorPos, ref IndexHome))
                     {
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 0] = SysStatus.MonitorID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 1] = SysStatus.CameraUnitID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 2] = SysStatus.CameraID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 3] = SysStatus.DVRUnitID;
-                        MonCamDvrStatusCache[IndexHome, IndexAreaID, 4] = SysStatus.DVRID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_MonitorID] = SysStatus.MonitorID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID] = SysStatus.CameraUnitID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID] = SysStatus.CameraID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecUnitID] = SysStatus.DVRUnitID;
+                        MonCamDvrStatusCache[IndexHome, IndexMonitorPos, (int)StatusCacheOffset.StatusCacheOffset_RecLogicalID] = SysStatus.DVRID;
                     }
 
                     short curCameraUnitID;
@@ -691,33 +690,33 @@ namespace ASM970.control.GUI.MainWindow
                     setStepSpeedWindowVisible(SysStatus.CameraUnitID, SysStatus.CameraID);
 
                     // Later assignments win. When both states are 0 and both IDs are valid, the
-                    // final value is 2, so monitor state takes precedence over camera state in
-                    // this notification, unlike in 0x0000000C.
+                    // final value is MONITOR_BUSY, so monitor state takes precedence over camera
+                    // state in this notification, unlike in 0x0000000C.
                     if (SysStatus.CamConnectState != 0 && SysStatus.MonitorState != 0)
                     {
-                        m_Ipanel.ServerStatus = 0;
+                        m_Ipanel.ServerStatus = (int)ServerStatusList.NORMAL;
                     }
                     else
                     {
                         if (SysStatus.CamConnectState == 0 && C_CameraID != -1)
                         {
-                            // This assignment of 0 is always overwritten by the 1 on the following
-                            // line.
-                            if (SysStatus.MonitorState != 0 && m_Ipanel.ServerStatus == 2)
-                                m_Ipanel.ServerStatus = 0;
-                            m_Ipanel.ServerStatus = 1;
+                            // This assignment of NORMAL is always overwritten by the CAMERA_BUSY on
+                            // the following line.
+                            if (SysStatus.MonitorState != 0 && m_Ipanel.ServerStatus == (int)ServerStatusList.MONITOR_BUSY)
+                                m_Ipanel.ServerStatus = (int)ServerStatusList.NORMAL;
+                            m_Ipanel.ServerStatus = (int)ServerStatusList.CAMERA_BUSY;
                         }
                         if (SysStatus.MonitorState == 0 && SysStatus.MonitorID != -1)
                         {
-                            // Going from status 1 to monitor status 2 while the camera is
+                            // Going from status CAMERA_BUSY to MONITOR_BUSY while the camera is
                             // disconnected also marks the camera busy. The preset combo box then
                             // receives that busy flag.
-                            if (SysStatus.CamConnectState != 0 && m_Ipanel.ServerStatus == 1)
+                            if (SysStatus.CamConnectState != 0 && m_Ipanel.ServerStatus == (int)ServerStatusList.CAMERA_BUSY)
                             {
-                                m_Ipanel.ServerStatus = 0;
+                                m_Ipanel.ServerStatus = (int)ServerStatusList.NORMAL;
                                 m_Ipanel.CameraBusy = true;
                             }
-                            m_Ipanel.ServerStatus = 2;
+                            m_Ipanel.ServerStatus = (int)ServerStatusList.MONITOR_BUSY;
                         }
                     }
                     m_Ipanel.DVRConnectState(SysStatus.DVRConnectState);

@@ -150,7 +150,7 @@ namespace ASM970.control.GUI.MainWindow
         {
             OutputLog.OutputLog("[EVENT]m_cu950_KeyDownEX", LogLevel.Debug_MethodIn_Out);
 
-            switch ((Cu950Function)e.Code)
+            switch (e.Code)
             {
                 case Cu950Function.cuF13_KEY_DN_UP_IRS:
                     Action act1 = delegate()
@@ -224,7 +224,7 @@ namespace ASM970.control.GUI.MainWindow
         {
             OutputLog.OutputLog("[EVENT]m_cu950_KeyPressEX e.Code[" + e.Code.ToString() + "]", LogLevel.Debug_MethodIn_Out);
 
-            switch ((Cu950Function)e.Code)
+            switch (e.Code)
             {
                 case Cu950Function.cuF19_KEY_LIVE_4DIVUP:
 
@@ -317,7 +317,7 @@ namespace ASM970.control.GUI.MainWindow
                     
                     bool forward = false;
 
-                    if ((Cu950Function)e.Code == Cu950Function.cu15_KEY_NEXT)
+                    if (e.Code == Cu950Function.cu15_KEY_NEXT)
                     {
                         forward = true;
                     }
@@ -374,7 +374,7 @@ namespace ASM970.control.GUI.MainWindow
                         int presetMode = 0;
                         bool fpositionSet = false;
 
-                        if (e.Code == (Cu950Function)Cu950Function.cu0F_KEY_PRESET_FP)
+                        if (e.Code == Cu950Function.cu0F_KEY_PRESET_FP)
                         {
                             fpositionSet = true;
                         }
@@ -382,7 +382,7 @@ namespace ASM970.control.GUI.MainWindow
                         // Only the NO_MOVE key with number 0 switches to mode 3. Any other number,
                         // and the FP key, keep mode 0. The FP key additionally sets the position
                         // flag.
-                        if (e.Number == 0 && e.Code == (Cu950Function)Cu950Function.cu0E_KEY_PRESET_NO_MOVE)
+                        if (e.Number == 0 && e.Code == Cu950Function.cu0E_KEY_PRESET_NO_MOVE)
                         {
                             presetMode = 3;
                         }
@@ -410,12 +410,12 @@ namespace ASM970.control.GUI.MainWindow
                         //globalが0の場合は、UnitとAreaとSeqが組み合わさる。マニュアル参照
                         if (m_XMLs.isGlobal == true)
                         {
-                            logiNum = (int)((e.Number % 10000000) % 10000);
+                            logiNum = (e.Number % 10000000) % 10000;
                         }
                         else
                         {
                             //局番が0の場合は自ユニットを認識する
-                            unitNum = (int)(e.Number / 10000000);
+                            unitNum = e.Number / 10000000;
                             // A unit of 0 means the local unit.
                             if (unitNum <= 0)
                             {
@@ -423,7 +423,7 @@ namespace ASM970.control.GUI.MainWindow
                                 unitNum = m_LocalUnitID;
                             }
 
-                            areaNum = (int)((e.Number % 10000000) / 10000);
+                            areaNum = (e.Number % 10000000) / 10000;
 
                             // Area 0 stops the current camera control. Processing does not return
                             // here, so the sequence command below is still sent with area 0.
@@ -436,10 +436,10 @@ namespace ASM970.control.GUI.MainWindow
 
                             }
 
-                            logiNum = (int)((e.Number % 10000000) % 10000);
+                            logiNum = (e.Number % 10000000) % 10000;
                         }
 
-                        switch ((Cu950Function)e.Code)
+                        switch (e.Code)
                         {
                             // SEQ_IN and SEQ_STOP set their own type and go through sequence
                             // selection. All other keys use the controller's current tour type.
@@ -461,7 +461,7 @@ namespace ASM970.control.GUI.MainWindow
                         // The control code is used only on the non-selection path. For SEQ_IN and
                         // SEQ_STOP it is computed but not passed on.
                         int contCode = (int)SequenceControlCode.RESUME;
-                        switch ((Cu950Function)e.Code)
+                        switch (e.Code)
                         {
                             case Cu950Function.cu2F_KEY_SEQ_AUTOGVL:
                                 contCode = (int)SequenceControlCode.RETURN_AUTO;
@@ -515,7 +515,7 @@ namespace ASM970.control.GUI.MainWindow
                 {
                         bool fVal = true;
 
-                        if (((Cu950Function)e.Code) == Cu950Function.cu47_KEY_FS_OFF)
+                        if (e.Code == Cu950Function.cu47_KEY_FS_OFF)
                         {
                             fVal = false;
                         }
@@ -543,7 +543,7 @@ namespace ASM970.control.GUI.MainWindow
                         // Each pair of keys shares one control type, and the bool picks which side
                         // of the pair was pressed: NEXT, UPDOWN and MODE give true, while PRE,
                         // DOWNUP and RESET give false.
-                        switch((Cu950Function)e.Code)
+                        switch(e.Code)
                         {
                             case Cu950Function.cu07_KEY_CAM_NEXT:
                             case Cu950Function.cu08_KEY_CAM_PRE:
@@ -564,7 +564,7 @@ namespace ASM970.control.GUI.MainWindow
                                 break;
                         }
 
-                        switch((Cu950Function)e.Code)
+                        switch(e.Code)
                         {
                             case Cu950Function.cu07_KEY_CAM_NEXT:
                             case Cu950Function.cu09_KEY_CAM_UPDOWN:
@@ -595,7 +595,7 @@ namespace ASM970.control.GUI.MainWindow
                     int contCode = 0;
 
                     // START sends 1 and STOP sends 0.
-                    if (((Cu950Function)e.Code) == Cu950Function.cu49_KEY_ARC_START)
+                    if (e.Code == Cu950Function.cu49_KEY_ARC_START)
                     {
                         contCode = 1;
                     }
@@ -635,7 +635,7 @@ namespace ASM970.control.GUI.MainWindow
                 {
                         bool fLockControl = false;
 
-                        if (((Cu950Function)e.Code) == Cu950Function.cuF47_KEY_LOCK_PROTECT)
+                        if (e.Code == Cu950Function.cuF47_KEY_LOCK_PROTECT)
                         {
                             fLockControl = true;
                         }
@@ -672,7 +672,7 @@ namespace ASM970.control.GUI.MainWindow
                     // Each speed key maps to one view mode code plus a bool. Keys 1 to 4 keep the
                     // default of true, keys 5 and 6 share code 6, keys 7 and 8 share code 25, and
                     // keys 9 and 10 share code 16, each pair differing only in the bool.
-                    switch((Cu950Function)e.Code)
+                    switch(e.Code)
                     {
                         case Cu950Function.cu55_KEY_PB_SPEED_CNTRL1:
 
@@ -762,19 +762,19 @@ namespace ASM970.control.GUI.MainWindow
                         // Each OFF key clears only its own flag. Every other flag, and every ON
                         // key, sends true, so an ON or OFF press also sets all the other items to
                         // on.
-                        if (((Cu950Function)e.Code) == Cu950Function.cu63_KEY_OSD_CAM_OFF)
+                        if (e.Code == Cu950Function.cu63_KEY_OSD_CAM_OFF)
                         {
                             fCamVal = false;
                         }
-                        if (((Cu950Function)e.Code) == Cu950Function.cu65_KEY_OSD_GEN_OFF)
+                        if (e.Code == Cu950Function.cu65_KEY_OSD_GEN_OFF)
                         {
                             fGenVal = false;
                         }
-                        if (((Cu950Function)e.Code) == Cu950Function.cu67_KEY_OSD_MON_OFF)
+                        if (e.Code == Cu950Function.cu67_KEY_OSD_MON_OFF)
                         {
                             fMonVal = false;
                         }
-                        if (((Cu950Function)e.Code) == Cu950Function.cu61_KEY_OSD_DTTM_OFF)
+                        if (e.Code == Cu950Function.cu61_KEY_OSD_DTTM_OFF)
                         {
                             fDttmVal = false;
                         }
@@ -786,14 +786,14 @@ namespace ASM970.control.GUI.MainWindow
 
                 case Cu950Function.cu68_KEY_TELEMSG:
                 {
-                        Action act = new Action(delegate() { m_CurrentCPanel.AlarmInfoControl((Cu950Function)e.Code); });
+                        Action act = new Action(delegate() { m_CurrentCPanel.AlarmInfoControl(e.Code); });
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, act);
                         break;
                     }
 
                 case Cu950Function.cu69_KEY_ALLSCREEN:
                 {
-                        Action act = new Action(delegate() { m_CurrentCPanel.AlarmInfoControl((Cu950Function)e.Code); });
+                        Action act = new Action(delegate() { m_CurrentCPanel.AlarmInfoControl(e.Code); });
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, act);
                         break;
                     }
@@ -844,7 +844,7 @@ namespace ASM970.control.GUI.MainWindow
                 case Cu950Function.cu27_KEY_UNIT_SCROLLDN_4600:
                 case Cu950Function.cu28_KEY_MEMORIAL_REC:
                     {
-                        Action act = new Action(delegate() { m_CurrentCPanel.LDMControl((Cu950Function)e.Code); });
+                        Action act = new Action(delegate() { m_CurrentCPanel.LDMControl(e.Code); });
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, act);
                         break;
                     }
@@ -855,7 +855,7 @@ namespace ASM970.control.GUI.MainWindow
 
                          Action act = new Action(() =>
                          {
-                             m_CurrentCPanel.KeyDown((Cu950Function)e.Code);
+                             m_CurrentCPanel.KeyDown(e.Code);
                          });
 
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, act);
@@ -866,7 +866,7 @@ namespace ASM970.control.GUI.MainWindow
                 case Cu950Function.cu3E_KEY_LDM_DVRAREA_A:
                     {
 
-                        Action act = new Action(() => m_CurrentCPanel.LDMDisplayControl((Cu950Function)e.Code));
+                        Action act = new Action(() => m_CurrentCPanel.LDMDisplayControl(e.Code));
 
                             this.Dispatcher.Invoke(DispatcherPriority.Normal, act);
                         
@@ -897,7 +897,7 @@ namespace ASM970.control.GUI.MainWindow
                         {
                             Action act = new Action(() =>
                             {
-                                m_CurrentCPanel.KeyDown((Cu950Function)e.Code);
+                                m_CurrentCPanel.KeyDown(e.Code);
                             });
                             this.Dispatcher.Invoke(DispatcherPriority.Normal, act);
                         }

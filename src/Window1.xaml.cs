@@ -457,7 +457,7 @@ namespace ASM970.control.GUI.MainWindow
 
         #region 20201010
         System.Threading.Timer logOnChTm;
-        bool check = false;
+        bool allMonitorsStarted = false;
         private SX850Lib.COSYS_STATUS3 SysStatus_MonSel;
         private int retryCount = 0;
         #endregion

@@ -109,26 +109,26 @@ namespace ASM970.control.GUI.MainWindow
         /// <returns>下側パネルオープンモード</returns>
         private int getUnderPanelOpenMode()
         {
-            // Returns 0 when the camera list is compact or no panel is visible, 2 for a large
-            // camera list, 3 for a large map and 1 for a small map. This value is what Endproc
-            // saves as the UNDER panel layout.
+            // Returns 0 when the camera control panel is compact or no panel is visible, 2 for a
+            // large camera control panel, 3 for a large playback panel and 1 for a small playback
+            // panel. This value is what Endproc saves as the UNDER panel layout.
             int iMode = 0;
             if (Cpanel.Visibility == Visibility.Visible)
             {
                 if (Cpanel.IsCompactStyle == false)
                 {
-                    iMode = 2; //カメラリスト大表示
+                    iMode = 2; //カメラ制御パネル大表示
                 }
             }
             else if (Ppanel.Visibility == Visibility.Visible)
             {
                 if (Ppanel.IsCompactStyle == false)
                 {
-                    iMode = 3; //マップ大表示
+                    iMode = 3; //再生パネル大表示
                 }
                 else
                 {
-                    iMode = 1; //マップ小表示
+                    iMode = 1; //再生パネル小表示
                 }
             }
             return iMode;
@@ -206,26 +206,26 @@ namespace ASM970.control.GUI.MainWindow
                 ORpanel.Visibility = Visibility.Collapsed;
                 m_cu950.Stop();             //リモコン受信機能を切る
                 // If the right panel is downloading, its download is cancelled and m_DownloadOccer
-                // is set to 0, which also skips the two checks below.
+                // is set to None, which also skips the two checks below.
                 if (Rpanel.IsNowDownloading == true)
                 {
                     Rpanel.ForceLOutDLCancel();
-                    m_DownloadOccer = 0;
+                    m_DownloadOccer = (int)DownloadOccer.None;
                 }
 
                 //結果一覧(人物)
-                if (m_DownloadOccer == 2)
+                if (m_DownloadOccer == (int)DownloadOccer.Search)
                 {
                     SRpanel.ForceLogoutDownloadCancel();
-                    m_DownloadOccer = 0;
+                    m_DownloadOccer = (int)DownloadOccer.None;
                 }
                 //映像大画面
-                if (m_DownloadOccer == 3)
+                if (m_DownloadOccer == (int)DownloadOccer.Fire)
                 {
                     if (falm != null)
                     {
                         falm.ForceLogoutDownloadCancel();
-                        m_DownloadOccer = 0;
+                        m_DownloadOccer = (int)DownloadOccer.None;
                     }
                 }
                 #endregion
@@ -239,8 +239,7 @@ namespace ASM970.control.GUI.MainWindow
             {
                 #region メモリキャッシュ破棄
                 //画像変換プロセスの停止
-                string argProcessName = System.IO.Path.GetFileNameWithoutExtension(StrNdImageConveter);
-                opeKillProcess(argProcessName);
+                opeKillProcess(System.IO.Path.GetFileNameWithoutExtension(StrNdImageConveter));
                 #endregion
 
                 #region モニタ回線を切る
@@ -285,13 +284,13 @@ namespace ASM970.control.GUI.MainWindow
         {
             if (!string.IsNullOrEmpty(ProcessName))
             {
-                Process[] Strprocname = Process.GetProcessesByName(ProcessName);
-                foreach (Process proc in Strprocname)
+                Process[] processes = Process.GetProcessesByName(ProcessName);
+                foreach (Process proc in processes)
                 {
                     // Every process with this name is killed, not only ones this program started.
                     proc.Kill();
                 }
-                Strprocname = null;
+                processes = null;
             }
         }
 
@@ -579,7 +578,7 @@ namespace ASM970.control.GUI.MainWindow
 
             if (string.IsNullOrEmpty(ls.eventType))
             {
-                if (m_DownloadOccer != 0)
+                if (m_DownloadOccer != (int)DownloadOccer.None)
                 {
                     ShowDialogMSG(iconSelect.Message, null, ASM970.control.GUI.MainWindow.Properties.Resources.msg5073/*現在ダウンロード中です*/, null, ASM970.control.GUI.MainWindow.Properties.Resources.msg5072/*ダウンロードが終了するまで操作できません*/);
                     return;
@@ -697,7 +696,7 @@ namespace ASM970.control.GUI.MainWindow
             this.m_ControllerDisp.Height = objRegAcc.getRegDataPos(strKey, "Height", (int)this.MinHeight);
             // サイズ制限
 
-            System.Drawing.Rectangle rect = new System.Drawing.Rectangle(this.m_ControllerDisp.Left, this.m_ControllerDisp.Top, (int)this.m_ControllerDisp.Width, (int)this.m_ControllerDisp.Height);
+            System.Drawing.Rectangle rect = new System.Drawing.Rectangle(this.m_ControllerDisp.Left, this.m_ControllerDisp.Top, this.m_ControllerDisp.Width, this.m_ControllerDisp.Height);
             // If the saved rectangle does not touch any current screen, such as after a monitor is
             // removed, the current position is kept. The saved size is still applied.
             bool isInterSection = false;
@@ -782,8 +781,7 @@ namespace ASM970.control.GUI.MainWindow
             this.m_ASM970SysData.Language = objRegAcc.getRegData(strKey, "Language", 0, 0, 3);
             this.m_ASM970SysData.MonitorTree = objRegAcc.getRegData(strKey, "MonitorTree Style", 0, 0, 1);
             this.m_ASM970SysData.CameraTree = objRegAcc.getRegData(strKey, "CamereTree Style", 0, 0, 2);
-            int ftpCycle = objRegAcc.getRegData(strKey, "FtpInterval", 60, 10, 720);
-            m_ASM970SysData.FtpInterval = ftpCycle;
+            m_ASM970SysData.FtpInterval = objRegAcc.getRegData(strKey, "FtpInterval", 60, 10, 720);
 
             objRegAcc = null;
         }
@@ -793,9 +791,9 @@ namespace ASM970.control.GUI.MainWindow
         {
             ASM970.Lib.RegistryAccess.ClsRegAccess objRegAcc = new ASM970.Lib.RegistryAccess.ClsRegAccess();
             const string strKey = "SOFTWARE\\Lorvolin\\ASM970\\Map";
-            int CCNumber = objRegAcc.getRegData(strKey, "CamMapLink", 0, 0, 1);
+            int camMapLink = objRegAcc.getRegData(strKey, "CamMapLink", 0, 0, 1);
 
-            if (CCNumber == 1)
+            if (camMapLink == 1)
             {
                 this.isCamMapLink = true;
             }

@@ -10,7 +10,6 @@ using ASM970.Lib.OperationLog;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.WriteLog;
 using ASM970.Lib.XML;
-using ASM970.control.GUI.MainWindow;
 using SX850Lib;
 using ASM970.Lib.ipropsapi;
 using System.Linq.Expressions;
@@ -40,7 +39,7 @@ namespace ASM970.control.GUI.MainWindow
         private void Ppanel_onPlayCtlElemEvent(object sender, ASM970.control.GUI.PBPanel.PlayCtlElemEventArg arg)
         {
             OutputLog.OutputLog("[CALL]Ppanel_onPlayCtlElemEvent", LogLevel.LOG_TRACE);
-            if (arg.SyncMode != 1)
+            if (arg.SyncMode != (int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC)
             {
                 int tab;
                 ASM970.control.GUI.PBPanel.PlayStatus checkPS;
@@ -165,15 +164,15 @@ namespace ASM970.control.GUI.MainWindow
 
                         nextPS = ASM970.control.GUI.PBPanel.PlayStatus.PLAYSTATUS_VIEWSELECT;
 
-                        short tolcamUnit;
-                        int tolcamID;
-                        m_Ipanel.getCameraNumber(out tolcamUnit, out tolcamID);
+                        short curCamUnit;
+                        int curCamID;
+                        m_Ipanel.getCameraNumber(out curCamUnit, out curCamID);
 
                         // With a camera known, the DVR holding it is selected first. The control
                         // code and data are saved so the view-select can be issued after the
                         // selection completes. Without a camera (-1), the command goes straight to
                         // the recorder.
-                        if (tolcamID != -1)
+                        if (curCamID != -1)
                         {
                             this.m_DVRSelectFor = (int)SELECT_FOR.CAMERA_SEARCH_VIEWSELECT;
                             m_PlayControlCode = arg.controlCode;
@@ -182,13 +181,13 @@ namespace ASM970.control.GUI.MainWindow
                             // identifies the camera.
                             if (m_XMLs.isGlobal)
                             {
-                                m_mpu.DVRSelect(DVRSELECT_BY_CAMID, 0, tolcamID);
-                                OutputLog.OutputLog("[MPU-CALL]DVRSelectbyCamID UnitID[0] CameraID [" + tolcamID.ToString("D2"), LogLevel.LOG_TRACE);
+                                m_mpu.DVRSelect(DVRSELECT_BY_CAMID, 0, curCamID);
+                                OutputLog.OutputLog("[MPU-CALL]DVRSelectbyCamID UnitID[0] CameraID [" + curCamID.ToString("D2"), LogLevel.LOG_TRACE);
                             }
                             else
                             {
-                                m_mpu.DVRSelect(DVRSELECT_BY_CAMID, tolcamUnit, tolcamID);
-                                OutputLog.OutputLog("[MPU-CALL]DVRSelectbyCamID UnitID[" + tolcamUnit.ToString("D2") + "] CameraID [" + tolcamID.ToString("D2"), LogLevel.LOG_TRACE);
+                                m_mpu.DVRSelect(DVRSELECT_BY_CAMID, curCamUnit, curCamID);
+                                OutputLog.OutputLog("[MPU-CALL]DVRSelectbyCamID UnitID[" + curCamUnit.ToString("D2") + "] CameraID [" + curCamID.ToString("D2"), LogLevel.LOG_TRACE);
                             }
                         }
                         else
@@ -246,7 +245,7 @@ namespace ASM970.control.GUI.MainWindow
 
             // Sync playback acts only on monitors selected on the sync tab. With none selected the
             // handler returns before anything is sent or logged.
-            int[] selectedMon = Ppanel.getSelectedMonID(1);	//	for SYNC Playback
+            int[] selectedMon = Ppanel.getSelectedMonID((int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC);	//	for SYNC Playback
             if (selectedMon.Length == 0)
             {
                 selectedMon = null;
@@ -280,7 +279,7 @@ namespace ASM970.control.GUI.MainWindow
                         m_mpu.DVRPlaySyncControl(0, "1111111111111111");
                         OutputLog.OutputLog("[MPU_CALL]DVRPlaySyncControl(0, 1111111111111111)", LogLevel.LOG_TRACE);
 
-                        Ppanel.opeSliderLock(Ppanel.PLAYSTATUS_STOP, 1);
+                        Ppanel.opeSliderLock(Ppanel.PLAYSTATUS_STOP, (int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC);
                         foreach (var id in selectedMon)
                         {
                             Ppanel.setPlayStatus(id, ASM970.control.GUI.PBPanel.PlayStatus.PLAYSTATUS_NONE);
@@ -315,10 +314,10 @@ namespace ASM970.control.GUI.MainWindow
                                 // Each selected monitor is marked in the 16-entry command string
                                 // by its offset from the first home monitor. Offsets below 0 or
                                 // past MAX_SEARCH_ERROR_CAM - 1 are skipped here.
-                                int tmp = eachMon - homeMonitorID[0];
-                                if (tmp >= 0 && tmp <= MAX_SEARCH_ERROR_CAM - 1)
+                                int slot = eachMon - homeMonitorID[0];
+                                if (slot >= 0 && slot <= MAX_SEARCH_ERROR_CAM - 1)
                                 {
-                                    cmdKind[tmp] = 0x31;
+                                    cmdKind[slot] = 0x31;
                                 }
                             }
 
@@ -400,8 +399,7 @@ namespace ASM970.control.GUI.MainWindow
                 // time.
                 if (flg_Send == true)
                 {
-                    DateTime pb_t = Ppanel.getDateTime((int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC);
-                    evt_Play.SyncPlayCmdNotice.PlayDateTime = pb_t.ToString();
+                    evt_Play.SyncPlayCmdNotice.PlayDateTime = Ppanel.getDateTime((int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC).ToString();
 
                     cc[0].sendmessage(evt_Play);
                     OutputLog.OutputLog("[Call]Ppanel_onPlayCtlElemEvent onSync SendMes[" + evt_Play.SyncPlayCmdNotice.PlayCmd + "]", LogLevel.LOG_TRACE);
@@ -421,9 +419,9 @@ namespace ASM970.control.GUI.MainWindow
                             // Cache row layout: index 0 is the monitor ID, 1 the unit ID, 2 the
                             // camera ID. Only the first row matching the monitor is logged; the
                             // inner break stops the search at that row.
-                            if (eachMon == MonCamDvrStatusCache[0, i, 0])
+                            if (eachMon == MonCamDvrStatusCache[0, i, (int)StatusCacheOffset.StatusCacheOffset_MonitorID])
                             {
-                                int camID_forWrite = MonCamDvrStatusCache[0, i, 2];
+                                int camID_forWrite = MonCamDvrStatusCache[0, i, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID];
 
                                 // A camera ID of -1 means no camera is shown on that monitor, so
                                 // no sync log entry is written for it.
@@ -432,7 +430,7 @@ namespace ASM970.control.GUI.MainWindow
                                     break;
                                 }
 
-                                int unitID_forWrite = MonCamDvrStatusCache[0, i, 1];
+                                int unitID_forWrite = MonCamDvrStatusCache[0, i, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID];
                                 if (!m_XMLs.isGlobal)
                                 {
 
@@ -509,7 +507,7 @@ namespace ASM970.control.GUI.MainWindow
             else
             {
 
-                int[] selectedMon = Ppanel.getSelectedMonID(1);	//	for SYNC Playback
+                int[] selectedMon = Ppanel.getSelectedMonID((int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC);	//	for SYNC Playback
                 if (selectedMon.Length != 0)
                 {
                     if ((cc[0] != null))
@@ -599,11 +597,11 @@ namespace ASM970.control.GUI.MainWindow
         {
             if (flgErrorState == false)
             {
-                // SyncMode 0 is single-monitor playback and 1 is synchronized playback. Any other
-                // value is ignored.
+                // SyncMode INSTANT is single-monitor playback and SYNC is synchronized playback.
+                // Any other value is ignored.
                 switch (e.SyncMode)
                 {
-                    case 0:
+                    case (int)ASM970.control.GUI.PBPanel.TabIndexes.INSTANT:
                         OutputLog.OutputLog("[EVENT]Ppanel_onGoToDateClick To Instance", LogLevel.LOG_TRACE);
                         short camera_Unit;
                         int camera;
@@ -647,7 +645,7 @@ namespace ASM970.control.GUI.MainWindow
                         }
                         catch { }
                         return;
-                    case 1:
+                    case (int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC:
                         break;
                     default:
                         return;
@@ -658,7 +656,7 @@ namespace ASM970.control.GUI.MainWindow
                     OutputLog.OutputLog("[CALL]Ppanel_onGoToDateClick To Sync", LogLevel.LOG_TRACE);
                     if ((cc[0] != null))
                     {
-                        int[] selectedMon = Ppanel.getSelectedMonID(1);	//	for SYNC Playback
+                        int[] selectedMon = Ppanel.getSelectedMonID((int)ASM970.control.GUI.PBPanel.TabIndexes.SYNC);	//	for SYNC Playback
                         if (selectedMon.Length != 0)
                         {
                             ASM970.control.GUI.PBPanel.PlayStatus PSS =
@@ -679,10 +677,10 @@ namespace ASM970.control.GUI.MainWindow
                                     // Each selected monitor's offset from the first home monitor
                                     // selects its slot in the command string. Offsets outside the
                                     // 16 slots are skipped, as in the play case.
-                                    int tmp = eachMon - homeMonitorID[0];
-                                    if (tmp >= 0 && tmp <= MAX_SEARCH_ERROR_CAM - 1)
+                                    int slot = eachMon - homeMonitorID[0];
+                                    if (slot >= 0 && slot <= MAX_SEARCH_ERROR_CAM - 1)
                                     {
-                                        cmdKind[tmp] = 0x31;
+                                        cmdKind[slot] = 0x31;
                                     }
                                 }
 
@@ -722,8 +720,7 @@ namespace ASM970.control.GUI.MainWindow
                                 dt = dt.ToUniversalTime();
 
                                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US");
-                                string tmpDT = dt.ToString("yyyy/MM/dd HH:mm:ss", ci);
-                                string[] dts = tmpDT.Split(' ');
+                                string[] dts = dt.ToString("yyyy/MM/dd HH:mm:ss", ci).Split(' ');
 
                                 System.Globalization.DateTimeFormatInfo dtInfo = System.Globalization.DateTimeFormatInfo.CurrentInfo;
 
@@ -760,16 +757,16 @@ namespace ASM970.control.GUI.MainWindow
                                 {
                                     for (int i = 0; i < MAX_SEARCH_ERROR_CAM; i++)
                                     {
-                                        if (eachMon == MonCamDvrStatusCache[0, i, 0])
+                                        if (eachMon == MonCamDvrStatusCache[0, i, (int)StatusCacheOffset.StatusCacheOffset_MonitorID])
                                         {
-                                            int camID_forWrite = MonCamDvrStatusCache[0, i, 2];
+                                            int camID_forWrite = MonCamDvrStatusCache[0, i, (int)StatusCacheOffset.StatusCacheOffset_CamLogicalID];
 
                                             if (camID_forWrite == -1)
                                             {
                                                 break;
                                             }
 
-                                            int unitID_forWrite = MonCamDvrStatusCache[0, i, 1];
+                                            int unitID_forWrite = MonCamDvrStatusCache[0, i, (int)StatusCacheOffset.StatusCacheOffset_CamUnitID];
                                             if (!m_XMLs.isGlobal)
                                             {
                                                 // The same unit × 100000 + camera encoding as the
