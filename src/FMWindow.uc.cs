@@ -5,8 +5,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using wl = ASM970.Lib.WriteLog;
-using rr = ASM970.control.GUI.FMPanel.FaceMatching.UserControls.UCKnowWhoSearch;
 using ASM970.control.GUI.FMPanel.FaceMatching;
 using ASM970.control.GUI.FMPanel.FaceMatching.Pages;
 using ASM970.control.GUI.FMPanel.FaceMatching.Utilitys;
@@ -515,7 +513,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <param name="img">DNAイメージ</param>
         /// <param name="opeNo">オペレーター番号１から</param>
         /// <param name="data"></param>
-        public void SetKnowWhoImage(BitmapImage img, int opeNo, rr.KnowWhoData data)
+        public void SetKnowWhoImage(BitmapImage img, int opeNo, UCKnowWhoSearch.KnowWhoData data)
         {
             uc_Face.SetKnowWhoImage(img, opeNo, data);
         }

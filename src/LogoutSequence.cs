@@ -16,7 +16,7 @@ namespace ASM970.control.GUI.MainWindow
         #region メンバ
         private readonly TextBlock m_Msg1 = new TextBlock { FontWeight = FontWeights.Bold, Margin = new Thickness(4) };
         private readonly TextBlock m_Msg2 = new TextBlock { Margin = new Thickness(4) };
-        private readonly Button m_Msg3 = new Button { Margin = new Thickness(4), IsEnabled = false };
+        private readonly Button m_ExitButton = new Button { Margin = new Thickness(4), IsEnabled = false };
         private readonly DispatcherTimer m_Timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
         private int m_Count;
         #endregion
@@ -34,7 +34,7 @@ namespace ASM970.control.GUI.MainWindow
         public string msg2 { set { m_Msg2.Text = value; } }
 
         /// <summary>終了ボタンの文字列</summary>
-        public string msg3 { set { m_Msg3.Content = value; } }
+        public string msg3 { set { m_ExitButton.Content = value; } }
 
         /// <summary>ログアウト後の再ログイン、または終了を知らせる（MyMes は eventType）</summary>
         public event EventHandler<RecvArg> onOKClick;
@@ -50,16 +50,16 @@ namespace ASM970.control.GUI.MainWindow
             StackPanel panel = new StackPanel { Margin = new Thickness(12), MinWidth = 320 };
             panel.Children.Add(m_Msg1);
             panel.Children.Add(m_Msg2);
-            panel.Children.Add(m_Msg3);
+            panel.Children.Add(m_ExitButton);
             Content = panel;
-            m_Msg3.Click += new RoutedEventHandler(m_Msg3_Click);
+            m_ExitButton.Click += new RoutedEventHandler(m_ExitButton_Click);
             m_Timer.Tick += new EventHandler(m_Timer_Tick);
         }
 
         /// <summary>
         /// 終了ボタン：終了として知らせる
         /// </summary>
-        private void m_Msg3_Click(object sender, RoutedEventArgs e)
+        private void m_ExitButton_Click(object sender, RoutedEventArgs e)
         {
             finish(Window1.Exit_Event);
         }
@@ -81,7 +81,7 @@ namespace ASM970.control.GUI.MainWindow
         public void Setup()
         {
             m_Timer.Stop();
-            m_Msg3.IsEnabled = false;
+            m_ExitButton.IsEnabled = false;
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace ASM970.control.GUI.MainWindow
         public void StartOK()
         {
             m_Count = TimeoutCount;
-            m_Msg3.IsEnabled = true;
+            m_ExitButton.IsEnabled = true;
             m_Timer.Start();
         }
 

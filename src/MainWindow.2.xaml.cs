@@ -446,11 +446,11 @@ namespace ASM970.control.GUI.MainWindow
             bool oped = (bool)sender;
             if (oped == true)
             {
-                m_DownloadOccer = 3;
+                m_DownloadOccer = (int)DownloadOccer.Fire;
             }
             else
             {
-                m_DownloadOccer = 0;
+                m_DownloadOccer = (int)DownloadOccer.None;
             }
             Rpanel.setChangeDownloadEnable(!oped);
             SRpanel.setDownloadEnable(!oped);
@@ -467,7 +467,7 @@ namespace ASM970.control.GUI.MainWindow
 
         private void falm_onProhibit(object sender, EventArgs e)
         {
-            m_Ipanel.ServerStatus = 4;
+            m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
         }
 
         private void falm_FRDownloadControl(object sender, FRDownloadParamEventArgs e)
@@ -482,7 +482,7 @@ namespace ASM970.control.GUI.MainWindow
                 OutputLog.OutputLog("[EVENT]falm_FRDownloadControl Download Control Event. DurationMin=" + e.downloadDurationMin.ToString() + detail, OutputCtrLog.LogLevel.INFO);
                 // Any download in progress, whichever panel started it, blocks a fire alarm
                 // download. The request is only logged and dropped.
-                if (m_DownloadOccer != 0)
+                if (m_DownloadOccer != (int)DownloadOccer.None)
                 {
                     OutputLog.OutputLog("[CALL]falm_FRDownloadControl Could not execute download", OutputCtrLog.LogLevel.INFO);
                 }
@@ -564,11 +564,11 @@ namespace ASM970.control.GUI.MainWindow
                 // searched again.
                 fireLog.ClearMPUList();
                 //ASC970UnitIDを取得する
-                ResultDat rslt = m_XMLs.getStructureList((int)XmlCmd.XMCAlarmRoot, 0, (int)m_XMLs.UnitID); ;
+                ResultDat rslt = m_XMLs.getStructureList((int)XmlCmd.XMCAlarmRoot, 0, (int)m_XMLs.UnitID);
                 if (rslt.ErrorCode != -1)
                 {
                     XElement xml = XElement.Parse(rslt.XmlData);
-                    var ie = xml.Descendants("Unit").Where(n => true).Select(n => n);
+                    var ie = xml.Descendants("Unit");
                     foreach (XElement node in ie)
                     {
                         // Every Unit node needs a UnitID attribute, because the explicit int
@@ -816,7 +816,7 @@ namespace ASM970.control.GUI.MainWindow
                     // pending selection is marked for playback.
                     if (cam_id.ToString("D7") != m_Ipanel.getCameraNumberText)
                     {
-                        this.m_DVRSelectFor = 2;    //プレイバック
+                        this.m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST;    //プレイバック
                         {
                             if (m_XMLs.isGlobal == true)
                             {

@@ -24,7 +24,6 @@ using ASM970.control.GUI.FMPanel.FaceMatching.Pages;                // [Z100742]
 using ASM970.Lib.FireAlarmPaser;                                    // for TASK_ASC450_分割検知
 using ASM970.Lib.OperationLog;                                      // [Z100742]シャンペン対応
 using System.Windows.Data;                                          // [Z100742]シャンペン対応
-using System.Diagnostics;                                           // [R100804]_ASM970.NW.Chk
 using ASM970.control.GUI.PBPanel;                                   // [Z200206]空港向け
 
 namespace ASM970.control.GUI.MainWindow
@@ -80,10 +79,8 @@ namespace ASM970.control.GUI.MainWindow
                         m_frmFm.SetDispData(top, left, width, height, blnMaximumDisp);
                     }
 
-                    bool tempBool;
                     int blnRegData = clsRegAccess.getRegData("SOFTWARE\\Lorvolin\\ASM970\\FaceMatching", "AlarmEliminatePerfectry", 1, 0, 1);
-                    tempBool = (blnRegData == 1) ? true : false;
-                    m_frmFm.IsAlarmDeletePerfectry = tempBool;
+                    m_frmFm.IsAlarmDeletePerfectry = (blnRegData == 1) ? true : false;
                 }
                 int blnGetLatestAlarm = clsRegAccess.getRegData("SOFTWARE\\Lorvolin\\ASM970\\FaceMatching", "GetLatestAlarm", 1, 0, 1);
                 int blnConfirmAlmDel = clsRegAccess.getRegData("SOFTWARE\\Lorvolin\\ASM970\\FaceMatching", "ConfirmAlmDel", 1, 0, 1);
@@ -286,9 +283,9 @@ namespace ASM970.control.GUI.MainWindow
                 m_frmFm.Show((WindowState == System.Windows.WindowState.Normal), (int)this.ActualWidth);
                 if (!m_blnFaceWindow)
                 {
-                    // Mode 6 switches the embedded layout to the face screen. It is skipped when
-                    // the face screen has its own window.
-                    ShowCTMode(6);
+                    // FaceRecognition mode switches the embedded layout to the face screen. It is
+                    // skipped when the face screen has its own window.
+                    ShowCTMode((int)MainCtlSelectName.FaceRecognition);
                 }
             }
             catch
@@ -314,7 +311,7 @@ namespace ASM970.control.GUI.MainWindow
                 m_frmFm.ShowByAlarm((WindowState == System.Windows.WindowState.Normal), (int)this.ActualWidth);
                 if (!m_blnFaceWindow)
                 {
-                    ShowCTMode(6);
+                    ShowCTMode((int)MainCtlSelectName.FaceRecognition);
                 }
             }
             catch
@@ -374,7 +371,7 @@ namespace ASM970.control.GUI.MainWindow
                 m_frmFm.ShowByAlarmListClick((WindowState == System.Windows.WindowState.Normal), (int)this.ActualWidth);
                 if (!m_blnFaceWindow)
                 {
-                    ShowCTMode(6);
+                    ShowCTMode((int)MainCtlSelectName.FaceRecognition);
                 }
             }
             catch
@@ -478,7 +475,6 @@ namespace ASM970.control.GUI.MainWindow
             //アラームが来たら、顔照合タブへ自動で移動
             if (m_frmFm.AlarmAutoChange == true)
             {
-                Object[] strs = new Object[2];
                 if (this.Dispatcher.CheckAccess())
                 {
                     FM_ShowByAlarm();
@@ -558,7 +554,7 @@ namespace ASM970.control.GUI.MainWindow
                 // アラーム再生中であるか確認
                 if (Rpanel.selectedAlmID() != 0)
                 {
-                    m_mpu.AlarmControl((short)4);
+                    m_mpu.AlarmControl((short)CmdEvent.AlarmDisplayCancel);
                 }
 
                 if (flgErrorState == false)     // エラー画面以外の時
@@ -578,17 +574,17 @@ namespace ASM970.control.GUI.MainWindow
 
                     DateTime dt = e.PlayTime.Value;
                     ClsRegAccess clsRegAccess = new ClsRegAccess();
-                    int blnRegData;
+                    int prePlaybackSec;
                     // The playback start is moved back by the configured lead time (0 to 30
                     // seconds, default 5). For example, 10:00:05 with a 5 second lead starts at
                     // 10:00:00.
-                    blnRegData = clsRegAccess.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Alarm", "PlaybackPreTime", 5, 0, 30);
+                    prePlaybackSec = clsRegAccess.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Alarm", "PlaybackPreTime", 5, 0, 30);
 
                     try
                     {
                         // AddSeconds throws when the result would fall before DateTime.MinValue.
                         // The fallback retries with 5 seconds.
-                        lSelPly.playTime = dt.AddSeconds(-blnRegData);
+                        lSelPly.playTime = dt.AddSeconds(-prePlaybackSec);
                     }
                     catch (Exception ex)
                     {
@@ -601,7 +597,7 @@ namespace ASM970.control.GUI.MainWindow
                     // 現在のプレビューカメラIDと異なる場合、カメラ選択コントロールにてカメラを選択する
                     if (camId.ToString("D7") != m_Ipanel.getCameraNumberText)
                     {
-                        m_DVRSelectFor = 2;
+                        m_DVRSelectFor = (int)GetCamSendData.SEND_TIME_ST;
                         if (m_XMLs.isGlobal)
                         {
                             // 全体システム構成
@@ -886,8 +882,7 @@ namespace ASM970.control.GUI.MainWindow
                 return false;
             }
 
-            ResultDat result = new ResultDat();
-            result = m_XMLs.getStructureList((int)ClsConstXML.XmlStructurType.FireAlarmUnitStructure, 0, (int)m_XMLs.UnitID);
+            ResultDat result = m_XMLs.getStructureList((int)ClsConstXML.XmlStructurType.FireAlarmUnitStructure, 0, (int)m_XMLs.UnitID);
             if (result.ErrorCode != -1)
             {
                 XElement rootNode = XElement.Parse(result.XmlData);
@@ -944,14 +939,12 @@ namespace ASM970.control.GUI.MainWindow
 
         private void EnqueueMelbetecAlm(ref FireLorvolinAlarmItem melbetecAlmItem)                                                             // For TASK_ASC450_分割検知  2014/08/07
         {
-            bool ret;
-
             // The item is added and the event is signalled under the queue's SyncRoot. The sender
             // thread should take items under the same lock.
             lock (((ICollection)this._queueFireMelbetecAlarm).SyncRoot)
             {
                 this._queueFireMelbetecAlarm.Enqueue(melbetecAlmItem);
-                ret = _syncEventsMelbetecAlm.NewItemEvent.Set();
+                _syncEventsMelbetecAlm.NewItemEvent.Set();
             }
         }
 
@@ -974,10 +967,10 @@ namespace ASM970.control.GUI.MainWindow
         }
 
         // 119本線対応
-        private int GetSelectedCameraID(out short group)
+        private int GetSelectedCameraID(out short unitID)
         {
             int camID;
-            m_Ipanel.getCameraNumber(out group, out camID);
+            m_Ipanel.getCameraNumber(out unitID, out camID);
 
             return camID;
         }
@@ -985,14 +978,14 @@ namespace ASM970.control.GUI.MainWindow
         private int GetSelectedDvrID()
         {
             int dvrID = -1;
-            short SelGroupId;
-            m_Ipanel.getRecNumber(out SelGroupId, out dvrID);
+            short SelUnitId;
+            m_Ipanel.getRecNumber(out SelUnitId, out dvrID);
 
             if (dvrID != -1)
             {
                 if (m_XMLs.isGlobal != true)
                 {
-                    dvrID = SelGroupId * 100000 + dvrID;  // LCR時はグループ番号 * 100000 + レコーダ番号
+                    dvrID = SelUnitId * 100000 + dvrID;  // LCR時はユニット番号 * 100000 + レコーダ番号
                 }
             }
 
@@ -1087,8 +1080,7 @@ namespace ASM970.control.GUI.MainWindow
                 if (!string.IsNullOrEmpty(retStr))
                 {
                     // "v5.9.0.2"文字列があるか？
-                    int ret1 = retStr.IndexOf("v5.9.0.2");
-                    if (ret1 >= 0)
+                    if (retStr.IndexOf("v5.9.0.2") >= 0)
                     {
                         ret = true;
                     }

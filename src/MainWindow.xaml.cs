@@ -48,7 +48,7 @@ namespace ASM970.control.GUI.MainWindow
                 FMPanel.FaceMatching.UCFaceMatchingBase.AlarmPopupEventArgs uc_args = new FMPanel.FaceMatching.UCFaceMatchingBase.AlarmPopupEventArgs();
 
                 uc_args.CameraData = new Camera();
-                if (args.almData.myStructAlmXML.nSrcDevType == 0)
+                if (args.almData.myStructAlmXML.nSrcDevType == (int)ASM970.Lib.Alarm.DevCmd.CAM)
                 {
                     try
                     {
@@ -86,11 +86,10 @@ namespace ASM970.control.GUI.MainWindow
 
                 string display = string.Empty;
                 //struct要素[(display !null)データベースのdispaly名　＞(別処理)機器名]
-                ResultDat recognizeZokusei = new ResultDat();
                 // The display name in the alarm-attribute list overrides the source device name.
                 // When that list cannot be read, or it has no matching Alarm with a non-empty
                 // Display, the device name from the alarm is used.
-                recognizeZokusei = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, 0, (int)m_XMLs.UnitID);
+                ResultDat recognizeZokusei = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, 0, (int)m_XMLs.UnitID);
                 if (recognizeZokusei.ErrorCode != -1)
                 {
                     XElement root = XElement.Parse(recognizeZokusei.XmlData);
@@ -145,13 +144,12 @@ namespace ASM970.control.GUI.MainWindow
                 {//FaceMatching ctrl.xmlにリソースとして登録
                     uc_args.srcDevDisplay = ASM970.control.GUI.MainWindow.Properties.Resources.msg5304;   //#3201 name of result.xml unification 
                 }
-                else if (args.almData.myStructAlmXML.nSrcDevType == 0)
+                else if (args.almData.myStructAlmXML.nSrcDevType == (int)ASM970.Lib.Alarm.DevCmd.CAM)
                 {
                     int nSrcCameraID = args.almData.myStructAlmXML.nSrcLID;
                     //カメラの「Title:XXXX」部をstructure.xmlから取得する
                     string strTitle = string.Empty;
-                    ResultDat recognizeCamera = new ResultDat();
-                    recognizeCamera = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, (int)m_XMLs.UnitID);
+                    ResultDat recognizeCamera = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_3, 0, (int)m_XMLs.UnitID);
                     if (recognizeCamera.ErrorCode != -1)
                     {
                         XElement root = XElement.Parse(recognizeCamera.XmlData);
@@ -192,8 +190,7 @@ namespace ASM970.control.GUI.MainWindow
                     int nSrcRecorderID = args.almData.myStructAlmXML.nSrcLID;
                     //レコーダーの「Title:XXXX」部をstructure.xmlから取得する
                     string strTitle = string.Empty;
-                    ResultDat recognizeRe = new ResultDat();
-                    recognizeRe = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, (int)m_XMLs.UnitID);
+                    ResultDat recognizeRe = m_XMLs.getStructureList((int)ASM970.Lib.TransObject.CtrlXmlCode.STRUCTURE_EN_2, 0, (int)m_XMLs.UnitID);
                     if (recognizeRe.ErrorCode != -1)
                     {
                         XElement root = XElement.Parse(recognizeRe.XmlData);
@@ -224,24 +221,25 @@ namespace ASM970.control.GUI.MainWindow
 
                 // Playback is flagged only for camera alarms that are not SCP and that the right
                 // panel reports for this camera. Live is flagged for every camera alarm.
-                if (args.almData.myStructAlmXML.nSrcDevType == 0
+                if (args.almData.myStructAlmXML.nSrcDevType == (int)ASM970.Lib.Alarm.DevCmd.CAM
                  && args.almData.nSourceType != (int)ASM970.Lib.Const.Const_Sub.SourceTypes.SOURCE_SCP_ALARM_INITH
                  && Rpanel.opeAlarmCamCheck(args.almData.myStructAlmXML.nSrcLID))
                 {
                     // Auto Live mode can play by continuous alarm of the same cameras
                     uc_args.PopupInfo.IsPlay = true;
                 }
-                if (args.almData.myStructAlmXML.nSrcDevType == 0)
+                if (args.almData.myStructAlmXML.nSrcDevType == (int)ASM970.Lib.Alarm.DevCmd.CAM)
                 {
                     uc_args.PopupInfo.IsLive = true;
                 }
 
                 bool showPopupWindow = true;
-                // Source type 70 does not raise a new popup when the face popup is already visible
-                // in FaceMatching mode for the same camera list ID. The ID compared here must be
-                // built exactly like the one above, or the suppression never matches. The popup's
-                // state is read on the UI thread, since the alarm may arrive on another thread.
-                if ((args.almData.nSourceType == 70 && this.Dispatcher.Invoke(() =>
+                // Source type SOURCE_VMD_FACE_DETECT does not raise a new popup when the face popup
+                // is already visible in FaceMatching mode for the same camera list ID. The ID
+                // compared here must be built exactly like the one above, or the suppression never
+                // matches. The popup's state is read on the UI thread, since the alarm may arrive
+                // on another thread.
+                if ((args.almData.nSourceType == (int)ASM970.Lib.Const.Const_Sub.SourceTypes.SOURCE_VMD_FACE_DETECT && this.Dispatcher.Invoke(() =>
                  uc_FacePopupCtrl.Visibility == Visibility.Visible &&
                     uc_FacePopupCtrl.DispMode == UCFacePopup.DispModeType.FaceMatching &&
                       uc_FacePopupCtrl.CameraData != null &&
@@ -288,7 +286,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <para>メモリ管理処理に変更中</para>
         /// </summary>
         /// <param name="sender">未使用</param>
-        /// <param name="ea">EventArgs</param>
+        /// <param name="cla">EventArgs</param>
         private void Rpanel_onLockClick(object sender, ASM970.control.GUI.RPanel.MyClickArgs cla)
         {
             // While the error state is set, lock requests are ignored before anything reaches the
@@ -322,7 +320,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <para>メモリ管理処理に変更中</para>
         /// </summary>
         /// <param name="sender">未使用</param>
-        /// <param name="ea">EventArgs</param>
+        /// <param name="cla">EventArgs</param>
         private void Rpanel_onUnLockClick(object sender, ASM970.control.GUI.RPanel.MyClickArgs cla)
         {
             if (flgErrorState)
@@ -352,7 +350,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <para>メモリ管理処理に変更中</para>
         /// </summary>
         /// <param name="sender">RPanel</param>
-        /// <param name="ea">EventArgs</param>
+        /// <param name="osa">EventArgs</param>
         private void Rpanel_onSubmitClick(object sender, ASM970.control.GUI.RPanel.onSubmitArgs osa)
         {
             if (flgErrorState)
@@ -416,7 +414,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <para>メモリ管理処理に変更中</para>
         /// </summary>
         /// <param name="sender">RPanel</param>
-        /// <param name="ea">EventArgs</param>
+        /// <param name="osa">EventArgs</param>
         private void Rpanel_onSubmit2Click(object sender, ASM970.control.GUI.RPanel.onSubmit2Args osa)
         {
             if (flgErrorState)
@@ -447,8 +445,7 @@ namespace ASM970.control.GUI.MainWindow
                 MonitorStyleWindow msw = new MonitorStyleWindow();
                 msw.onMonitoDivided += new System.Windows.RoutedEventHandler(Lpanel_onSeparateChange);
                 // ps = マウス位置のスクリーン上の座標を求める。
-                Point ps = new Point();
-                ps = System.Windows.Input.Mouse.GetPosition(this);
+                Point ps = System.Windows.Input.Mouse.GetPosition(this);
                 ps = this.PointToScreen(ps);
 
                 string textlabel = null;
@@ -510,7 +507,7 @@ namespace ASM970.control.GUI.MainWindow
         /// TourSeq制御クリックイベント管理関数。
         /// </summary>
         /// <param name="sender">RPanel</param>
-        /// <param name="ea">MyClickArgs</param>
+        /// <param name="sCCode">MyClickArgs</param>
         private void Rpanel_onTourSeqCtlClick(object sender, ASM970.control.GUI.RPanel.ControlCode sCCode)
         {
             if (flgErrorState)
@@ -567,7 +564,7 @@ namespace ASM970.control.GUI.MainWindow
         /// GroupSeq制御クリックイベント管理関数。
         /// </summary>
         /// <param name="sender">RPanel</param>
-        /// <param name="ea">MyClickArgs</param>
+        /// <param name="sCCode">MyClickArgs</param>
         private void Rpanel_onGroupSeqCtlClick(object sender, ASM970.control.GUI.RPanel.ControlCode sCCode)
         {
             if (flgErrorState)
@@ -626,7 +623,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <para>メモリ管理処置が完了し、必要な場合はIProtocolと通信する。また実行経過はXMLで通知する。</para>
         /// </summary>
         /// <param name="sender">RPanel</param>
-        /// <param name="ea">EventArgs</param>
+        /// <param name="e">EventArgs</param>
         private void Rpanel_onSequenceButtonClick(object sender, EventArgs e)
         {
             OutputLog.OutputLog("[EVENT]Rpanel_onSequenceButtonClick", LogLevel.Debug5);
@@ -723,7 +720,7 @@ namespace ASM970.control.GUI.MainWindow
             OutputLog.OutputLog("[EVENT]Rpanel_onMenuDownloadClick", LogLevel.Debug5);
 
             // Only a download right of "0" proposes a time range. Any other value only sets the
-            // server status to 4.
+            // server status to PROHIBIT.
             if (Rpanel.DownloadRight == "0")
             {
                 DateTime dtFrom = new DateTime();
@@ -774,7 +771,7 @@ namespace ASM970.control.GUI.MainWindow
             }
             else
             {
-                m_Ipanel.ServerStatus = 4;
+                m_Ipanel.ServerStatus = (int)ServerStatusList.PROHIBIT;
             }
 
             cla = null;
@@ -802,7 +799,7 @@ namespace ASM970.control.GUI.MainWindow
         /// <para> ダウンロードエラーを知らせる表示を行う</para>
         /// </summary>
         /// <param name="sender">RPanel</param>
-        /// <param name="RecvArg">mySrvProc.extMes: メッセージ、mySrvProc.logLevel</param>
+        /// <param name="cla">mySrvProc.extMes: メッセージ、mySrvProc.logLevel</param>
         void Rpanel_onDownloadError(object sender, RecvArg cla)
         {
             ShowDialogMSG(iconSelect.Critical, null, ASM970.control.GUI.MainWindow.Properties.Resources.msg5071, null, cla.MyMes);
@@ -820,11 +817,11 @@ namespace ASM970.control.GUI.MainWindow
 
             if (flgDL == true)//DL中
             {
-                m_DownloadOccer = 1;
+                m_DownloadOccer = (int)DownloadOccer.Download;
             }
             else
             {
-                m_DownloadOccer = 0;
+                m_DownloadOccer = (int)DownloadOccer.None;
             }
 
             // While a download is running, the audio-output-off buttons on the SR panel and on
@@ -842,7 +839,7 @@ namespace ASM970.control.GUI.MainWindow
         /// OperateLog取り出しイベント管理関数。
         /// </summary>
         /// <param name="sender">SX970Api</param>
-        /// <param name="ea">EventArgs</param>
+        /// <param name="msg">EventArgs</param>
         /// <remarks>コントロールからOperateLogの持ち出し要求が通知される。</remarks>
         void Rpanel_onNotifyLogMessage(object sender, RecvArg msg)
         {

@@ -93,7 +93,7 @@ namespace ASM970.control.GUI.MainWindow
             UsrFaceSetter.MySetRegistMes += UsrSetter_MySetRegistMes;
             //2011/09/11 >>>>>>>>End
             UsrAppSetter.MySetRegistMes += UsrSetter_MySetRegistMes;
-            UsrLicenseSetter.onForceLogout+=UsrFaceSetter_onForceLogout;
+            UsrLicenseSetter.onForceLogout+=UsrLicenseSetter_onForceLogout;
             UsrVisibilityEnhancementSetter.MySetRegistMes += UsrSetter_MySetRegistMes;
 
             // The app panel gets this window as its owner.
@@ -108,7 +108,7 @@ namespace ASM970.control.GUI.MainWindow
         /// Forwards the license panel's forced logout with a null sender and null arguments, so
         /// handlers must not rely on either.
         /// </summary>
-        void UsrFaceSetter_onForceLogout(object sender, EventArgs e)
+        void UsrLicenseSetter_onForceLogout(object sender, EventArgs e)
         {
             if (onForceLogout != null)
             {
@@ -638,28 +638,28 @@ namespace ASM970.control.GUI.MainWindow
         {
             // Indexes 0 and 1 depend on the grid in the XAML having at least two columns and two
             // rows.
-            UsrSetupSelecter.Width = (double)(ViewGrid.ColumnDefinitions[0].ActualWidth) - (double)UsrSetupSelecter.Margin.Left * 2;
-            UsrSetupSelecter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrSetupSelecter.Margin.Top * 2;
-            UsrSystemSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrSystemSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrSystemSetter.Margin.Top;
-            UsrMonitorSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrMonitorSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrMonitorSetter.Margin.Top;
-            UsrPerformSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrPerformSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrPerformSetter.Margin.Top;
-            UsrAlarmSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrAlarmSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrAlarmSetter.Margin.Top;
-            UsrSuspendSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrSuspendSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrSuspendSetter.Margin.Top;
-            UsrAppSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrAppSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrAppSetter.Margin.Top;
-            UsrFaceSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrFaceSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrFaceSetter.Margin.Top;
-            UsrLicenseSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrLicenseSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrLicenseSetter.Margin.Top;
-            UsrVisibilityEnhancementSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrVisibilityEnhancementSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrVisibilityEnhancementSetter.Margin.Top;
-            UsrMapSetter.Width = (double)(ViewGrid.ColumnDefinitions[1].ActualWidth);
-            UsrMapSetter.Height = (double)(ViewGrid.RowDefinitions[1].ActualHeight) - (double)UsrMapSetter.Margin.Top;
+            UsrSetupSelecter.Width = ViewGrid.ColumnDefinitions[0].ActualWidth - UsrSetupSelecter.Margin.Left * 2;
+            UsrSetupSelecter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrSetupSelecter.Margin.Top * 2;
+            UsrSystemSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrSystemSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrSystemSetter.Margin.Top;
+            UsrMonitorSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrMonitorSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrMonitorSetter.Margin.Top;
+            UsrPerformSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrPerformSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrPerformSetter.Margin.Top;
+            UsrAlarmSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrAlarmSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrAlarmSetter.Margin.Top;
+            UsrSuspendSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrSuspendSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrSuspendSetter.Margin.Top;
+            UsrAppSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrAppSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrAppSetter.Margin.Top;
+            UsrFaceSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrFaceSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrFaceSetter.Margin.Top;
+            UsrLicenseSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrLicenseSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrLicenseSetter.Margin.Top;
+            UsrVisibilityEnhancementSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrVisibilityEnhancementSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrVisibilityEnhancementSetter.Margin.Top;
+            UsrMapSetter.Width = ViewGrid.ColumnDefinitions[1].ActualWidth;
+            UsrMapSetter.Height = ViewGrid.RowDefinitions[1].ActualHeight - UsrMapSetter.Margin.Top;
         }
         /// <summary>
         /// Resets only the panel whose selector border is Visible. If no border is visible, nothing
