@@ -87,7 +87,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         public void Update(UCFaceMatchingBase.AlarmNoticeEventArgs e)
         {
-            AddPopup(new UCFacePopup(e, DateTimeText));
+            AddPopup(new UCFacePopup(e, DateTimeFormat));
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         public void Update(UCFaceMatchingBase.AlarmPopupEventArgs e)
         {
-            AddPopup(new UCFacePopup(e, DateTimeText));
+            AddPopup(new UCFacePopup(e, DateTimeFormat));
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         private Dictionary<string, int> m_FaceData = new Dictionary<string, int>();
 
         /// <summary>日時の表示</summary>
-        private readonly ResultFormat m_Text = new ResultFormat();
+        private readonly ResultFormat m_Format = new ResultFormat();
 
         /// <summary>開始ページ</summary>
         private int m_StartPage;
@@ -189,8 +189,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         public void SetCulture(int langType)
         {
-            m_Text.SetCulture(langType);
-            Language = XmlLanguage.GetLanguage(m_Text.Culture.IetfLanguageTag);
+            m_Format.SetCulture(langType);
+            Language = XmlLanguage.GetLanguage(m_Format.Culture.IetfLanguageTag);
             ShowLists();
         }
 
@@ -199,8 +199,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         public void SetDayFormat(int dayType, int timeType)
         {
-            m_Text.DayFormat = dayType;
-            m_Text.TimeFormat = timeType;
+            m_Format.DayFormat = dayType;
+            m_Format.TimeFormat = timeType;
             ShowLists();
         }
 
@@ -285,8 +285,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching
         /// </summary>
         private void ShowLists()
         {
-            lv_Alarm.ItemsSource = m_Alarms.Items.Select(a => new { Alarm = a, Time = m_Text.Show(a.Time) }).ToList();
-            lv_Search.ItemsSource = m_SearchResults.Select(a => new { Alarm = a, Time = m_Text.Show(a.Time) }).ToList();
+            lv_Alarm.ItemsSource = m_Alarms.Items.Select(a => new { Alarm = a, Time = m_Format.Show(a.Time) }).ToList();
+            lv_Search.ItemsSource = m_SearchResults.Select(a => new { Alarm = a, Time = m_Format.Show(a.Time) }).ToList();
             lv_Report.ItemsSource = m_Alarms.CountByCamera();
         }
 

@@ -81,7 +81,7 @@ namespace ASM970.control.GUI.Setup
             {
                 m_Alarms = alarm.AlarmList.Select(a => new AlarmData { nAlarmID = a.nAlarmID, nAlarmState = a.nAlarmState, nSourceType = a.nSourceType }).ToList();
             }
-            Dispatcher.Invoke((Action)showList);
+            Dispatcher.Invoke(showList);
         }
 
         /// <summary>

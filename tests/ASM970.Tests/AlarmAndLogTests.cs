@@ -26,7 +26,7 @@ namespace ASM970.Tests
         {
             ClsAlarm alm = new ClsAlarm();
             alm.setAlarmState(new[] { 10, 11, 12 }, new short[] { 1, 1, 1 }, new short[] { 0, 3, 6 });
-            alm.setAlarmState(new[] { 11, 12, 13 }, new short[] { (short)AlarmStatus.Executed, 0, 1 }, new short[] { 3, 6, 1 });
+            alm.setAlarmState(new[] { 11, 12, 13 }, new short[] { (short)AlarmStatus.Executed, (short)AlarmStatus.Released, (short)AlarmStatus.Occurred }, new short[] { 3, 6, 1 });
 
             Assert.Equal(new[] { 10, 11, 13 }, alm.AlarmList.Select(a => a.nAlarmID));
             Assert.Equal(new short[] { 1, 3, 1 }, alm.AlarmList.Select(a => a.nAlarmState));
@@ -113,10 +113,10 @@ namespace ASM970.Tests
 
         internal static int FreePort()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             return port;
         }
 

@@ -66,14 +66,14 @@ namespace ASM970.Tests
                     byte[] notBcd = Record(12, 5, 1);
                     notBcd[5] = 0x2A;
                     byte[] second = Record(7, 1, 1);
-                    stream.Write(Record(12, 5, 1), 0, 14);
+                    stream.Write(Record(12, 5, 1), 0, FireLorvolinAlarmItem.RECORD_LENGTH);
                     FireAlarmListEventArgs first = Take(lists);
-                    stream.Write(notBcd, 0, 14);
+                    stream.Write(notBcd, 0, FireLorvolinAlarmItem.RECORD_LENGTH);
                     stream.Write(second, 0, 5);
                     stream.Flush();
                     stream.Write(second, 5, 9);
                     FireAlarmListEventArgs both = Take(lists);
-                    stream.Write(Record(12, 5, 0), 0, 14);
+                    stream.Write(Record(12, 5, 0), 0, FireLorvolinAlarmItem.RECORD_LENGTH);
                     FireAlarmListEventArgs restored = Take(lists);
 
                     Assert.Equal(new object[] { 3, "127.0.0.1" }, new object[] { first.FAUnitID, first.IPA });

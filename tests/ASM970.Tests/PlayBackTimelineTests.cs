@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
-using System.Threading;
 using ASM970.control.GUI.PBPanel;
 using ASM970.control.GUI.RPanel;
 using Xunit;
@@ -117,17 +115,17 @@ namespace ASM970.Tests
         [Fact]
         public void BackupPeriods_AreTheHistoryRowsWhereTheBackupRecordedForTheMainRecorder()
         {
-            DataTable h = new DataTable();
+            DataTable history = new DataTable();
             foreach (string col in new[] { "RecType", "StartTime", "EndTime", "MainIPA", "BackupIPA" })
             {
-                h.Columns.Add(col, col == "RecType" ? typeof(short) : typeof(string));
+                history.Columns.Add(col, col == "RecType" ? typeof(short) : typeof(string));
             }
-            h.Rows.Add((short)1, "20240510010000", "20240510020000", "10.0.0.5", "10.0.0.6");
-            h.Rows.Add((short)0, "20240510030000", "20240510040000", "10.0.0.5", "10.0.0.6");
-            h.Rows.Add((short)1, "20240510050000", "20240510060000", "10.0.0.7", "10.0.0.6");
-            h.Rows.Add((short)1, "", "", "10.0.0.5", "10.0.0.6");
+            history.Rows.Add((short)1, "20240510010000", "20240510020000", "10.0.0.5", "10.0.0.6");
+            history.Rows.Add((short)0, "20240510030000", "20240510040000", "10.0.0.5", "10.0.0.6");
+            history.Rows.Add((short)1, "20240510050000", "20240510060000", "10.0.0.7", "10.0.0.6");
+            history.Rows.Add((short)1, "", "", "10.0.0.5", "10.0.0.6");
 
-            List<KeyValuePair<PlayBackTimeline.Span, DataRow>> periods = PlayBackTimeline.BackupPeriods(h, "10.0.0.5");
+            List<KeyValuePair<PlayBackTimeline.Span, DataRow>> periods = PlayBackTimeline.BackupPeriods(history, "10.0.0.5");
 
             KeyValuePair<PlayBackTimeline.Span, DataRow> p = Assert.Single(periods);
             Assert.Equal(new DateTime(2024, 5, 10, 1, 0, 0, DateTimeKind.Utc).ToLocalTime(), p.Key.Start);

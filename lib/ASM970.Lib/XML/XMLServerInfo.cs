@@ -9,6 +9,7 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using ASM970.Lib.RemoteTransObject;
+using ASM970.Lib.TransObject;
 
 namespace ASM970.Lib.XML
 {
@@ -236,7 +237,7 @@ namespace ASM970.Lib.XML
         /// <returns>録画装置ID（無い場合 -1）</returns>
         public int getRecorderID(short unitID, int cameraID)
         {
-            XElement chnl = findDevice(5, unitID, "VideoChnl", "CameraLID", cameraID);
+            XElement chnl = findDevice((int)CtrlXmlCode.STRUCTURE_EN_2, unitID, "VideoChnl", "CameraLID", cameraID);
             int id;
             return (chnl != null && int.TryParse((string)chnl.Parent.Attribute("LogicalID"), out id)) ? id : -1;
         }
@@ -247,14 +248,14 @@ namespace ASM970.Lib.XML
         /// </summary>
         public clsRecorder getRecorderInfo(int unitID, int cameraID)
         {
-            XElement chnl = findDevice(5, unitID, "VideoChnl", "CameraLID", cameraID);
+            XElement chnl = findDevice((int)CtrlXmlCode.STRUCTURE_EN_2, unitID, "VideoChnl", "CameraLID", cameraID);
             if (chnl == null)
             {
                 return null;
             }
             XElement rec = chnl.Parent;
             int swType;
-            bool analog = string.IsNullOrEmpty((string)findDevice(4, unitID, "Camera", "LogicalID", cameraID)?.Attribute("IPA"));
+            bool analog = string.IsNullOrEmpty((string)findDevice((int)STRUCTURE_TYPE.CAMERA_STROCTURE, unitID, "Camera", "LogicalID", cameraID)?.Attribute("IPA"));
             return new clsRecorder
             {
                 ChNo = (int)chnl.Attribute("Chnl"),
@@ -272,7 +273,7 @@ namespace ASM970.Lib.XML
         /// </summary>
         public string getCamIPAndPort(short unitID, int logicalID)
         {
-            return ipAndPort(findDevice(4, unitID, "Camera", "LogicalID", logicalID));
+            return ipAndPort(findDevice((int)STRUCTURE_TYPE.CAMERA_STROCTURE, unitID, "Camera", "LogicalID", logicalID));
         }
 
         /// <summary>
@@ -280,7 +281,7 @@ namespace ASM970.Lib.XML
         /// </summary>
         public string getRecIPAndPort(short unitID, int logicalID)
         {
-            return ipAndPort(findDevice(5, unitID, "Recorder", "LogicalID", logicalID));
+            return ipAndPort(findDevice((int)CtrlXmlCode.STRUCTURE_EN_2, unitID, "Recorder", "LogicalID", logicalID));
         }
         #endregion
 
@@ -302,7 +303,7 @@ namespace ASM970.Lib.XML
             get
             {
                 List<short> list = new List<short>();
-                XElement root = parse(getStructureList(0, 0, UnitID).XmlData);
+                XElement root = parse(getStructureList((int)ClsConstXML.XmlStructurType.UnitStructure, 0, UnitID).XmlData);
                 if (root != null)
                 {
                     foreach (XElement unit in root.Descendants("Unit"))
@@ -321,13 +322,13 @@ namespace ASM970.Lib.XML
         /// <summary>自ユニットのメインサーバIPアドレス</summary>
         public string MainIPA
         {
-            get { return (string)findDevice(0, UnitID, "Unit", "UnitID", UnitID)?.Attribute("MainIPA") ?? string.Empty; }
+            get { return (string)findDevice((int)ClsConstXML.XmlStructurType.UnitStructure, UnitID, "Unit", "UnitID", UnitID)?.Attribute("MainIPA") ?? string.Empty; }
         }
 
         /// <summary>自ユニットのバックアップサーバIPアドレス</summary>
         public string BackUpIPA
         {
-            get { return (string)findDevice(0, UnitID, "Unit", "UnitID", UnitID)?.Attribute("BackupIPA") ?? string.Empty; }
+            get { return (string)findDevice((int)ClsConstXML.XmlStructurType.UnitStructure, UnitID, "Unit", "UnitID", UnitID)?.Attribute("BackupIPA") ?? string.Empty; }
         }
 
         /// <summary>グローバルカメラ番号設定（"1" など）</summary>

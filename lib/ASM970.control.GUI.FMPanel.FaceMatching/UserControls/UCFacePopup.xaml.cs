@@ -44,11 +44,11 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <summary>
         /// 顔照合アラームのポップアップ
         /// </summary>
-        internal UCFacePopup(UCFaceMatchingBase.AlarmNoticeEventArgs e, ResultFormat text)
+        internal UCFacePopup(UCFaceMatchingBase.AlarmNoticeEventArgs e, ResultFormat format)
             : this(DispModeType.FaceMatching, e.CameraData, e.PopupInfo, e.AlarmData.Time)
         {
             txt_Title.Text = e.AlarmData.Name;
-            txt_Time.Text = text.Show(m_Time);
+            txt_Time.Text = format.Show(m_Time);
             txt_Source.Text = e.CameraData == null ? string.Empty : e.CameraData.CamListId.ToString();
             img_Matching.Source = UriImage(e.AlarmData.matchingFaceUri);
             img_Registered.Source = UriImage(e.AlarmData.registeredFaceUri);
@@ -57,11 +57,11 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <summary>
         /// コントローラのアラームのポップアップ
         /// </summary>
-        internal UCFacePopup(UCFaceMatchingBase.AlarmPopupEventArgs e, ResultFormat text)
+        internal UCFacePopup(UCFaceMatchingBase.AlarmPopupEventArgs e, ResultFormat format)
             : this(DispModeType.Alarm, e.CameraData, e.PopupInfo, e.dt)
         {
             txt_Title.Text = e.display;
-            txt_Time.Text = text.Show(m_Time);
+            txt_Time.Text = format.Show(m_Time);
             txt_Source.Text = e.srcDevDisplay;
             pnl_Faces.Visibility = Visibility.Collapsed;
         }

@@ -10,7 +10,7 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
     public class ucDateTimeContainWindow : Window
     {
         /// <summary>日時の表示</summary>
-        internal ResultFormat DateTimeText { get; } = new ResultFormat();
+        internal ResultFormat DateTimeFormat { get; } = new ResultFormat();
 
         /// <summary>
         /// 言語を指定する（ウィンドウ内のカレンダー等もこの言語になる）
@@ -18,8 +18,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <param name="langType">0:英語 1:中国語 3:英語(GB)</param>
         public void SetCulture(int langType)
         {
-            DateTimeText.SetCulture(langType);
-            Language = XmlLanguage.GetLanguage(DateTimeText.Culture.IetfLanguageTag);
+            DateTimeFormat.SetCulture(langType);
+            Language = XmlLanguage.GetLanguage(DateTimeFormat.Culture.IetfLanguageTag);
         }
 
         /// <summary>
@@ -29,8 +29,8 @@ namespace ASM970.control.GUI.FMPanel.FaceMatching.UserControls
         /// <param name="timeType">時刻の表示タイプ（0:24時間 1:12時間）</param>
         public void SetDayFormat(int dayType, int timeType)
         {
-            DateTimeText.DayFormat = dayType;
-            DateTimeText.TimeFormat = timeType;
+            DateTimeFormat.DayFormat = dayType;
+            DateTimeFormat.TimeFormat = timeType;
         }
     }
 }

@@ -948,8 +948,8 @@ namespace ASM970.control.GUI.LPanel
             DataRow row = (DataRow)item.Tag;
             short unit = (short)row["UnitID"];
             int id = (int)row["LogicalID"];
-            // 録画装置側のカメラID（ASR500 / VI-SVR）
             string tip = string.IsNullOrEmpty((string)row["IPA"]) ? "Analog" : (string)row["IPA"] + ":" + row["Port"].ToString();
+            // 録画装置側のカメラID（ASR500 / VI-SVR）
             ASM970.Lib.RemoteTransObject.clsRecorder rec = m_XML.getRecorderInfo(unit, id);
             if (rec != null)
             {
@@ -982,8 +982,8 @@ namespace ASM970.control.GUI.LPanel
             DataRow row = (DataRow)item.Tag;
             short unit = (short)row["UnitID"];
             int id = (int)row["LogicalID"];
-            // 録画装置の履歴（本線・予備）
             string tip = (string)row["IPA"] + ":" + row["Port"].ToString();
+            // 録画装置の履歴（本線・予備）
             if (m_RecHistory != null)
             {
                 foreach (DataRow hist in m_RecHistory.Select("UnitID = " + unit.ToString() + " AND RecIDLID = " + id.ToString()))

@@ -62,7 +62,7 @@ namespace ASM970.control.GUI.PBPanel
         /// <summary>同期再生の早送り方向</summary>
         private int m_SyncFFStatus;
         /// <summary>日付表示の形式</summary>
-        private int m_TimeFormat;
+        private int m_DayFormat;
         /// <summary>24時間表示か</summary>
         private bool m_Time24H = true;
         /// <summary>ASR500 カメラIDの表</summary>
@@ -122,7 +122,7 @@ namespace ASM970.control.GUI.PBPanel
                 pnlDVRChannel.Children.Add(btn);
             }
             m_Clock.Tick += new EventHandler(m_Clock_Tick);
-            showEntry(m_Entry[0]);
+            showEntry(m_Entry[(int)TabIndexes.INSTANT]);
             ChangeLongMode(false);
         }
         #endregion
@@ -143,8 +143,8 @@ namespace ASM970.control.GUI.PBPanel
         /// <summary>日付表示の形式（0:dd/MM/yy 1:dd/MMM/yy 2:MM/dd/yy 3:MMM/dd/yy 4:yy/MM/dd）</summary>
         public int TimeFormat
         {
-            get { return m_TimeFormat; }
-            set { m_TimeFormat = value; redraw(); }
+            get { return m_DayFormat; }
+            set { m_DayFormat = value; redraw(); }
         }
 
         /// <summary>24時間表示か</summary>
@@ -203,7 +203,7 @@ namespace ASM970.control.GUI.PBPanel
             {
                 foreach (KeyValuePair<int, PlayStatus> st in m_Status)
                 {
-                    if (isPlaying(st.Value) && !m_TL[1].Rows.Exists(r => r.MonitorID == st.Key))
+                    if (isPlaying(st.Value) && !m_TL[(int)TabIndexes.SYNC].Rows.Exists(r => r.MonitorID == st.Key))
                     {
                         return st.Key;
                     }
@@ -248,12 +248,12 @@ namespace ASM970.control.GUI.PBPanel
         /// </summary>
         public void SyncRefresh()
         {
-            foreach (PlayBackTimeline.Row row in m_TL[1].Rows)
+            foreach (PlayBackTimeline.Row row in m_TL[(int)TabIndexes.SYNC].Rows)
             {
                 m_Status.Remove(row.MonitorID);
             }
-            m_TL[1].Rows.Clear();
-            m_TL[1].ClearRequests();
+            m_TL[(int)TabIndexes.SYNC].Rows.Clear();
+            m_TL[(int)TabIndexes.SYNC].ClearRequests();
             SyncFFStatus = 0;
             SyncSpeed = 1;
             refreshSyncList();
@@ -847,7 +847,7 @@ namespace ASM970.control.GUI.PBPanel
             DateTime to = from.AddDays(1);
             Func<DateTime, double> xOf = t => LABEL_WIDTH + (t - from).TotalSeconds / 86400 * width;
 
-            addText(DayTimeFormat.Format(from, DayTimeFormat.DatePattern(m_TimeFormat)) + (tl.IsLoading ? " ..." : string.Empty), 0, 0);
+            addText(DayTimeFormat.Format(from, DayTimeFormat.DatePattern(m_DayFormat)) + (tl.IsLoading ? " ..." : string.Empty), 0, 0);
             for (int h = 0; h < 24; h += 3)
             {
                 addText(h.ToString("D2") + ":00", xOf(from.AddHours(h)), 0);
@@ -945,7 +945,7 @@ namespace ASM970.control.GUI.PBPanel
             }
             txtStatus.Text = string.Join("  ", parts);
             txtClock.Text = m_Stopped[m_Tab] ? "Stop" :
-                DayTimeFormat.Format(tl.Cursor, DayTimeFormat.DatePattern(m_TimeFormat) + " " + timePattern());
+                DayTimeFormat.Format(tl.Cursor, DayTimeFormat.DatePattern(m_DayFormat) + " " + timePattern());
         }
 
         /// <summary>
@@ -954,7 +954,7 @@ namespace ASM970.control.GUI.PBPanel
         private void refreshSyncList()
         {
             lstSync.Items.Clear();
-            foreach (PlayBackTimeline.Row row in m_TL[1].Rows)
+            foreach (PlayBackTimeline.Row row in m_TL[(int)TabIndexes.SYNC].Rows)
             {
                 CheckBox chk = new CheckBox { Content = paneName(row.MonitorID) + " " + row.Title, IsChecked = row.Selected, Tag = row };
                 chk.Click += new RoutedEventHandler(chkSync_Click);

@@ -18,6 +18,7 @@ using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.VIApi;
 using ASM970.Lib.WriteLog;
 using ASM970.Lib.XML;
+using ASM970.Lib.TransObject;
 using Res = ASM970.control.GUI.RPanel.Properties.Resources;
 using WF = System.Windows.Forms;
 
@@ -274,7 +275,7 @@ namespace ASM970.control.GUI.RPanel
             m_RecordedCams.Clear();
             if (XML_INFO != null)
             {
-                foreach (XElement chnl in structure(5, XML_INFO.UnitID, "VideoChnl"))
+                foreach (XElement chnl in structure((int)CtrlXmlCode.STRUCTURE_EN_2, XML_INFO.UnitID, "VideoChnl"))
                 {
                     int cam;
                     if (int.TryParse((string)chnl.Attribute("CameraLID"), out cam))
@@ -357,16 +358,16 @@ namespace ASM970.control.GUI.RPanel
             if (XML_INFO != null)
             {
                 short unit = XML_INFO.UnitID;
-                XElement alm = structure(7, unit, "Alarm").FirstOrDefault(n => (string)n.Attribute("LogicalID") == alarmID.ToString());
+                XElement alm = structure((int)CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, unit, "Alarm").FirstOrDefault(n => (string)n.Attribute("LogicalID") == alarmID.ToString());
                 if (alm != null)
                 {
                     st.srcDevType = (int?)alm.Attribute("SrcDevType") ?? -1;
                     st.AlarmSrcID = (int?)alm.Attribute("SrcLID") ?? -1;
                     st.Display = ((string)alm.Attribute("Display"))?.Trim();
                 }
-                if (st.srcDevType == 0 || st.srcDevType == 1)
+                if (st.srcDevType == (int)DevCmd.CAM || st.srcDevType == 1)
                 {
-                    XElement src = structure((st.srcDevType == 0) ? 4 : 5, unit, (st.srcDevType == 0) ? "Camera" : "Recorder")
+                    XElement src = structure((st.srcDevType == (int)DevCmd.CAM) ? (int)CtrlXmlCode.STRUCTURE_EN_3 : (int)CtrlXmlCode.STRUCTURE_EN_2, unit, (st.srcDevType == (int)DevCmd.CAM) ? "Camera" : "Recorder")
                         .FirstOrDefault(n => (string)n.Attribute("LogicalID") == st.AlarmSrcID.ToString());
                     st.SrcName = ((string)src?.Attribute("Title"))?.Trim();
                 }
@@ -406,7 +407,7 @@ namespace ASM970.control.GUI.RPanel
         private void refreshItem(AlarmListPanelItem item)
         {
             string pattern = DayTimeFormat.DatePattern(m_AlmDayFormat) + " " + DayTimeFormat.TimePattern(m_AlmTimeFormat);
-            item.Refresh(pattern, item.SrcDevType == 0 && opeAlarmCamCheck(item.SrcLID));
+            item.Refresh(pattern, item.SrcDevType == (int)DevCmd.CAM && opeAlarmCamCheck(item.SrcLID));
         }
 
         /// <summary>
@@ -498,7 +499,7 @@ namespace ASM970.control.GUI.RPanel
                 case "Play":
                     if (AlmPlayBtnClick != null)
                     {
-                        AlmPlayBtnClick(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_PLAY_BTN, 0));
+                        AlmPlayBtnClick(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_PLAY_BTN, (int)TabIndexes.INSTANT));
                     }
                     break;
                 case "Live":
@@ -507,7 +508,7 @@ namespace ASM970.control.GUI.RPanel
                     {
                         if (AlmPlayBtnClick != null)
                         {
-                            AlmPlayBtnClick(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_LIVE_BTN, 0));
+                            AlmPlayBtnClick(item, new PlayCtlElemEventArg((short)PlayCtlElemIndex.P_LIVE_BTN, (int)TabIndexes.INSTANT));
                         }
                     }
                     else
@@ -747,7 +748,7 @@ namespace ASM970.control.GUI.RPanel
             cmbCamera.Items.Clear();
             if (XML_INFO != null)
             {
-                foreach (XElement cam in structure(4, (short)unitID, "Camera"))
+                foreach (XElement cam in structure((int)CtrlXmlCode.STRUCTURE_EN_3, (short)unitID, "Camera"))
                 {
                     addCamera(unitID, (int?)cam.Attribute("LogicalID") ?? 0, (string)cam.Attribute("Title"));
                 }

@@ -10,6 +10,7 @@ using ASM970.Lib.ipropsapi;
 using ASM970.Lib.OperationLog;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.XML;
+using ASM970.Lib.TransObject;
 
 namespace ASM970.control.GUI.SPanel
 {
@@ -107,7 +108,7 @@ namespace ASM970.control.GUI.SPanel
         public void showCameraList(int unitID)
         {
             m_Cameras.Items.Clear();
-            foreach (XElement cam in Elements(4, unitID, "Camera"))
+            foreach (XElement cam in Elements((int)CtrlXmlCode.STRUCTURE_EN_3, unitID, "Camera"))
             {
                 AddCamera(unitID, (int)cam.Attribute("LogicalID"), (string)cam.Attribute("Title"));
             }
@@ -497,7 +498,7 @@ namespace ASM970.control.GUI.SPanel
         /// </summary>
         private void AddAlarms(int unitID)
         {
-            foreach (XElement alarm in Elements(7, unitID, "Alarm"))
+            foreach (XElement alarm in Elements((int)CtrlXmlCode.PLC_10_ALARM_ATTRIBUTE, unitID, "Alarm"))
             {
                 int id = (int)alarm.Attribute("LogicalID");
                 m_Alarms.Items.Add(new ListBoxItem { Content = id + " " + (string)alarm.Attribute("Display"), Tag = new globalAlarmid { alarmid = id, unit_id = unitID } });
